@@ -1,0 +1,46 @@
+namespace DesktopClient.Agent.Library.Providers.UserErrorProviders;
+
+using System;
+using DesktopClient.Agent.Library.Exceptions;
+using DesktopClient.Agent.Library.Providers.Notification;
+using DesktopClient.Shared.Models;
+using DesktopClient.Shared.Providers;
+using DesktopClient.Shared.RestApi.Exceptions;
+
+public class ConnectionUserErrorProvider : IUserErrorProvider
+{
+    private readonly ITranslationProvider _translationProvider;
+    private readonly NotificationProvider _notificationProvider;
+
+    public ConnectionUserErrorProvider(ITranslationProvider translationProvider, NotificationProvider notificationProvider)
+    {
+        _translationProvider = translationProvider;
+        _notificationProvider = notificationProvider;
+    }
+
+    /// <summary>
+    /// Two separate ifs, not else-if, so an exception matching both types shows two notifications.
+    /// Any other type is ignored.
+    /// </summary>
+    public void ProcessException(Exception ex)
+    {
+        if (ex is UserNotFoundException userNotFoundEx)
+        {
+            // The Detail text takes the user name as its {0} format argument. The notification
+            // uses 5 as its last argument.
+            _notificationProvider.ShowNonInteractiveNotification(
+                new Notification(
+                    _translationProvider.GetTranslation("Notification.ConnectionErrors.UserNotFound.Title"),
+                    string.Format(_translationProvider.GetTranslation("Notification.ConnectionErrors.UserNotFound.Detail"),userNotFoundEx.UserName), default, default, 5));
+        }
+        if (ex is HttpRequestExtendedException)
+        {
+            // Passes the Detail text first and the Title second, the reverse of the order used
+            // above.
+            _notificationProvider.ShowNonInteractiveNotification(
+                new Notification(
+                    _translationProvider.GetTranslation("Notification.ConnectionErrors.ServerUnavailable.Detail"),
+                    _translationProvider.GetTranslation("Notification.ConnectionErrors.ServerUnavailable.Title"), default, default, 5));
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace DesktopClient.Agent.Library.Services.Authentication
+{
+    /// <summary>
+    /// Whether a user is currently signed in.
+    /// </summary>
+    public enum AuthenticationServiceState
+    {
+        LoggedIn,
+        LoggedOut
+    }
+}

@@ -1,0 +1,76 @@
+using DesktopClient.Agent.Library.Providers.Notification;
+using DesktopClient.Shared.Exceptions;
+using DesktopClient.Shared.Models;
+using DesktopClient.Shared.Providers;
+using DesktopClient.Shared.RestApi;
+using DesktopClient.Shared.RestApi.Models.Users;
+using Microsoft.Extensions.Logging;
+
+namespace DesktopClient.Agent.Library.Services.Operations;
+
+/// <summary>
+/// Requests a new release PIN for the user and shows the result as a notification. It returns false
+/// on failure and never throws.
+/// </summary>
+public class GeneratePinOperation : Operation
+{
+    private readonly ILogger<GeneratePinOperation> _logger;
+    private readonly RestClientApiV3PrintServer _restClientApiV3PrintServer;
+    private readonly User _user;
+    private readonly ITranslationProvider _translationProvider;
+    private readonly NotificationProvider _noitficationProvider;
+
+    public override string Name => "GeneratePin";
+    public override string TranslatedName => _translationProvider.GetTranslation("Operation.GeneratingPin");
+
+    public GeneratePinOperation(ILogger<GeneratePinOperation> logger, RestClientApiV3PrintServer restClientApiV3PrintServer, ITranslationProvider translationProvider, NotificationProvider noitficationProvider, User user)
+    {
+        _logger = logger;
+        _restClientApiV3PrintServer = restClientApiV3PrintServer;
+        _user = user;
+        _translationProvider = translationProvider;
+        _noitficationProvider = noitficationProvider;
+    }
+
+    public override async Task<bool> RunAsync(CancellationToken ct)
+    {
+        // Every catch block returns, so pin is always assigned by the time the success
+        // notification reads it.
+        UserPin pin;
+
+        // Each known REST failure maps to its own error text. The general catch must stay last,
+        // and it also turns cancellation into an unexpected-error result.
+        try
+        {
+            pin = await _restClientApiV3PrintServer.GeneratePin(_user.AuthenticationToken, ct);
+        }
+        catch (RestDeniedRequestException)
+        {
+            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GenerateUserPinFailed.Title"), _translationProvider.GetTranslation("Errors.RequestDenied")));
+            return false;
+        }
+        catch (RestUnauthorizedException)
+        {
+            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GenerateUserPinFailed.Title"), _translationProvider.GetTranslation("Errors.UserUnauthorized")));
+            return false;
+        }
+        catch (RestTooManyRequestsException)
+        {
+            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GenerateUserPinFailed.Title"), _translationProvider.GetTranslation("Errors.RequestsBlockedDueToFailedAttempts")));
+            return false;
+        }
+        catch (Exception ex)
+        {
+            var notification = new Notification(_translationProvider.GetTranslation("Notification.GenerateUserPinFailed.Title"), _translationProvider.GetTranslation("Errors.UnexpectedError"));
+            _noitficationProvider.ShowNonInteractiveNotification(notification);
+            return false;
+        }
+
+        // The translated detail text receives the PIN as its {0} argument. The notification is
+        // marked important.
+        _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.UserPinGenerated.Title"), string.Format(_translationProvider.GetTranslation("Notification.UserPinGenerated.Detail"), pin.Pin), isImportant: true));
+
+        return true;
+    }
+
+}

@@ -1,0 +1,27 @@
+using DesktopClient.Ipc.Common;
+using DesktopClient.Ipc.Common.Format;
+using DesktopClient.Ipc.Common.Transport;
+using Microsoft.Extensions.Logging;
+using Sellerex.DotNet;
+using Sellerex.DotNet.Communication.Interfaces;
+using Sellerex.DotNet.Extensions;
+using Sellerex.DotNet.Integrations.Autofac;
+
+namespace DesktopClient.Ipc.Server
+{
+    public interface IServer : DesktopClient.Ipc.Common.Services.IMessageReceiver
+    {
+        event EventHandler<IClient>? ClientConnected;
+        /// <summary>
+        /// Raised with the client's Guid; the sender is used to identify which client left.
+        /// </summary>
+        event EventHandler<Guid>? ClientDisconnected;
+        Task StartAsync();
+        Task StopAsync();
+        /// <summary>
+        /// Sends to the client with the given Guid, with message type and other data carried in the
+        /// metadata.
+        /// </summary>
+        Task SendAsync(Guid clientGuid, string message, Dictionary<string, object?> metadata, CancellationToken ct = default);
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Linq;
+
+namespace DesktopClient.Shared.Extensions;
+
+public static class ExceptionExtensions
+{
+    public static bool IsUnauthorizedAccessException(this AggregateException aeg, out UnauthorizedAccessException accessEx)
+    {
+        // Flatten searches nested aggregates. Only the first UnauthorizedAccessException is
+        // returned, and it is null when there is none.
+        accessEx = aeg.Flatten().InnerExceptions.FirstOrDefault(x => x is UnauthorizedAccessException) as UnauthorizedAccessException;
+
+        return accessEx != null;
+    }
+}

@@ -1,0 +1,11 @@
+namespace DesktopClient.Shared.RestApi.Models;
+
+using System;
+
+/// <summary>
+/// Endpoint for one print protocol.
+/// </summary>
+public class ProtocolOptions
+{
+    public Uri Url { get; set; }
+}

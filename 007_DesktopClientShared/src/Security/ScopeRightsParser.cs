@@ -1,0 +1,24 @@
+namespace DesktopClient.Shared.Security;
+
+public static class ScopeRightsParser
+{
+    /// <summary>
+    /// Matching ignores case. Unknown or empty tokens add no rights, so an empty string yields
+    /// Rights.None.
+    /// </summary>
+    public static Rights Parse(string scopes)
+    {
+        var rights = Rights.None;
+        foreach (var scope in scopes.Split(" "))
+        {
+            switch (scope.ToLower())
+            {
+                case "settings.drivers.manage":
+                    rights |= Rights.ManageSettings;
+                    break;
+            }
+        }
+
+        return rights;
+    }
+}

@@ -1,0 +1,13 @@
+using DesktopClient.Shared.Models.Jobs;
+
+namespace DesktopClient.Shared.Services.JobAuthenticationService;
+
+/// <summary>
+/// Holds the result of authenticating a job, with its user and queue.
+/// </summary>
+public class AuthenticateResult
+{
+	public Result                  Result   { get; init; }
+	public string                  Username { get; init; }
+	public Queue                   Queue    { get; init; }
+}

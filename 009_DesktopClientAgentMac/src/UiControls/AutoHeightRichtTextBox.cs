@@ -1,0 +1,87 @@
+using System;
+using AppKit;
+using CoreGraphics;
+using Foundation;
+using Microsoft.Extensions.Logging;
+
+namespace DesktopClient.Agent.Mac.UiControls;
+
+/// <summary>
+/// A text view that pins its own width and height to the size of its laid-out text.
+/// </summary>
+[Register($"{nameof(AutoHeightRichtTextBox)}")]
+public class AutoHeightRichtTextBox : NSTextView
+{
+    private readonly NSLayoutConstraint _heightConstraint;
+    private readonly NSLayoutConstraint _widthConstraint;
+
+    public AutoHeightRichtTextBox()
+    {
+    }
+
+    public AutoHeightRichtTextBox(NSCoder coder)
+        : base(coder)
+    {
+    }
+
+    public AutoHeightRichtTextBox(CGRect frameRect)
+        : base(frameRect)
+    {
+    }
+
+    public AutoHeightRichtTextBox(CGRect frameRect, NSTextContainer container)
+        : base(frameRect, container)
+    {
+    }
+
+    protected AutoHeightRichtTextBox(NSObjectFlag t)
+        : base(t)
+    {
+    }
+
+    /// <summary>
+    /// Only this constructor builds the constraints; objects made through the others leave them
+    /// null, and Layout would then throw.
+    /// </summary>
+    protected internal AutoHeightRichtTextBox(NativeHandle handle)
+        : base(handle)
+    {
+        Appearance = NSApplication.SharedApplication.EffectiveAppearance;
+        _heightConstraint = HeightAnchor.ConstraintEqualTo(0);
+        _widthConstraint = WidthAnchor.ConstraintEqualTo(0);
+        // With padding removed, the used rect equals the text width, so the width constraint fits
+        // the text exactly.
+        TextContainer.LineFragmentPadding = 0;
+    }
+
+    public override void Layout()
+    {
+        base.Layout();
+
+        var contentSize = GetContentSize();
+
+        // Rounded up so a fractional height such as 17.2 becomes 18 and the last line is not
+        // clipped.
+        _heightConstraint.Constant = (nfloat)Math.Ceiling(contentSize.Height);
+        _heightConstraint.Active = true;
+        _widthConstraint.Constant = (nfloat)Math.Ceiling(contentSize.Width);
+        _widthConstraint.Active = true;
+    }
+
+    private CGSize GetContentSize()
+    {
+        var layoutManager = LayoutManager;
+        var textContainer = TextContainer;
+
+        if (layoutManager is null || textContainer is null)
+        {
+            return CGSize.Empty;
+        }
+
+        // Forces layout first, otherwise the used rect can reflect stale or partial layout.
+        layoutManager.EnsureLayoutForTextContainer(textContainer);
+        var size = layoutManager.GetUsedRect(textContainer).Size;
+
+        return size;
+    }
+}

@@ -1,0 +1,32 @@
+using AppKit;
+using Foundation;
+
+namespace DesktopClient.Agent.Mac.UiControls;
+
+/// <summary>
+/// Stack view that resets its spacing to the window content view to a fixed value.
+/// </summary>
+[Register($"{nameof(CustomActionsButtonLayout)}")]
+public class CustomActionsButtonLayout : NSStackView
+{
+    private static readonly nfloat StandardValue = 20;
+
+    public CustomActionsButtonLayout(NativeHandle handle) : base(handle)
+    {
+    }
+
+    public override void ViewDidMoveToWindow()
+    {
+        base.ViewDidMoveToWindow();
+
+        // Assumes the accessibility parent is the window; any other parent makes the cast throw.
+        foreach (var constraint in ((NSWindow)AccessibilityParent).ContentView.Constraints)
+        {
+            if (constraint.FirstItem == this || constraint.SecondItem == this)
+            {
+                // Every constraint touching this view gets 20, whatever its edge or relation.
+                constraint.Constant = StandardValue;
+            }
+        }
+    }
+}

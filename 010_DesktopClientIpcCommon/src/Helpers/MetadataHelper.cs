@@ -1,0 +1,18 @@
+namespace DesktopClient.Ipc.Common.Helpers;
+
+public static class MetadataHelper
+{
+    public static MessageType ExtractMessageType(Dictionary<string, object> metadataType)
+    {
+        // Throws KeyNotFoundException when the messageType entry is missing.
+        var preMessageType = metadataType["messageType"];
+
+        // Convert.ToInt32 accepts the enum itself or a boxed number, such as a long from JSON.
+        return (MessageType)Convert.ToInt32(preMessageType);
+    }
+
+    public static void SetMessageType(this Dictionary<string, object> metadata, MessageType messageType)
+    {
+        metadata["messageType"] = messageType;
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using DesktopClient.Service.Messaging.Client;
+using DesktopClient.Shared.Configuration;
+
+namespace DesktopClient.Service.Server
+{
+	internal class ServerConnectionMonitor: IServerConnectionMonitor
+	{
+		public event EventHandler ServerWentOffline;
+
+		private readonly IPrintServerWebSocketClient _websocketClient;
+		
+		public ServerConnectionMonitor(IPrintServerWebSocketClient websocketClient)
+		{
+			_websocketClient = websocketClient;
+			// The handler relays every disconnect from the client as ServerWentOffline with this
+			// monitor as sender.
+			_websocketClient.ClientDisconnected += (_, _) => ServerWentOffline?.Invoke(this, EventArgs.Empty);
+			// Adds the event's current handler list, which is empty inside the constructor, so
+			// later subscribers are reached only through the lambda above.
+			_websocketClient.ClientDisconnected += ServerWentOffline;
+		}
+		public Task WaitForConnectedAsync(CancellationToken ct = default)
+		{
+			return _websocketClient.WaitForConnectedState(ct);
+		}
+	}
+}
