@@ -16,7 +16,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
 using Services.JobProcessor.Jobs;
-using Sellerex.DotNet;
 
 namespace DesktopClient.Agent.Mac
 {

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Sellerex.Async;
-using Sellerex.Dotnet;
 
 namespace DesktopClient.Agent.Win.Providers.Authentication;
 

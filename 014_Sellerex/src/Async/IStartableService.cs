@@ -1,0 +1,8 @@
+namespace Sellerex.Async;
+
+public interface IStartableService
+{
+    Task StartAsync(CancellationToken ct);
+
+    Task StopAsync(CancellationToken ct);
+}

@@ -1,0 +1,8 @@
+namespace Sellerex;
+
+public interface IUninstallCleanup
+{
+    string Name { get; }
+
+    Task CleanUpAsync(CancellationToken cancellationToken);
+}
