@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Threading;
 using DesktopClient.Interop.Windows.Net32;
-using PrinterDriverCore.Interop.Windows.Spooler;
+using Vanara.Extensions;
 using Vanara.PInvoke;
 using static Vanara.PInvoke.WinSpool;
 
@@ -19,7 +19,7 @@ public class PrintersApi : IPrintersApi
     public IEnumerable<PRINTER_INFO_2> EnumPrinters()
     {
         // Includes printer connections as well as local printers.
-        return EnumPrinters<PRINTER_INFO_2>(
+        return WinSpool.EnumPrinters<PRINTER_INFO_2>(
             PRINTER_ENUM.PRINTER_ENUM_LOCAL | PRINTER_ENUM.PRINTER_ENUM_CONNECTIONS
         );
     }
@@ -46,7 +46,7 @@ public class PrintersApi : IPrintersApi
             pDriverName = driverName,
         };
 
-        using var hPrinter = AddPrinter(null, 2, ref printerInfo);
+        using var hPrinter = WinSpool.AddPrinter(null, 2, ref printerInfo);
         if (hPrinter.IsInvalid)
             throw Win32ExceptionFormatter.CreateException(
                 Marshal.GetLastWin32Error(),
@@ -143,7 +143,7 @@ public class PrintersApi : IPrintersApi
     {
         var printerDefaults = new PRINTER_DEFAULTS() { DesiredAccess = accessRights };
 
-        if (OpenPrinter(printerName, out var hPrinter, printerDefaults))
+        if (WinSpool.OpenPrinter(printerName, out var hPrinter, printerDefaults))
             return hPrinter;
 
         throw Win32ExceptionFormatter.CreateException(
@@ -155,7 +155,7 @@ public class PrintersApi : IPrintersApi
     public void DeletePrinter(string printerName)
     {
         using var hPrinter = OpenPrinter(printerName, ACCESS_MASK.GENERIC_ALL);
-        if (!DeletePrinter(hPrinter))
+        if (!WinSpool.DeletePrinter(hPrinter))
             throw Win32ExceptionFormatter.CreateException(
                 Marshal.GetLastWin32Error(),
                 nameof(DeletePrinter)

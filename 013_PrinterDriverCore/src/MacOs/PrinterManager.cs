@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using PrinterDriverCore.Drivers;
 using PrinterDriverCore.Models;
 using PrinterDriverCore.Printers;
-using PrinterDriverCore.Utils;
 using Sellerex.Extensions;
 using Sellerex.Storage;
 using Sellerex.Utils;
