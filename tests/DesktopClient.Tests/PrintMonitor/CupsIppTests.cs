@@ -1,0 +1,114 @@
+using DesktopClient.PrintMonitor.MacOS;
+using DesktopClient.PrintMonitor.MacOS.Ipp;
+using System.ServiceModel.Syndication;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace DesktopClient.Tests.PrintMonitor;
+
+/// <summary>
+/// The macOS monitor's IPP calls against Debian's CUPS.
+/// </summary>
+public class CupsIppTests(CupsFixture cups) : IClassFixture<CupsFixture>
+{
+    private static readonly NullLogger Logger = NullLogger.Instance;
+
+    private static async Task<Printer?> GetPrinterAsync(params string[] monitoredPorts)
+    {
+        var monitor = new PrinterMonitor(Logger, monitoredPorts, new NotificationManager(Logger));
+        await monitor.RefreshPrinterListAsync();
+        return monitor.GetObservedPrinter(CupsFixture.Queue);
+    }
+
+    private static Job JobOf(uint id) =>
+        Job.Parse(new SyndicationItem($"Print Job: {CupsFixture.Queue}-{id} (doc) pending", "", new Uri($"http://localhost:631/printers/{CupsFixture.Queue}")));
+
+    [Theory]
+    [InlineData(new string[0], true)]
+    [InlineData(new[] { "lpmtest" }, true)]
+    [InlineData(new[] { "other" }, false)]
+    public async Task PrinterList_ObservesQueueByNamePrefix(string[] monitoredPorts, bool observed)
+    {
+        var printer = await GetPrinterAsync(monitoredPorts);
+
+        Assert.Equal(observed, printer != null);
+        if (observed)
+        {
+            Assert.Equal(new Uri($"ipp://localhost:631/printers/{CupsFixture.Queue}"), printer!.PrinterUriSupported);
+            Assert.Equal("file", printer.ConnectionInterface);
+            Assert.False(printer.IsLocalhostPrinter);
+        }
+    }
+
+    /// <summary>
+    /// Queues that print to this machine (such as the service's own IPP printer) are never observed.
+    /// </summary>
+    [Theory]
+    [InlineData("ipp://localhost:8631/ipp/print", true)]
+    [InlineData("socket://127.0.0.1:9100", true)]
+    [InlineData("ipp://[::1]/ipp/print", true)]
+    [InlineData("socket://printer.example:9100", false)]
+    [InlineData("file:///dev/null", false)]
+    public void DeviceUri_OnThisMachine_IsLocalhostPrinter(string deviceUri, bool localhost)
+    {
+        Assert.Equal(localhost, new Printer { DeviceUri = deviceUri }.IsLocalhostPrinter);
+    }
+
+    [Fact]
+    public async Task JobApi_HoldsReadsReleasesAndCancelsJob()
+    {
+        var printer = (await GetPrinterAsync())!;
+        var file = Path.GetTempFileName();
+        await File.WriteAllTextAsync(file, "local print monitoring");
+        var job = JobOf(cups.SubmitJob(file));
+        var jobApi = new JobApi(Logger);
+
+        await jobApi.PauseJobAsync(job, printer);
+        var held = await jobApi.GetJobAttributes(job, printer);
+        var document = await jobApi.GetJobFile(job, printer);
+        await jobApi.ReleaseJob(job, printer);
+        var released = await jobApi.GetJobAttributes(job, printer);
+        await jobApi.CancelJob(job, printer);
+        var canceled = await jobApi.GetJobAttributes(job, printer);
+
+        Assert.Equal((4, "root"), (held.JobState, held.JobOriginatingUserName));
+        Assert.Equal("local print monitoring", await File.ReadAllTextAsync(document));
+        Assert.Equal(3, released.JobState);
+        Assert.Equal(7, canceled.JobState);
+        File.Delete(file);
+        File.Delete(document);
+    }
+
+    [Fact]
+    public async Task FailedRequests_ReturnNull()
+    {
+        var printer = (await GetPrinterAsync())!;
+        var missingJob = JobOf(0);
+        var missingPrinter = new Printer { PrinterUriSupported = new Uri("ipp://localhost:631/printers/NoSuchQueue") };
+
+        Assert.NotNull(await PrinterApi.GetPrinterAttributeAsync(printer, Logger));
+        Assert.Null(await PrinterApi.GetPrinterAttributeAsync(missingPrinter, Logger));
+        Assert.Null(await new JobApi(Logger).GetJobAttributes(missingJob, printer));
+        Assert.Null(await new JobApi(Logger).GetJobFile(missingJob, printer));
+    }
+
+    [Fact]
+    public async Task JobSubscription_DeliversCupsNotificationsAsJobs()
+    {
+        var file = Path.GetTempFileName();
+        await File.WriteAllTextAsync(file, "held job");
+        var monitor = new PrintJobMonitor(Logger, new NotificationManager(Logger));
+        var received = new TaskCompletionSource<Job>();
+        monitor.JobStateChanged += (_, job) =>
+        {
+            if (job.Name == Path.GetFileName(file)) received.TrySetResult(job);
+        };
+        await monitor.StartAsync();
+
+        var id = cups.SubmitJob(file, held: true);
+        var job = await received.Task.WaitAsync(TimeSpan.FromSeconds(15));
+        monitor.Stop();
+
+        Assert.Equal((id, CupsFixture.Queue, JobState.PendingHeld), (job.Id, job.PrinterName, job.State));
+        File.Delete(file);
+    }
+}
