@@ -16,7 +16,7 @@ public class IpcClientModule : Module
         // A single NamedPipeClient serves as IClient for every caller and subscriber, so all of
         // them share one pipe.
         builder.RegisterType<NamedPipeClient>().AsImplementedInterfaces().SingleInstance();
-        builder.RegisterType<ServiceCaller>().AsSelf().As<IServiceCaller>().SingleInstance();
+        builder.RegisterType<Services.ServiceCaller>().AsSelf().As<IServiceCaller>().SingleInstance();
         builder.RegisterType<ServiceManager>().AsSelf().SingleInstance();
         builder.RegisterType<IpcClient>().AsSelf().SingleInstance();
         builder.RegisterGeneric(typeof(CallerProxy<>)).As(typeof(ICallerProxy<>)).InstancePerLifetimeScope();

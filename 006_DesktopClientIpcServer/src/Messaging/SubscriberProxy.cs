@@ -1,6 +1,7 @@
 using Autofac;
 using DesktopClient.Ipc.Common.Helpers;
 using DesktopClient.Ipc.Common.Messaging;
+using DesktopClient.Ipc.Server.NamedPipes;
 using Newtonsoft.Json;
 
 namespace DesktopClient.Ipc.Server.Messaging
@@ -76,7 +77,7 @@ namespace DesktopClient.Ipc.Server.Messaging
             {
                 case Common.MessageType.Subscribe:
                     OnSubscribeMessage(client, message); break;
-                case Common.MessageType.Unsubscribe:
+                case Common.MessageType.Unbscribe:
                     OnUnsubscribeMessage(client, message.Message); break;
             }
         }

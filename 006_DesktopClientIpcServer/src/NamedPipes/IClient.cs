@@ -1,13 +1,8 @@
 using DesktopClient.Ipc.Common;
-using DesktopClient.Ipc.Common.Format;
-using DesktopClient.Ipc.Common.Transport;
 using Microsoft.Extensions.Logging;
 using Nito.AsyncEx;
-using Sellerex.DotNet;
-using Sellerex.DotNet.Communication;
-using Sellerex.DotNet.Integrations.Autofac;
 
-namespace DesktopClient.Ipc.Server
+namespace DesktopClient.Ipc.Server.NamedPipes
 {
     public interface IClient : DesktopClient.Ipc.Common.Services.IIpcSender
     {

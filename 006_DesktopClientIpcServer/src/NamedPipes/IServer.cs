@@ -1,13 +1,7 @@
 using DesktopClient.Ipc.Common;
-using DesktopClient.Ipc.Common.Format;
-using DesktopClient.Ipc.Common.Transport;
 using Microsoft.Extensions.Logging;
-using Sellerex.DotNet;
-using Sellerex.DotNet.Communication.Interfaces;
-using Sellerex.DotNet.Extensions;
-using Sellerex.DotNet.Integrations.Autofac;
 
-namespace DesktopClient.Ipc.Server
+namespace DesktopClient.Ipc.Server.NamedPipes
 {
     public interface IServer : DesktopClient.Ipc.Common.Services.IMessageReceiver
     {

@@ -70,7 +70,7 @@ namespace DesktopClient.Shared.Repository
 
             if (queue.Client == null)
             {
-                queue.Client = new Client();
+                queue.Client = new RestApi.Models.Client();
             }
 
             // If neither the message nor the cached queue has a value, the flag defaults to false.

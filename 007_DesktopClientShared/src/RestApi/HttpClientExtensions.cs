@@ -32,7 +32,7 @@ namespace DesktopClient.Shared.RestApi
             },
         };
 
-        private static async Task<T> SendAsync<T>(this HttpClient client, HttpRequestMessage request, CancellationToken ct)
+        internal static async Task<T> SendAsync<T>(this HttpClient client, HttpRequestMessage request, CancellationToken ct)
         {
             using (var response = await client.SendAsync(request, ct))
             {
@@ -170,6 +170,14 @@ namespace DesktopClient.Shared.RestApi
         {
             var httpMessage = PrepareRequest(jsonData, endpoint, HttpMethod.Delete);
             return SendAsync<T>(client, httpMessage, ct);
+        }
+
+        /// <summary>
+        /// JSON body written with the same settings as the requests, e.g. for a multipart part.
+        /// </summary>
+        public static HttpContent ToJsonContent(object jsonData)
+        {
+            return new StringContent(JsonConvert.SerializeObject(jsonData, _jsonSerializerSettings), Encoding.UTF8, "application/json");
         }
 
         /// <summary>

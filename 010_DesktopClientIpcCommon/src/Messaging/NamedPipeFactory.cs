@@ -31,7 +31,7 @@ public class NamedPipeFactory
     {
         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
         {
-            return NamedPipeServerStreamConstructors.New(pipeName, direction, maxNumberOfServerInstances,
+            return NamedPipeServerStreamAcl.Create(pipeName, direction, maxNumberOfServerInstances,
                 PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, _pipeSecurity,
                 HandleInheritability.None, 0);
         }

@@ -11,10 +11,7 @@ public class Hello : IMessage
     [JsonRequired]
     public required HelloData Data { get; init; }
 
-    /// <summary>
-    /// Data is required without SetsRequiredMembers, so callers must still set it in an
-    /// initializer.
-    /// </summary>
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
     public Hello(HelloData helloData)
     {
         this.Data = helloData;

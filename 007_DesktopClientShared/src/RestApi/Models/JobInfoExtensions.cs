@@ -28,7 +28,7 @@ public static class JobInfoExtensions
             return result;
         }
 
-        Format format = jobInfo.Paper.GetValueOrDefault();
+        Format format = (Format)jobInfo.Paper.GetValueOrDefault();
         int color = jobInfo.ColorCount.GetValueOrDefault();
         int mono = jobInfo.MonoCount.GetValueOrDefault();
         bool doubleSided = jobInfo.Duplex.GetValueOrDefault() == 1;
@@ -128,7 +128,7 @@ public static class JobInfoExtensions
         result[(int)Counter.A4Color] = (jobInfo.ColorCount ?? 0) * copies;
         result[(int)Counter.A4] = (jobInfo.MonoCount ?? 0) * copies;
 
-        // Unknown or missing paper sizes, and B6, are counted under Other.
+        // Unknown or missing paper sizes are counted under Other.
         Counter mappedFormat = Counter.Other;
         if (jobInfo.Paper.HasValue && Enum.IsDefined(typeof(Paper), jobInfo.Paper))
         {
@@ -136,7 +136,6 @@ public static class JobInfoExtensions
             {
                 case Paper.A4: mappedFormat = Counter.A4; break;
                 case Paper.A3: mappedFormat = Counter.A3; break;
-                case Paper.B6: mappedFormat = Counter.Other; break;
                 case Paper.A5: mappedFormat = Counter.A5; break;
                 case Paper.B4: mappedFormat = Counter.B4; break;
                 case Paper.B5: mappedFormat = Counter.B5; break;

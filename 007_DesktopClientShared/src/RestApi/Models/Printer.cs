@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using static DesktopClient.Shared.RestApi.Models.DesktopClientConfiguration;
+using DesktopClient.Shared.RestApi.Models.DesktopClientConfiguration;
 
 /// <summary>
 /// Printer as exchanged with the server; equality compares every serialized field by value, so two

@@ -8,9 +8,9 @@ namespace DesktopClient.Shared.RestApi.Models;
 /// </summary>
 public record PrinterCreate(
     string Name,
-    string IpAddress,
-    string? Notes,
+    string? IpAddress = null,
+    string? Notes = null,
     [property: JsonConverter(typeof(StringEnumConverter))]
-    Type Type,
-    string? EnforcedModel,
-    int? ConfigurationId);
+    Type Type = Type.Local,
+    string? EnforcedModel = null,
+    int? ConfigurationId = null);

@@ -7,7 +7,6 @@ using DesktopClient.Shared.RestApi.Models.Authentication;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Nito.AsyncEx;
-using Sellerex.Dotnet.Helpers;
 using Sellerex.Storage;
 
 namespace DesktopClient.Shared.Security.OAuth2;

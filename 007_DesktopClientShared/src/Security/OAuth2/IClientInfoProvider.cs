@@ -15,3 +15,10 @@ public interface IClientInfoProvider
     /// </summary>
     Task ClearClientInfoAllAsync();
 }
+
+/// <summary>
+/// Client registration with the server of one API.
+/// </summary>
+public interface IClientInfoProvider<T> : IClientInfoProvider where T : IAuthApi
+{
+}

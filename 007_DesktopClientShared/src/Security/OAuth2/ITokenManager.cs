@@ -1,3 +1,4 @@
+using DesktopClient.Shared.RestApi;
 using DesktopClient.Shared.RestApi.Models.Authentication;
 
 namespace DesktopClient.Shared.Security.OAuth2;
@@ -20,4 +21,11 @@ public interface ITokenManager
     /// </summary>
     Task SetReauthenticationHandlerAsync(Func<Task<ReauthenticationResult>> handler, CancellationToken ct = default);
     Task ClearReauthenticationHandlerAsync(CancellationToken ct = default);
+}
+
+/// <summary>
+/// Token manager of one server API, so each API keeps its own tokens.
+/// </summary>
+public interface ITokenManager<T> : ITokenManager where T : IAuthApi
+{
 }

@@ -2,10 +2,10 @@ namespace DesktopClient.Shared.Services.JobAuthenticationService;
 
 public enum Result
 {
-    Authenticated,
-    Discard,
-    DiscardUnknownQueue,
-    DiscardQueueOffline,
+    Ok,
+    UserRefusedJobs,
+    AccessDenied,
+    OfflineQueue,
     /// <summary>
     /// Kept apart from the discard values because the failure lies with the server, not with the
     /// job.

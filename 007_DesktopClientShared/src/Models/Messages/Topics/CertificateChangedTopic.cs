@@ -1,4 +1,3 @@
-using DesktopClient.Shared.Models.PrinterProvisioning;
 
 namespace DesktopClient.Shared.Models.Messages.Topics;
 

@@ -11,4 +11,4 @@ public record Account(
     [property: JsonConverter(typeof(StringEnumConverter))]
     AccountType Type,
     [property: JsonProperty("group")] int? GroupId,
-    [property: JsonProperty("spent")] double? Spent);
+    [property: JsonProperty("spent")] double? Spent = null);

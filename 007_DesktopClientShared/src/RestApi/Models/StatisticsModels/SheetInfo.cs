@@ -1,5 +1,4 @@
 using DesktopClient.Service.JobProcessor.Models;
-using DesktopClient.Shared.Info.PrinterInfo;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;

@@ -1,0 +1,9 @@
+namespace DesktopClient.Shared.Configuration.Options;
+
+/// <summary>
+/// Bound from the "Security" section.
+/// </summary>
+public class SecurityOptions
+{
+    public SecurityMode SecurityMode { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace DesktopClient.Shared.Configuration;
+
+public enum SecurityMode
+{
+    AllowUntrusted,
+    Hybrid
+}

@@ -1,0 +1,11 @@
+namespace DesktopClient.Shared.Models;
+
+public enum ClientMode
+{
+    Private,
+    Public,
+    PublicMyPrintJobs,
+    Logout,
+    Embedded,
+    Kiosk
+}

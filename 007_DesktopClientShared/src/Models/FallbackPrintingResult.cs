@@ -1,0 +1,11 @@
+namespace DesktopClient.Shared.Models;
+
+/// <summary>
+/// Outcome of printing a job on a fallback printer.
+/// </summary>
+public enum FallbackPrintingResult
+{
+    Printed,
+    Rejected,
+    Failed
+}

@@ -1,0 +1,5 @@
+namespace DesktopClient.Shared.Models;
+
+public interface INotificationAction
+{
+}

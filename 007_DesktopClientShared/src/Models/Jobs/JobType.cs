@@ -1,0 +1,7 @@
+namespace DesktopClient.Shared.Models.Jobs;
+
+public enum JobType
+{
+    ProcessingNotStarted,
+    Client
+}

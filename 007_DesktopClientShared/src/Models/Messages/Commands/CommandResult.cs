@@ -1,0 +1,8 @@
+namespace DesktopClient.Shared.Models.Messages.Commands;
+
+public enum CommandResult
+{
+    Ok,
+    Error,
+    ErrorRetry
+}

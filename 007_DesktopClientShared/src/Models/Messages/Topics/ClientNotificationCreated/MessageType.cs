@@ -1,0 +1,8 @@
+namespace DesktopClient.Shared.Models.Messages.Topics.ClientNotificationCreated;
+
+public enum MessageType
+{
+    Info,
+    Warning,
+    Error
+}

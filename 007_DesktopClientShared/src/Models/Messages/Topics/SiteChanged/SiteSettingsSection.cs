@@ -1,0 +1,9 @@
+namespace DesktopClient.Shared.Models.Messages.Topics.SiteChanged;
+
+public enum SiteSettingsSection
+{
+    General,
+    Network,
+    Licenses,
+    Replications
+}

@@ -1,0 +1,8 @@
+namespace DesktopClient.Shared.Models;
+
+public enum ParserResult
+{
+    NotParsed,
+    Successful,
+    Failed
+}

@@ -1,0 +1,9 @@
+namespace DesktopClient.Shared.Models;
+
+public enum ReleaseConditions
+{
+    Immediate,
+    NoUserInteraction,
+    Authenticated,
+    Online
+}

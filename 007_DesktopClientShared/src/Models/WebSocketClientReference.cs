@@ -1,0 +1,7 @@
+namespace DesktopClient.Shared.Models;
+
+public enum WebSocketClientReference
+{
+    PrintServer,
+    CentralServer
+}

@@ -1,0 +1,6 @@
+namespace DesktopClient.Shared.Providers;
+
+public interface IDomainNameProvider
+{
+    string Domain { get; }
+}

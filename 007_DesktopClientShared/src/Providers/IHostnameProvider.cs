@@ -1,0 +1,6 @@
+namespace DesktopClient.Shared.Providers;
+
+public interface IHostnameProvider
+{
+    string Hostname();
+}

@@ -1,0 +1,6 @@
+namespace DesktopClient.Shared.Providers;
+
+public interface IUsernameFormatter
+{
+    string FormatUsername(string username);
+}

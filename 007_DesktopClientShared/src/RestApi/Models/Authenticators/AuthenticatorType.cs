@@ -1,0 +1,8 @@
+namespace DesktopClient.Shared.RestApi.Models.Authenticators;
+
+public enum AuthenticatorType
+{
+    Unknown,
+    EntraID,
+    IWA
+}

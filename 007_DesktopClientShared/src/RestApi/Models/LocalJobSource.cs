@@ -1,0 +1,9 @@
+namespace DesktopClient.Shared.RestApi.Models;
+
+public enum LocalJobSource
+{
+    Lpm,
+    Fallback,
+    DirectIpp,
+    SpoolFileWin
+}

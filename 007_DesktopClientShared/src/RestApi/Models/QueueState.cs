@@ -1,0 +1,7 @@
+namespace DesktopClient.Shared.RestApi.Models;
+
+public enum QueueState
+{
+    Offline,
+    Online
+}

@@ -1,0 +1,8 @@
+namespace DesktopClient.Shared.RestApi.Models;
+
+public enum QueueType
+{
+    PullPrint,
+    Direct,
+    JobSpooler
+}

@@ -1,0 +1,8 @@
+namespace DesktopClient.Shared.RestApi.Models;
+
+public enum SearchProperty
+{
+    Code,
+    Name,
+    CodeOrName
+}

@@ -1,0 +1,8 @@
+namespace DesktopClient.Shared.RestApi.Models.StatisticsModels;
+
+public enum AccountType
+{
+    UserPayment,
+    Quota,
+    CostCenter
+}

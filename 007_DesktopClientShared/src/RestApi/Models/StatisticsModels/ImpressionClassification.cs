@@ -1,0 +1,8 @@
+namespace DesktopClient.Shared.RestApi.Models.StatisticsModels;
+
+public enum ImpressionClassification
+{
+    None,
+    Mono,
+    Color
+}

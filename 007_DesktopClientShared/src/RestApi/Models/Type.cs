@@ -1,0 +1,6 @@
+namespace DesktopClient.Shared.RestApi.Models;
+
+public enum Type
+{
+    Local
+}
