@@ -1,3 +1,4 @@
+using DesktopClient.Agent.Library.ViewModels;
 using DesktopClient.Shared.RestApi.Models.Accounts;
 using DesktopClient.Shared.RestApi.Models.Jobs;
 

@@ -7,6 +7,8 @@ using DesktopClient.Shared.Providers;
 using DesktopClient.Shared.RestApi;
 using DesktopClient.Shared.Security;
 using DesktopClient.Shared.Security.OAuth2;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Hosting.Internal;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Sellerex.Async;
@@ -44,6 +46,16 @@ public class SharedModule : Autofac.Module
         builder.RegisterType<IniStorage>().As<IStorage>().SingleInstance();
         builder.RegisterType<SecureJsonStorage>().SingleInstance();
         builder.RegisterType<SystemTemporaryStorage>().As<ITemporaryStorage>().SingleInstance();
+
+        // The agents have no generic host; options that depend on the environment need one. A host's
+        // own environment stays the default.
+        builder.Register(_ => new HostingEnvironment
+            {
+                EnvironmentName = Environment.GetEnvironmentVariable("DOTNET_ENVIRONMENT") ?? Environments.Production,
+                ApplicationName = AppDomain.CurrentDomain.FriendlyName,
+                ContentRootPath = AppContext.BaseDirectory
+            })
+            .As<IHostEnvironment>().PreserveExistingDefaults().SingleInstance();
 
         builder.RegisterGeneric(typeof(OptionsMonitorExtended<>)).SingleInstance();
         builder.RegisterType<RandomDelayedExecutorFactory>().SingleInstance();

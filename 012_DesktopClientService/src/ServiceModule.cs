@@ -173,7 +173,7 @@ internal class ServiceModule : Autofac.Module
         builder.RegisterType<CentralServerConnectionSource>()
                .Keyed<IConnectionServerSource>(PrintServerSourceType.CentralServer)
                .ExternallyOwned();
-        // Print server socket, tagged WebSocketClientReference.Ui; the same instance also serves
+        // Print server socket, tagged WebSocketClientReference.PrintServer; the same instance also serves
         // IClientConnectionStateProvider within a lifetime scope.
         builder.Register(context =>
                        {
@@ -182,12 +182,11 @@ internal class ServiceModule : Autofac.Module
                                context.Resolve<Microsoft.Extensions.Options.IOptionsMonitor<WebSocketClientOptions>>(),
                                context.Resolve<ILocalPublisher>(), context.Resolve<CertificateValidator>(),
                                context.Resolve<Newtonsoft.Json.JsonSerializerSettings>(),
-                               WebSocketClientReference.Ui);
+                               WebSocketClientReference.PrintServer);
                        }).As<IClientConnectionStateProvider>().As<IPrintServerWebSocketClient>()
                .InstancePerLifetimeScope();
 
-        // Central server socket; it uses the central server connection info but is tagged
-        // WebSocketClientReference.PrintServer.
+        // Central server socket, tagged WebSocketClientReference.CentralServer.
         builder.Register(context =>
                        {
                            return new WebSocketClient(context.Resolve<ILogger<WebSocketClient>>(),
@@ -195,7 +194,7 @@ internal class ServiceModule : Autofac.Module
                                context.Resolve<Microsoft.Extensions.Options.IOptionsMonitor<WebSocketClientOptions>>(),
                                context.Resolve<ILocalPublisher>(), context.Resolve<CertificateValidator>(),
                                context.Resolve<Newtonsoft.Json.JsonSerializerSettings>(),
-                               WebSocketClientReference.PrintServer);
+                               WebSocketClientReference.CentralServer);
                        }).As<ICentralServerWebSocketClient>().InstancePerLifetimeScope();
 
         builder.RegisterType<ServerConnectionMonitor>().AsImplementedInterfaces()

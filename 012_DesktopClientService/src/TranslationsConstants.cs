@@ -8,19 +8,18 @@ namespace DesktopClient.Service;
 internal static class TranslationsConstants
 {
     /// <summary>
-    /// Every reject reason shares one title key and differs only in the body key; None maps to the
-    /// "no information" body. A RejectReason missing here makes an indexer lookup throw
-    /// KeyNotFoundException.
+    /// Every reject reason shares one title key and differs only in the body key; None and the
+    /// reasons without their own text map to the "no information" body.
     /// </summary>
     internal static readonly Dictionary<RejectReason, TitleBody> RejectReason2TranslationKey =
         new()
         {
             {
-                RejectReason.IsColor, new TitleBody("Notification.JobCantBePrinted.Title",
+                RejectReason.NotAllowedColorPrintsByPolicy, new TitleBody("Notification.JobCantBePrinted.Title",
                     "Notification.JobCantBePrinted.IsColor")
             },
             {
-                RejectReason.IsSimplex, new TitleBody("Notification.JobCantBePrinted.Title",
+                RejectReason.NotAllowedSimplexPrintsByPolicy, new TitleBody("Notification.JobCantBePrinted.Title",
                     "Notification.JobCantBePrinted.IsSimplex")
             },
             {
@@ -28,24 +27,28 @@ internal static class TranslationsConstants
                     "Notification.JobCantBePrinted.CanceledByUser")
             },
             {
-                RejectReason.InsufficientCredit, new TitleBody("Notification.JobCantBePrinted.Title",
+                RejectReason.NotEnoughCreditOnAccount, new TitleBody("Notification.JobCantBePrinted.Title",
                     "Notification.JobCantBePrinted.InsufficientCredit")
             },
             {
-                RejectReason.InsufficientQuota, new TitleBody("Notification.JobCantBePrinted.Title",
+                RejectReason.NotEnoughQuotaOnAccount, new TitleBody("Notification.JobCantBePrinted.Title",
                     "Notification.JobCantBePrinted.InsufficientQuota")
             },
             {
-                RejectReason.InsufficientCreditAndQuota, new TitleBody("Notification.JobCantBePrinted.Title",
+                RejectReason.NotEnoughQuotaOnCreditAccount, new TitleBody("Notification.JobCantBePrinted.Title",
                     "Notification.JobCantBePrinted.InsufficientCreditAndQuota")
             },
             {
-                RejectReason.OfflinePrintingNotSupported, new TitleBody("Notification.JobCantBePrinted.Title",
+                RejectReason.OfflineNotSupported, new TitleBody("Notification.JobCantBePrinted.Title",
                     "Notification.JobCantBePrinted.OfflinePrintingNotSupported")
             },
             {
                 RejectReason.None, new TitleBody("Notification.JobCantBePrinted.Title",
                     "Notification.JobCantBePrinted.NoInformation")
-            }
+            },
+            { RejectReason.Unknown, new TitleBody("Notification.JobCantBePrinted.Title", "Notification.JobCantBePrinted.NoInformation") },
+            { RejectReason.UserDidNotLogin, new TitleBody("Notification.JobCantBePrinted.Title", "Notification.JobCantBePrinted.NoInformation") },
+            { RejectReason.UserInteractionRequired, new TitleBody("Notification.JobCantBePrinted.Title", "Notification.JobCantBePrinted.NoInformation") },
+            { RejectReason.FallbackPrinterTimeout, new TitleBody("Notification.JobCantBePrinted.Title", "Notification.JobCantBePrinted.NoInformation") }
         };
 }

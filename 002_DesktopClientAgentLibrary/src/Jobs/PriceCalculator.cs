@@ -52,7 +52,7 @@ namespace DesktopClient.Agent.Library.Jobs
         {
             return paper switch
             {
-                Paper.A3 or Paper.Tabloid or Paper.Ledger => 2,
+                Paper.A3 or Paper.Ledger => 2,
                 _ => 1
             };
         }

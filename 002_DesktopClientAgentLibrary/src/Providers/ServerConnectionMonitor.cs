@@ -86,8 +86,8 @@ internal sealed class ServerConnectionMonitor : IServerConnectionMonitor
 
     private void OnWebSocketClientConnectionStateChanged(WebSocketConnectionStateChanged e)
     {
-        // Only the primary web socket affects the connection state. Any other socket is ignored.
-        if (e.WebSocketClientReference != WebSocketClientReference.PrimaryWebSocket)
+        // Only the print server socket affects the connection state. Any other socket is ignored.
+        if (e.WebSocketClientReference != WebSocketClientReference.PrintServer)
             return;
 
         var alreadyConnected = _connectionEstablishedEvent.IsSet;

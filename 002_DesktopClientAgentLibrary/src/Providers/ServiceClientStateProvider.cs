@@ -23,7 +23,7 @@ public class ServiceClientStateProvider : IDisposable
     public event EventHandler<HostedServiceState> ServiceClientStateChanged;
 
     public HostedServiceState PlatformState { get; private set; } = HostedServiceState.Unknown;
-    public bool IsStarted => PlatformState == HostedServiceState.Started;
+    public bool IsStarted => PlatformState == HostedServiceState.Running;
 
     /// <summary>
     /// Stop-pending and continue-pending also count as starting, because the service is in

@@ -58,7 +58,7 @@ internal class JobAuthenticationService : IJobAuthenticateService
 
             return new AuthorizationResult
             {
-                Result = Result.Offline,
+                Result = Result.ServerOffline,
                 Username = _userSessionManager.UserSession?.User.Username
             };
         }
@@ -80,7 +80,7 @@ internal class JobAuthenticationService : IJobAuthenticateService
 
                 return new AuthorizationResult
                 {
-                    Result = Result.Denied
+                    Result = Result.UserRefusedJobs
                 };
             }
 

@@ -52,7 +52,7 @@ internal class LocalJobService : ILocalJobService
         }
     }
 
-    public async Task<PrintJobResponse> PrintJobRequest(LocalJob localJob, ReleaseConditions? releaseConditions)
+    public async Task<PrintJobResponse> PrintJobRequest(LocalJob localJob, ReleaseConditions releaseConditions)
     {
         localJob.ReleaseOptions?.ApplyOnJobInfo(localJob.JobInfo);
 
@@ -109,7 +109,7 @@ internal class LocalJobService : ILocalJobService
                     {
                         _logger.LogWarning("User didn't login, the local job was deleted.");
 
-                        return new PrintJobResponse { RejectReason = RejectReason.UserDidNotLogin };
+                        return new PrintJobResponse { RejectReason = RejectReason.UserDidNotLogin, AccountReference = null };
                     }
 
                     // The session comes from the login operation itself rather than being read

@@ -13,7 +13,7 @@ public class UserProfileStorage : ScopedSecureStorage<UserProfile>
 	public UserProfileStorage(
 		ILogger<UserProfileStorage> logger,
 		SecureJsonStorage storage)
-		: base(logger, storage, nameof(UserProfile), new UserProfile() { SearchProperty = SearchProperty.ProjectName, SearchMode = SearchMode.StartsWith })
+		: base(logger, storage, nameof(UserProfile), new UserProfile() { SearchProperty = SearchProperty.Name, SearchMode = SearchMode.StartsWith })
 	{
 	}
 }

@@ -1,5 +1,4 @@
 using DesktopClient.Agent.Library.SessionManagment.Repository;
-using DesktopClient.Shared.Logging;
 using DesktopClient.Shared.Models;
 using DesktopClient.Shared.RestApi;
 using DesktopClient.Shared.RestApi.Exceptions;
@@ -77,7 +76,7 @@ public abstract class UserSession : IDisposable
         ProfileStorage = profileStorage;
 
         // LoggedByIwa is true only for the IWA login method.
-        LoggedByIwa = loggedBy == LoginMethods.IWA;
+        LoggedByIwa = loggedBy == LoginMethods.WindowsIntegratedAuthentication;
     }
 
     public virtual async Task InitializeAsync(CancellationToken ct = default)

@@ -74,7 +74,7 @@ public class AccountFormatter
         _hour = translationProvider.GetTranslation("DateTime.Hour");
         _hours = translationProvider.GetTranslation("DateTime.Hours");
         _day = translationProvider.GetTranslation("DateTime.Day");
-        _days = translationProvider.GetTranslation("DateTime.Day");
+        _days = translationProvider.GetTranslation("DateTime.Days");
         _month = translationProvider.GetTranslation("DateTime.Month");
         _months = translationProvider.GetTranslation("DateTime.Months");
         _costQuotaDescription = translationProvider.GetTranslation("Accounts.Quota.CostRenewDetails");

@@ -1,8 +1,5 @@
 using System;
-using PrinterDriver;
 using DesktopClient.Shared.RestApi.Models.Accounts;
-using PrinterDriver.Core.Utilities;
-using DesktopClient.Agent.Library.PrinterManagment;
 using DesktopClient.Agent.Library.Providers;
 using DesktopClient.Agent.Library.Services;
 using DesktopClient.Agent.Library.SessionManagment;

@@ -1,11 +1,9 @@
 using DesktopClient.Agent.Library.Providers;
 using DesktopClient.Agent.Library.Providers.Authentication;
 using DesktopClient.Agent.Library.SessionManagment;
-using DesktopClient.Agent.Library.SessionManagment.Providers.Authentication;
 using DesktopClient.Agent.Library.SessionManagment.Public;
 using DesktopClient.Shared.Configuration.Options;
 using DesktopClient.Shared.Models;
-using DesktopClient.Shared.RestApi.Models.Session;
 using Microsoft.Extensions.Options;
 using System;
 using System.Threading;

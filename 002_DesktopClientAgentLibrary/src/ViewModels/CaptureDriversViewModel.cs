@@ -1,8 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
 using DesktopClient.Agent.Library.Collections;
-using DesktopClient.Agent.Library.Contracts.Api;
-using DesktopClient.Agent.Library.Dtos;
-using DesktopClient.Agent.Library.Extensions;
 using DesktopClient.Agent.Library.Providers.UserErrorProviders;
 using DesktopClient.Agent.Library.Services.PrinterProvisioning;
 using DesktopClient.Agent.Library.SessionManagment;

@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
 using DesktopClient.Agent.Library.Configuration;
-using DesktopClient.Agent.Library.Dtos;
-using DesktopClient.Agent.Library.Extensions;
 using DesktopClient.Agent.Library.Providers;
 using DesktopClient.Agent.Library.Providers.UI;
 using DesktopClient.Agent.Library.Services;

@@ -66,7 +66,7 @@ namespace DesktopClient.Agent.Library.ViewModels
             PageCounts = (job.JobInfo?.ColorCount ?? 0) + (job.JobInfo?.MonoCount ?? 0);
             // Without JobInfo the job counts as colour, on Other paper, with one copy.
             Color = job.JobInfo?.Color ?? true;
-            Paper = job.JobInfo?.Paper ?? Service.JobProcessor.Models.Paper.Other;
+            Paper = job.JobInfo?.Paper ?? Service.JobProcessor.Models.Paper.OtherSize;
             Duplex = job.JobInfo?.Duplex != 0;
             Copies = job.JobInfo?.Copies ?? 1;
         }

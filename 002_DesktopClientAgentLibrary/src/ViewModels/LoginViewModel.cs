@@ -89,7 +89,7 @@ public class LoginViewModel : BaseLoginViewModel
 
     private async Task ShowOAuth2DialogAsync()
     {
-        if (_authenticationOptions.AuthenticationOptions.Browser == BrowserType.BrowserSys)
+        if (_authenticationOptions.AuthenticationOptions.Browser == BrowserType.System)
         {
             // The context passes to the browser provider and is cleared, so this window's unload
             // handler does not set its finish event on close.
@@ -124,7 +124,7 @@ public class LoginViewModel : BaseLoginViewModel
         var result = _cardReader.OnKeyDown(e.Key);
         switch (result)
         {
-            case CardReader.KeyUpResult.InProgress:
+            case CardReader.KeyUpResult.Processed:
                 e.Handled = true;
                 break;
             case CardReader.KeyUpResult.Finished:

@@ -1,7 +1,6 @@
 using DesktopClient.Agent.Library.Providers;
 using DesktopClient.Agent.Library.Services.Operations;
 using System;
-using DesktopClient.Agent.Library.Providers.Messages;
 
 namespace DesktopClient.Agent.Library.ViewModels;
 

@@ -19,7 +19,6 @@ using Microsoft.Extensions.Logging;
 using DesktopClient.Shared.Providers;
 using DesktopClient.Shared.RestApi;
 using DesktopClient.Shared.RestApi.Models.Accounts;
-using DesktopClient.Shared.RestApi.Models.Personalization;
 using DesktopClient.Shared.RestApi.Models.ServerConfig;
 using Sellerex.Extensions;
 

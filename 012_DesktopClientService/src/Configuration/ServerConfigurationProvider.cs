@@ -98,10 +98,10 @@ namespace DesktopClient.Service.Configuration
             // instance alive.
             _clientConnectionStateProvider.ClientConnected += OnClientConnected;
 
-            // ExecuteOnceWithoutRetry keeps a failed fetch as the result until Reset is called,
+            // AsyncLazyFlags.None keeps a failed fetch as the result until Reset is called,
             // which happens on the next client connect.
             ServerConfig = new AsyncLazyResetable<ServerConfig>(
-                GetServerConfig, AsyncLazyFlags.ExecuteOnceWithoutRetry);
+                GetServerConfig, AsyncLazyFlags.None);
         }
 
         private async Task<ServerConfig> GetServerConfig()

@@ -3,9 +3,9 @@ namespace DesktopClient.Service.Security
 	internal class FilePermissionOptions
 	{
 		/// <summary>
-		/// Only internal code or binding can set this; when false, FileFolderPermissionsManager
+		/// When false, FileFolderPermissionsManager
 		/// leaves all access rights untouched.
 		/// </summary>
-		public bool EnablePermissionSetting { get; internal set; }
+		public bool EnablePermissionSetting { get; set; }
 	}
 }

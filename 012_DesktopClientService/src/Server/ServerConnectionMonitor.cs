@@ -18,9 +18,6 @@ namespace DesktopClient.Service.Server
 			// The handler relays every disconnect from the client as ServerWentOffline with this
 			// monitor as sender.
 			_websocketClient.ClientDisconnected += (_, _) => ServerWentOffline?.Invoke(this, EventArgs.Empty);
-			// Adds the event's current handler list, which is empty inside the constructor, so
-			// later subscribers are reached only through the lambda above.
-			_websocketClient.ClientDisconnected += ServerWentOffline;
 		}
 		public Task WaitForConnectedAsync(CancellationToken ct = default)
 		{

@@ -18,6 +18,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Options;
+using LpmOptions = DesktopClient.Service.Jobs.LocalJobs.LpmOptions;
 
 namespace DesktopClient.Service.Startups;
 

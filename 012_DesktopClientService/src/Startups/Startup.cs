@@ -23,6 +23,8 @@ internal class Startup
         ILogger sLogger, IConfigurationRoot configurationRoot)
     {
         services.AddHostedService<HostedService>();
+        // The settings built in Program (oem.ini, config.ini, storage.dat) replace the host's own.
+        services.AddSingleton<IConfiguration>(configurationRoot);
         services.AddHttpClients();
 
         services.AddLogging(configure =>

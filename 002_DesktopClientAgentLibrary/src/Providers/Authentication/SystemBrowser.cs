@@ -166,6 +166,8 @@ public class SystemBrowser : IBrowser
             .Token
             .Register(CancelTask);
 
+        Process.Start(GetProcessStartInfo(options.StartUrl));
+
         var result = await _completionSource.Task.WaitAsync(cancellationToken);
         // The listener serves a single redirect, so it is stopped once a result is in.
         await TryShutdownHostAsync();

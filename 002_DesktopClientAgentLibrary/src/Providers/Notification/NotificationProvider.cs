@@ -61,8 +61,8 @@ public abstract class NotificationProvider: IDisposable
         // Server notifications are shown without waiting for a result.
         ShowNonInteractiveNotification(new DesktopClient.Shared.Models.Notification(
                                         Title: message.Title,
-                                        Message: message.Text,
-                                        UserActionRequired: 5
+                                        Body: message.Text,
+                                        TimeoutSec: 5
                                         ));
 
     }

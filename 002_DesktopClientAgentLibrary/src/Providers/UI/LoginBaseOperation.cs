@@ -1,3 +1,5 @@
+using DesktopClient.Shared.Events;
+using DesktopClient.Shared.Providers;
 using System.Timers;
 using CommunityToolkit.Mvvm.Input;
 using DesktopClient.Agent.Library.Services.Operations;

@@ -4,6 +4,7 @@ using DesktopClient.Agent.Library.Providers.Authentication;
 using DesktopClient.Agent.Library.SessionManagment;
 using DesktopClient.Agent.Library.ViewModels;
 using DesktopClient.Agent.Library.Window;
+using DesktopClient.Shared.Models;
 using Microsoft.Extensions.Options;
 using Nito.AsyncEx;
 

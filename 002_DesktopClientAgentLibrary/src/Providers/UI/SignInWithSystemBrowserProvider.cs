@@ -128,7 +128,7 @@ public sealed class SignInWithSystemBrowserProvider : IAsyncDisposable
             if (ctx is LoginContext)
                 await _userSessionManager.LoginAsync(result, ctx.CancellationToken);
 
-            PublishStateChanged(BrowserLoginState.Finished, null);
+            PublishStateChanged(BrowserLoginState.FinishingAuthentication, null);
             ctx.FinishLoginProcess(_userSessionManager.UserSession, result);
             return;
         }
@@ -143,8 +143,7 @@ public sealed class SignInWithSystemBrowserProvider : IAsyncDisposable
             errorNotif = new(
                 _translationProvider.GetTranslation("Notification.LoginFailed.Title"),
                 _translationProvider.GetTranslation("Notification.LoginFailed.DetailTimeout"),
-                UserActionRequired: 5,
-                Action: null
+                TimeoutSec: 5
             );
             _logger.LogWarning("Logging failed, a user didn't manage to finish authentication process in time.");
         }
@@ -155,8 +154,8 @@ public sealed class SignInWithSystemBrowserProvider : IAsyncDisposable
             errorNotif = new(
                 _translationProvider.GetTranslation("Notification.LoginFailed.Title"),
                 _translationProvider.GetTranslation("Notification.LoginFailed.Detail"),
-                UserActionRequired: 5,
-                Details: new[] {ex.ErrorDescription}
+                BodyParam: new[] {ex.ErrorDescription},
+                TimeoutSec: 5
             );
             _logger.LogWarning("Logging failed | Error={Error} | ErrorDescription={ErrorDescription}", ex.Error, ex.ErrorDescription);
         }
@@ -165,8 +164,8 @@ public sealed class SignInWithSystemBrowserProvider : IAsyncDisposable
             errorNotif = new(
                 _translationProvider.GetTranslation("Notification.LoginFailed.Title"),
                 _translationProvider.GetTranslation("Notification.LoginFailed.Detail"),
-                UserActionRequired: 5,
-                Details: new[] { ex.Message }
+                BodyParam: new[] { ex.Message },
+                TimeoutSec: 5
             );
             _logger.LogWarning(ex, "Logging failed");
         }

@@ -24,7 +24,7 @@ public class ConnectionUserErrorProvider : IUserErrorProvider
     /// </summary>
     public void ProcessException(Exception ex)
     {
-        if (ex is UserNotFoundException userNotFoundEx)
+        if (ex is Exceptions.UserNotFoundException userNotFoundEx)
         {
             // The Detail text takes the user name as its {0} format argument. The notification
             // uses 5 as its last argument.
@@ -35,12 +35,10 @@ public class ConnectionUserErrorProvider : IUserErrorProvider
         }
         if (ex is HttpRequestExtendedException)
         {
-            // Passes the Detail text first and the Title second, the reverse of the order used
-            // above.
             _notificationProvider.ShowNonInteractiveNotification(
                 new Notification(
-                    _translationProvider.GetTranslation("Notification.ConnectionErrors.ServerUnavailable.Detail"),
-                    _translationProvider.GetTranslation("Notification.ConnectionErrors.ServerUnavailable.Title"), default, default, 5));
+                    _translationProvider.GetTranslation("Notification.ConnectionErrors.ServerUnavailable.Title"),
+                    _translationProvider.GetTranslation("Notification.ConnectionErrors.ServerUnavailable.Detail"), default, default, 5));
         }
     }
 }

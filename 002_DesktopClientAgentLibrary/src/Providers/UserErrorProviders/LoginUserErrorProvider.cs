@@ -1,3 +1,4 @@
+using DesktopClient.Shared.Providers;
 using System.Net;
 using System.Net.Http;
 using DesktopClient.Agent.Library.Providers.AuthUrl;

@@ -1,3 +1,4 @@
+using DesktopClient.Shared.Providers;
 using DesktopClient.Ipc.Client;
 using DesktopClient.Agent.Library.Services.PrinterProvisioning;
 using DesktopClient.Agent.Library.Window;

@@ -3,6 +3,8 @@ using DesktopClient.Shared.Exceptions;
 using DesktopClient.Shared.Models;
 using DesktopClient.Shared.Providers;
 using DesktopClient.Shared.RestApi;
+using DesktopClient.Shared.RestApi.Exceptions;
+using System.Net;
 using DesktopClient.Shared.RestApi.Models.Users;
 using Microsoft.Extensions.Logging;
 
@@ -42,33 +44,32 @@ public class GeneratePinOperation : Operation
         // and it also turns cancellation into an unexpected-error result.
         try
         {
-            pin = await _restClientApiV3PrintServer.GeneratePin(_user.AuthenticationToken, ct);
+            pin = await _restClientApiV3PrintServer.GeneratePin(_user.Id, ct);
         }
-        catch (RestDeniedRequestException)
+        catch (HttpRequestExtendedException ex) when (ex.StatusCode == HttpStatusCode.Forbidden)
         {
-            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GenerateUserPinFailed.Title"), _translationProvider.GetTranslation("Errors.RequestDenied")));
+            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.RequestDenied")));
             return false;
         }
-        catch (RestUnauthorizedException)
+        catch (HttpRequestExtendedException ex) when (ex.StatusCode == HttpStatusCode.Unauthorized)
         {
-            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GenerateUserPinFailed.Title"), _translationProvider.GetTranslation("Errors.UserUnauthorized")));
+            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.UserUnauthorized")));
             return false;
         }
-        catch (RestTooManyRequestsException)
+        catch (TooManyRequestsException)
         {
-            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GenerateUserPinFailed.Title"), _translationProvider.GetTranslation("Errors.RequestsBlockedDueToFailedAttempts")));
+            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.RequestsBlockedDueToFailedAttempts")));
             return false;
         }
         catch (Exception ex)
         {
-            var notification = new Notification(_translationProvider.GetTranslation("Notification.GenerateUserPinFailed.Title"), _translationProvider.GetTranslation("Errors.UnexpectedError"));
+            var notification = new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.UnexpectedError"));
             _noitficationProvider.ShowNonInteractiveNotification(notification);
             return false;
         }
 
-        // The translated detail text receives the PIN as its {0} argument. The notification is
-        // marked important.
-        _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.UserPinGenerated.Title"), string.Format(_translationProvider.GetTranslation("Notification.UserPinGenerated.Detail"), pin.Pin), isImportant: true));
+        // The translated detail text receives the PIN as its {0} argument.
+        _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.PinGenerated.Title"), string.Format(_translationProvider.GetTranslation("Notification.PinGenerated.Detail"), pin.Pin)));
 
         return true;
     }

@@ -35,9 +35,9 @@ public class RefreshClientConfigurationOperation : Operation
     {
         try
         {
-            await _configurationService.CallAsync(call => call.RefreshConfigurationAsync(), ct: ct);
+            await _configurationService.CallAsync(call => call.RefreshConfigurationAsync(), cancellationToken: ct);
 
-            _notificationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.ClientConfigurationRefreshed.Title")));
+            _notificationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.ClientConfigurationRefreshed.Title"), null));
 
             return true;
         }

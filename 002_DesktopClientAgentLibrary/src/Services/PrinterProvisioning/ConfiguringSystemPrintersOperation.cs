@@ -11,7 +11,6 @@ using Microsoft.Extensions.Logging;
 using DesktopClient.Shared.Models;
 using DesktopClient.Shared.Providers;
 using DesktopClient.Shared.RestApi;
-using DesktopClient.Shared.RestApi.Models.OAuth;
 
 namespace DesktopClient.Agent.Library.Services.PrinterProvisioning;
 

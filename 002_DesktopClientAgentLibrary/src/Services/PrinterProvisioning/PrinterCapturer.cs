@@ -1,8 +1,6 @@
 using DesktopClient.Ipc.Client.Services;
 using DesktopClient.Shared.RestApi;
 using DesktopClient.Shared.RestApi.Models.DriverStore;
-using DesktopClient.Shared.RestApi.Models.ErrorResults.CaptureErrors;
-using DesktopClient.Shared.RestApi.Models.Profiles;
 using Microsoft.Extensions.Logging;
 using PrinterDriverCore;
 using PrinterDriverCore.Models;
@@ -40,7 +38,7 @@ public sealed class PrinterCapturer : IPrinterCapturer
     }
 
     /// <summary>
-    /// Only printers on standard or HTTP ports are offered for capture; printers without port info
+    /// Only printers on standard (RAW/LPR) or IPP ports are offered for capture; printers without port info
     /// are dropped.
     /// </summary>
     public async Task<IEnumerable<PrinterInfo>> GetExportablePrinters()
@@ -49,7 +47,7 @@ public sealed class PrinterCapturer : IPrinterCapturer
             .ConfigureAwait(false);
 
         return printers
-            .Where(printer => printer.PortInfo != null && printer.PortInfo.PortType is PortType.Standard or PortType.Http);
+            .Where(printer => printer.PortInfo != null && printer.PortInfo.PortType is PortType.Raw or PortType.Lpr or PortType.Ipp);
     }
 
     /// <summary>
@@ -119,7 +117,7 @@ public sealed class PrinterCapturer : IPrinterCapturer
         }
 
         var driverMetadata = new Package(
-            PortType.Standard,
+            PortType.Raw,
             printerCaptureRequest.PrinterInfo.PrinterDriverInfo.Platform,
             exportedPrinter.DriverHash,
             printerCaptureRequest.PrinterInfo.PrinterDriverInfo.Version

@@ -3,7 +3,6 @@ using DesktopClient.Agent.Library.SessionManagment;
 using DesktopClient.Shared.Configuration.Options;
 using DesktopClient.Shared.Models;
 using DesktopClient.Shared.Models.IpcEvents;
-using DesktopClient.Shared.Models.Messages.Requests.PrinterProvisioning;
 using DesktopClient.Shared.Models.Messages.Topics;
 using DesktopClient.Shared.Models.Messages.Topics.DriverStoreChanged;
 using DesktopClient.Shared.RestApi.Models.DriverStore;

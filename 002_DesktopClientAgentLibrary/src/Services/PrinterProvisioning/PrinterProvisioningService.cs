@@ -4,7 +4,6 @@ using DesktopClient.Agent.Library.Services.PrinterProvisioning.Providers;
 using DesktopClient.Agent.Library.SessionManagment.Repository;
 using DesktopClient.Shared.Configuration.Options;
 using DesktopClient.Shared.Models;
-using DesktopClient.Shared.Models.Messages.Topics.PrinterProvisioning;
 using DesktopClient.Shared.Providers;
 using DesktopClient.Shared.RestApi.Models.PrinterProvisioning;
 using DesktopClient.Shared.Services;
@@ -58,7 +57,7 @@ public sealed class PrinterProvisioningService : IAsyncInitializable, IAsyncDisp
     private bool _workingInPublicMode;
 
     private ProvisioningContext ProvisioningContext =>
-        _workingInPublicMode ? ProvisioningContext.Public : ProvisioningContext.Private;
+        _workingInPublicMode ? ProvisioningContext.Machine : ProvisioningContext.User;
 
     public PrinterProvisioningService(
         ILogger<PrinterProvisioningService> logger,

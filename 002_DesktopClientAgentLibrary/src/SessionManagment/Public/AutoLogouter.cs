@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using DesktopClient.Agent.Library.Providers;
 using DesktopClient.Agent.Library.SessionManagment.Repository;
 

@@ -40,7 +40,7 @@ namespace DesktopClient.Agent.Library.SessionManagment.Public
         /// </summary>
         public override Task OnInitializingAsync()
         {
-            return TokenManager.InvalidateTokensAsync(TokenType.PrintServer);
+            return TokenManager.InvalidateTokensAsync(TokenType.User);
         }
 
         /// <summary>

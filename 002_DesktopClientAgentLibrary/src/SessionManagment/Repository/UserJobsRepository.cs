@@ -1,6 +1,4 @@
-using DesktopClient.Agent.Library.Interence;
 using DesktopClient.Shared.Models.Messages.Topics.JobListChanged;
-using DesktopClient.Shared.Models.Messages.Topics.JobStateChanged;
 using DesktopClient.Shared.RestApi;
 using DesktopClient.Shared.RestApi.Models.Jobs;
 using Microsoft.Extensions.Logging;

@@ -1,5 +1,8 @@
+using DesktopClient.Ipc.Client.Messaging;
 using DesktopClient.Shared.Models.IpcEvents;
 using DesktopClient.Shared.Repository;
+using DesktopClient.Shared.RestApi;
+using DesktopClient.Shared.Services;
 using Microsoft.Extensions.Logging;
 using System;
 using Sellerex.Async;
@@ -15,6 +18,20 @@ namespace DesktopClient.Agent.Library.SessionManagment.Repository
         private readonly IDisposable _serverConfigurationChanged;
         private readonly ILogger<UserQueuesRepository> _logger;
         private readonly RandomDelayedExecutor _updateQueueRandomDelayedExecutor;
+
+        public UserQueuesRepository(
+            ILogger<UserQueuesRepository> logger,
+            ILogger<BaseQueuesRepository> baseLogger,
+            RestClientApiV3PrintServer restApiPrintServer,
+            SubscriberProxy<IPrintServerMessagingClient> printServerMessagingClient,
+            ILocalSubscriberProxy ipcEvents,
+            RandomDelayedExecutorFactory randomDelayedExecutorFactory)
+            : base(baseLogger, restApiPrintServer.GetQueues, printServerMessagingClient)
+        {
+            _logger = logger;
+            _updateQueueRandomDelayedExecutor = randomDelayedExecutorFactory.Create(nameof(UserQueuesRepository), OnDelayedExecutorElapsed);
+            _serverConfigurationChanged = ipcEvents.Subscribe<ServerConfigChanged>(OnServerConfigChanged);
+        }
 
         private void OnServerConfigChanged(ServerConfigChanged e)
         {
@@ -37,6 +54,7 @@ namespace DesktopClient.Agent.Library.SessionManagment.Repository
         protected override void Dispose(bool disposing)
         {
             _serverConfigurationChanged.Dispose();
+            _updateQueueRandomDelayedExecutor.Dispose();
             base.Dispose(disposing);
         }
     }

@@ -39,17 +39,17 @@ namespace DesktopClient.Service.Configuration.Serializers
 
             /// <summary>
             /// INI has no nesting, so on Windows the same values live in the FallbackPrinting
-            /// section under dotted key names like "DevicePort.Port".
+            /// section under key names like "DevicePort:Port", which the INI source reads as nested.
             /// </summary>
             public static class DevicePortWin
             {
                 public const string SubSectionName = "DevicePort";
 
-                public const string Port = "DevicePort.Port";
+                public const string Port = "DevicePort:Port";
 
-                public const string Protocol = "DevicePort.Protocol";
+                public const string Protocol = "DevicePort:Protocol";
 
-                public const string Queue = "DevicePort.Queue";
+                public const string Queue = "DevicePort:Queue";
             }
         }
 
@@ -64,7 +64,7 @@ namespace DesktopClient.Service.Configuration.Serializers
         {
             public const string SectionName = "Jobs";
 
-            public const string AppendDomain = "AppendDomain";
+            public const string AppendDomain = "AppendDomainNameToUsername";
 
             public const string DeleteJobsAfterDays = "DeleteJobsAfterDays";
 

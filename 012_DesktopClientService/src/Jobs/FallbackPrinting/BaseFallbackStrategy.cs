@@ -62,12 +62,13 @@ internal abstract class BaseFallbackStrategy
             job.File,
             printer.IpAddress,
             devicePort.Port,
-            devicePort.Protocol == PrintingProtocol.Ipp ? printer.Ipp.IppUrl : printer.Ipp.IppsUrl,
+            devicePort.Protocol == PrintingProtocol.IPP ? printer.Ipp.IppUrl : printer.Ipp.IppsUrl,
             job.Computer,
             devicePort.Queue,
             job.Sender,
             job.Name,
-            Ipp: dataToInject?.IppAttributes
+            clientVersion: null,
+            ippOperationAttributes: dataToInject?.IppAttributes
         );
         return new JobReleaserParams
         {

@@ -102,13 +102,13 @@ internal class FallbackManager : IDisposable
 
 	private void ParseJobIfNotParsed(SpoolJob job, CancellationToken ct)
 	{
-		// Only Unknown jobs are parsed, so jobs already parsed or marked Failed are not parsed
+		// Only NotParsed jobs are parsed, so jobs already parsed or marked Failed are not parsed
 		// again.
-		if (job.ParserResult == ParserResult.Unknown)
+		if (job.ParserResult == ParserResult.NotParsed)
 		{
 			try
 			{
-				_jobParser.ParseWithMetadata(job.File, out var jobInfo, ct);
+				File.Delete(_jobParser.ParseWithMetadata(job.File, out var jobInfo, ct));
 				job.JobInfo = jobInfo;
 				_logger.LogInformation("Job parsed. | Uuid={Uuid} | JobInfo={JobInfo}", job.Uuid, JsonConvert.SerializeObject(job.JobInfo));
 			}
@@ -126,7 +126,7 @@ internal class FallbackManager : IDisposable
 
 		// The current release conditions go with the request, so the agent's policy decides from
 		// the options in effect now.
-		var response = await _localJobServiceProxy.CallAsync<PrintJobResponse>(job.Sender, x => x.PrintJobRequest(job, _optionsMonitor.CurrentValue.ReleaseConditions), ct: ct);
+		var response = await _localJobServiceProxy.CallAsync<PrintJobResponse>(job.Sender, x => x.PrintJobRequest(job, _optionsMonitor.CurrentValue.ReleaseConditions), cancellationToken: ct);
 
 		_logger.LogDebug("User policy response received. | Uuid={Uuid} | Sender={Sender} | Response={Response}", job.Uuid, job.Sender, JsonConvert.SerializeObject(response));
 
@@ -147,7 +147,6 @@ internal class FallbackManager : IDisposable
 		// the user.
 		if (job.ReasonForRejection != RejectReason.Skipped)
 		{
-			// A reason missing from the translation map throws KeyNotFoundException here.
 			var (TitleKey, BodyKey) = TranslationsConstants.RejectReason2TranslationKey[job.ReasonForRejection.Value];
 			await _notificationProxy.SendNotificationAsyncWithoutThrow(job.Sender, TitleKey, BodyKey, new[] { job.Name });
 		}

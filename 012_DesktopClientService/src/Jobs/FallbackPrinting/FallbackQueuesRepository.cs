@@ -1,7 +1,11 @@
 using DesktopClient.Shared.Configuration;
 using DesktopClient.Shared.Configuration.Options;
 using DesktopClient.Shared.Repository;
+using DesktopClient.Shared.RestApi;
+using DesktopClient.Shared.Services;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using Sellerex.Options;
 
 namespace DesktopClient.Service.Jobs.FallbackPrinting
 {
@@ -14,6 +18,13 @@ namespace DesktopClient.Service.Jobs.FallbackPrinting
 		private bool _fallbackEnabled = false;
 
 		public event EventHandler<NeedsServerSyncEventArgs>? SynchronizationRequested;
+
+		public FallbackQueuesRepository(ILogger<BaseQueuesRepository> logger, RestClientApiV3PrintServer restClient,
+			IPrintServerMessagingClient messagingClient, OptionsMonitorExtended<FallbackPrintingOptions> options)
+			: base(logger, restClient.GetQueues, messagingClient)
+		{
+			_optionsChanged = options.OnChange(OnFallbackOptionsChanged);
+		}
 
 		/// <summary>
 		/// Requests a forced sync only when fallback goes from off to on; other changes cause no

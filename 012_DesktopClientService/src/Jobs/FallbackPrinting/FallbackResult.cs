@@ -10,7 +10,7 @@ namespace DesktopClient.Service.Jobs.FallbackPrinting;
 internal class FallbackResult
 {
 	public FallbackPrintingResult? FallbackPrintingResult { get; set; }
-	public RejectReason? RejectReason { get; set; } = RejectReason.Ok;
+	public RejectReason? RejectReason { get; set; } = Shared.RestApi.Models.RejectReason.Ok;
 	public bool StatisticsReportedByTerminal { get; set; }
 	/// <summary>
 	/// PrinterAddress starts as null despite its non-nullable type and is expected to be set before

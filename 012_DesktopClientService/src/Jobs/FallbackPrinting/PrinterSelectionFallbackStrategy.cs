@@ -5,7 +5,6 @@ using DesktopClient.Service.JobProcessor.JobSender;
 using DesktopClient.Service.Notifications;
 using DesktopClient.Shared;
 using DesktopClient.Shared.Configuration.Options;
-using DesktopClient.Shared.Models.Messages.Topics.Notifications;
 using DesktopClient.Shared.RestApi.Models;
 using DesktopClient.Shared.Services;
 using JetBrains.Annotations;

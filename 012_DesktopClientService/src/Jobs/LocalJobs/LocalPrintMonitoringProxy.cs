@@ -25,7 +25,6 @@ using ILogger = Microsoft.Extensions.Logging.ILogger;
 using DesktopClient.Shared.Models;
 using Serilog;
 using Serilog.Core;
-using Sellerex.DotNet.Helpers;
 
 namespace DesktopClient.Service.Jobs.LocalJobs;
 
@@ -96,7 +95,7 @@ internal sealed class LocalPrintMonitoringProxy : IDisposable, IStartableService
 
         await FinalizeJobProcessingAsync(localJob.Id, job).ConfigureAwait(false);
 
-        return job.ReasonForRejection == RejectReason.NoRejection;
+        return job.ReasonForRejection == RejectReason.Ok;
     }
 
     private async Task ProcessJobRequestAsync(ILocalPrintMonitoringJob localJob, LocalJob job)
@@ -136,11 +135,11 @@ internal sealed class LocalPrintMonitoringProxy : IDisposable, IStartableService
             {
                 _localJobManager.EnqueueLocalJob(finalJob!);
             }
-            else if (job.ReasonForRejection != RejectReason.NoRejection && job.ReasonForRejection != RejectReason.AccountingError)
+            else if (job.ReasonForRejection != RejectReason.Ok && job.ReasonForRejection != RejectReason.AccountingError)
             {
                 _localJobManager.EnqueueLocalJob(job);
             }
-            else if (job.ReasonForRejection == RejectReason.NoRejection)
+            else if (job.ReasonForRejection == RejectReason.Ok)
             {
                 // Accepted jobs wait here until the monitor reports them for accounting; a
                 // duplicate id throws, since Add does not overwrite.
@@ -152,10 +151,9 @@ internal sealed class LocalPrintMonitoringProxy : IDisposable, IStartableService
             _processingJobs.Remove(jobId);
         }
 
-        if (job.ReasonForRejection != RejectReason.NoRejection && job.ReasonForRejection != RejectReason.AccountingError)
+        if (job.ReasonForRejection != RejectReason.Ok && job.ReasonForRejection != RejectReason.AccountingError)
         {
-            // Throws if a rejection reason has no translation entry; the lookup assumes every
-            // reason other than NoRejection and AccountingError is mapped.
+            // The lookup assumes every reason other than Ok and AccountingError is mapped.
             var (title, body) = TranslationsConstants.RejectReason2TranslationKey[job.ReasonForRejection.Value];
             return _notificationProxy.SendNotificationAsyncWithoutThrow(job.UserName, title, body, job.Name);
         }

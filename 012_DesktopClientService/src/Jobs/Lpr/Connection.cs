@@ -43,12 +43,20 @@ internal class Connection
 
         if (command.Value.CommandCode == CommandCode.ReceivePrintJob)
         {
-            await ReceivePrintJobAsync(ct);
+            try
+            {
+                await ReceivePrintJobAsync(ct);
+            }
+            catch
+            {
+                AbortJob();
+                throw;
+            }
         }
 
         if (!string.IsNullOrEmpty(_jobFile))
         {
-            _jobManager.ReceiveJob(new ReceiveJobParams(_jobFile, string.IsNullOrEmpty(_jobName) ? _fileName : _jobName, _hostName, queueName, _userName, _size));
+            _jobManager.ReceiveJob(new ReceiveJobParams(_jobFile, string.IsNullOrEmpty(_jobName) ? _fileName : _jobName, _hostName, queueName, _userName, _size, null));
         }
     }
 

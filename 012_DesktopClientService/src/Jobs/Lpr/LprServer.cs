@@ -73,7 +73,7 @@ internal class LprServer : IDisposable, IStartableService
             _ = Task.Run(async () =>
             {
                 IsStarted = true;
-                await AcceptClientsAsync(_cancellationTokenSource!.Token).WithSocketExceptionHandler(_logger).ConfigureAwait(false);
+                await AcceptClientsAsync(_cancellationTokenSource!.Token).WithSocketExceptionHandler(_logger, default).ConfigureAwait(false);
             }, ct).ContinueWith(_ => IsStarted = false, TaskScheduler.Default).ConfigureAwait(false);
             _logger.LogInformation("LPR server started");
             return Task.FromResult(IsStarted);

@@ -8,16 +8,13 @@ using Microsoft.Extensions.Options;
 using Nito.AsyncEx;
 using DesktopClient.Shared.Configuration.Options;
 using DesktopClient.Shared.Exceptions;
-using DesktopClient.Shared.Jobs;
 using DesktopClient.Shared.Models;
 using DesktopClient.Shared.Models.Messages.Topics.JobStateChanged;
-using DesktopClient.Shared.Models.FallbackJobs;
 using DesktopClient.Shared.Models.Jobs;
 using DesktopClient.Shared.Providers;
 using DesktopClient.Shared.RestApi;
 using DesktopClient.Shared.RestApi.Models;
 using DesktopClient.Shared.Services;
-using DesktopClient.Shared.Utilities;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -26,19 +23,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using DesktopClient.Ipc.Server.Services;
-using DesktopClient.Service.Ipc.Handlers.Common.Enums;
-using DesktopClient.Service.Monitoring.Printer;
-using DesktopClient.Service.Services;
-using DesktopClient.Shared.Models.FallbackJobs.Results;
-using DesktopClient.Shared.Models.Jobs.History;
-using DesktopClient.Shared.Models.Jobs.Options;
 using DesktopClient.Shared.Services.JobAuthenticationService;
 using Nito.AsyncEx.Synchronous;
-using DesktopClient.Service.Jobs.TimeLimitedPrinting;
-using DesktopClient.Shared.Models.Jobs.ReleaseOptions;
-using DesktopClient.Shared.Models.Releasing;
-using DesktopClient.Shared.Models.Releasing.Results;
-using DesktopClient.Shared.RestApi.Models.Releasing;
 using System.IO;
 
 namespace DesktopClient.Service.Jobs.SpoolingJobs;
@@ -92,7 +78,7 @@ class ClientSpoolManager : JobManager
         _expirationChecker.Start();
 
         _jobDeletedSubscription = _messagingClient.Subscribe<JobStateChanged>(
-            new JobStateChangedTopic(state: DesktopClient.Shared.RestApi.Models.Jobs.JobState.Deleted, hostname: HostnameProvider.Hostname()),
+            new JobStateChangedTopic(newState: DesktopClient.Shared.RestApi.Models.Jobs.JobState.Deleted, computer: HostnameProvider.Hostname()),
             OnJobDeleted
         );
     }
@@ -130,9 +116,9 @@ class ClientSpoolManager : JobManager
             {
                 _logger.LogInformation("Removing job due to the expiration timeout. | Uuid={Uuid} | Created={Created}",
                     job.Uuid, job.Created);
-                // The ReadyToDelete state is saved before the job is queued, so a restart finds it
+                // The DeletePending state is saved before the job is queued, so a restart finds it
                 // in that state and LoadJobs queues it again.
-                job.State = JobState.ReadyToDelete;
+                job.State = JobState.DeletePending;
                 _jobStorage.UpdateJobMetadata(job);
                 _readyReleasingJobs.Remove(job);
                 EnqueueServerJob(job);
@@ -148,19 +134,22 @@ class ClientSpoolManager : JobManager
         _logger.LogDebug("Restoring jobs... | Count={JobsCount}", jobSpoolJobs.Count());
 
         // Jobs left in an unfinished state or waiting for deletion go back to the server queue.
-        // Spooled jobs become releasable again. Jobs in any other state, such as Locked, are not
+        // Ready jobs become releasable again. Jobs in any other state, such as Locked, are not
         // restored.
         foreach (var job in jobSpoolJobs)
             switch (job.State)
             {
-                case JobState.New:
-                case JobState.Parsed:
-                case JobState.Spooling:
-                case JobState.ReadyToDelete:
-                case JobState.ReleaseFailed:
+                case JobState.Unknown:
+                    job.State = JobState.Pending;
                     EnqueueServerJob(job);
                     break;
-                case JobState.Spooled:
+                case JobState.Pending:
+                case JobState.ReadyToSendToPrintServer:
+                case JobState.FallbackPrinting:
+                case JobState.DeletePending:
+                    EnqueueServerJob(job);
+                    break;
+                case JobState.Ready:
                     _readyReleasingJobs.Add(job);
                     break;
             }
@@ -168,6 +157,26 @@ class ClientSpoolManager : JobManager
         // A growth of zero checks only the restored jobs, so storage is trimmed if the limit was
         // lowered while the service was stopped.
         CheckStorageLimits(0);
+    }
+
+    /// <summary>
+    /// Registers the job on the print server; its data stays here until the server asks for it.
+    /// </summary>
+    protected override async Task<CreateJobOnServerResult> TryCreateJobOnServerAsync(SpoolJob job, System.Threading.CancellationToken ct)
+    {
+        try
+        {
+            job.ServerId = (await _restApiClient.CreateJob(job, ct).ConfigureAwait(false)).Id;
+            job.State = JobState.Ready;
+            AddReadyJob(job);
+            _logger.LogInformation("Job created on the server. | Uuid={Uuid} | ServerId={ServerId}", job.Uuid, job.ServerId);
+            return CreateJobOnServerResult.Success;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogWarning("Creating job on print server failed. | Uuid={Uuid} | Error={Message}", job.Uuid, ex.Message);
+            return CreateJobOnServerResult.Failed;
+        }
     }
 
     protected override Task<bool> PreProcessJobAsync(SpoolJob job)
@@ -178,7 +187,7 @@ class ClientSpoolManager : JobManager
 
         // Jobs that were already parsed, for example ones restored from storage, are not parsed
         // again.
-        if (job.ParserResult == ParserResult.Untouched)
+        if (job.ParserResult == ParserResult.NotParsed)
         {
             // ParseJob has already logged the error. A false result tells the base class not to
             // continue with this job.
@@ -222,7 +231,7 @@ class ClientSpoolManager : JobManager
                     job.Uuid, job.ServerId);
 
                 //Delete from server
-                job.State = JobState.ReadyToDelete;
+                job.State = JobState.DeletePending;
                 _jobStorage.UpdateJobMetadata(job);
                 EnqueueServerJob(job);
                 _readyReleasingJobs.Remove(job);
@@ -240,7 +249,7 @@ class ClientSpoolManager : JobManager
 
             // Parsing can be deferred until release, so a job may reach this point still
             // untouched. A parse failure throws to the caller.
-            if (job.ParserResult == ParserResult.Untouched)
+            if (job.ParserResult == ParserResult.NotParsed)
             {
                 ParseJob(job);
                 _jobStorage.UpdateJobMetadata(job);
@@ -257,7 +266,7 @@ class ClientSpoolManager : JobManager
     {
         try
         {
-            _jobProcessor.Value.Parser.ParseWithMetadata(job.File, out var jobInfo);
+            File.Delete(_jobProcessor.Value.Parser.ParseWithMetadata(job.File, out var jobInfo));
 
             job.JobInfo = jobInfo;
             job.ParserResult = ParserResult.Successful;
@@ -271,7 +280,7 @@ class ClientSpoolManager : JobManager
 
     /// <summary>
     /// With delete set, the job leaves the releasable list and its local data is removed. Otherwise
-    /// it returns to Spooled and becomes subject to expiry and storage limits again.
+    /// it returns to Ready and becomes subject to expiry and storage limits again.
     /// </summary>
     public void FinishReleasing(SpoolJob job, bool delete)
     {
@@ -283,7 +292,7 @@ class ClientSpoolManager : JobManager
                 _jobStorage.DeleteJob(job, false);
             }
             else
-                job.State = JobState.Spooled;
+                job.State = JobState.Ready;
         }
     }
 
@@ -292,9 +301,9 @@ class ClientSpoolManager : JobManager
     /// </summary>
     internal void AddReadyJob(SpoolJob spoolJob)
     {
-        // Only Spooled jobs may enter the releasable list, which keeps the state checks in expiry
+        // Only Ready jobs may enter the releasable list, which keeps the state checks in expiry
         // and storage limits consistent.
-        if (spoolJob.State != JobState.Spooled) throw new InvalidOperationException();
+        if (spoolJob.State != JobState.Ready) throw new InvalidOperationException();
         lock (_lock)
         {
             _readyReleasingJobs.Add(spoolJob);

@@ -224,7 +224,7 @@ internal abstract class JobManager : IJobReceiver, IJobService, IStartableServic
                         DiscardPendingJob(job).Select(x => x.Uuid)
                     );
                     break;
-                case Result.UnknownQueueOrNoRights:
+                case Result.AccessDenied:
                     await _notificationProxy.SendNotificationAsyncWithoutThrow(job.Sender,
                         "Notification.JobCantBePrinted.Title",
                         "Notification.JobCantBePrinted.UnknownQueueOrNoRights",

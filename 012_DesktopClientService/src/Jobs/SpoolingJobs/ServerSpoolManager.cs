@@ -52,9 +52,12 @@ internal class ServerSpoolManager: JobManager {
         var restoreJobs = _jobStorage.GetSpoolJobs();
         foreach (var job in restoreJobs) {
             switch (job.State) {
-                // Unknown is restored along with the pending states; Pending and
+                // Unknown is restored as Pending; Pending and
                 // ReadyToSendToPrintServer pick up where they stopped.
                 case JobState.Unknown:
+                    job.State = JobState.Pending;
+                    EnqueueServerJob(job);
+                    break;
                 case JobState.Pending:
                 case JobState.ReadyToSendToPrintServer:
                     EnqueueServerJob(job);
@@ -85,11 +88,11 @@ internal class ServerSpoolManager: JobManager {
             // print server address.
             var ippsUrl = new UriBuilder(job.Queue.IppServerUrl).Uri;
             var senderParams = _senderParamsFactory.Ipps(job.File,
-                               host: connectionInfo.Address,
+                               address: connectionInfo.Address,
                                port: ippsUrl.Port,
                                ippsUrl.ToString(),
                                false,
-                               userName: job.UserName,
+                               username: job.UserName,
                                jobName: job.Name,
                                clientVersion: _appOptions.Version.ToString(3),
                                releaseOptions: job.ReleaseOptions,

@@ -4,7 +4,7 @@ using DesktopClient.Shared.Models;
 namespace DesktopClient.Service.Jobs.SpoolingJobs;
 
 internal class SpoolingJobsOptions {
-    public JobSpoolingMode Mode { get; set; } = JobSpoolingMode.ServerSpooling;
+    public JobSpoolingMode Mode { get; set; } = JobSpoolingMode.SendAfterSpooling;
     /// <summary>
     /// The default limit is 1000 MB of stored jobs.
     /// </summary>

@@ -2,8 +2,9 @@ using DesktopClient.Service.Messaging.Client.HelloAdditionalDataProviders;
 using DesktopClient.Shared.Configuration.Options;
 using DesktopClient.Shared.Models.Messages;
 using DesktopClient.Shared.Models.Messages.Commands;
-using DesktopClient.Shared.Models.Messages.Hello;
+using static DesktopClient.Shared.Models.Messages.Hello;
 using DesktopClient.Shared.Providers;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -149,7 +150,7 @@ internal class CommandClient : IStartableService
     {
         switch (message.OpCode)
         {
-            case OpCode.COMMAND:
+            case OpCode.Cmd:
                 var command = message as Command;
                 // The _stopping check and the add share the lock, so after a stop no new command
                 // can join the list the drain is waiting on.
@@ -174,7 +175,7 @@ internal class CommandClient : IStartableService
         // it is not resent after a reconnect.
         if (!_command2Executors.TryGetValue(command.Data.Type, out var executor))
         {
-            await _client.SendAsync(new CommandResponse(command.RequestId, CommandResult.ERROR, $"Command is not supported. | Command={command.Data.Type}"));
+            await _client.SendAsync(new CommandResponse(command.RequestId, CommandResult.Error, $"Command is not supported. | Command={command.Data.Type}"));
             _logger.LogError("Command is not supported. | Command={Type}", command.Data.Type);
             return;
         }
@@ -208,7 +209,7 @@ internal class CommandClient : IStartableService
         }
         catch (Exception e)
         {
-            result = new CommandResponse(command.RequestId, CommandResult.ERROR, e.Message);
+            result = new CommandResponse(command.RequestId, CommandResult.Error, e.Message);
             _logger.LogDebug("Executing command failed. | Type={Type} | Error={Message}", command.Data.Type, e.Message);
         }
         finally

@@ -31,10 +31,10 @@ internal class MessagingClient : IPrintServerMessagingClient, ICentralServerMess
     {
         switch(message.OpCode)
         {
-            case OpCode.MessageReceived:
+            case OpCode.Message:
                 OnMessageReceived(message as Message);
                 break;
-            case OpCode.SubscriptionResult:
+            case OpCode.Result:
                 OnResultReceived(message as Result<object>);
                 break;
             case OpCode.Error:

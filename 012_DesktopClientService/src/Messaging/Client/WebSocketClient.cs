@@ -2,7 +2,6 @@ using DesktopClient.Ipc.Server.Services;
 using DesktopClient.Service.Providers;
 using DesktopClient.Shared;
 using DesktopClient.Shared.Configuration;
-using DesktopClient.Shared.EventsHandlers;
 using DesktopClient.Shared.Models;
 using DesktopClient.Shared.Models.IpcEvents;
 using DesktopClient.Shared.Models.Messages;
@@ -44,7 +43,7 @@ namespace DesktopClient.Service.Messaging.Client
     /// </summary>
     internal class WebSocketClient : IPrintServerWebSocketClient, ICentralServerWebSocketClient
     {
-        private readonly JsonSerializerSettings _jsonSerializerSettings;
+        private readonly Newtonsoft.Json.JsonSerializerSettings _jsonSerializerSettings;
         private readonly object _lock = new();
 
         private CertificateValidationFailedInfo? _lastCertificateValidationFailed;
@@ -91,7 +90,7 @@ namespace DesktopClient.Service.Messaging.Client
             IOptionsMonitor<WebSocketClientOptions> options,
             DesktopClient.Shared.Services.ILocalPublisher ipcEvents,
             CertificateValidator certificateValidator,
-            JsonSerializerSettings jsonSerializerSettings,
+            Newtonsoft.Json.JsonSerializerSettings jsonSerializerSettings,
             WebSocketClientReference reference)
         {
             _logger = logger;

@@ -1,5 +1,4 @@
 using DesktopClient.Service.Providers;
-using DesktopClient.Shared.EventsHandlers;
 using DesktopClient.Shared.Services;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;

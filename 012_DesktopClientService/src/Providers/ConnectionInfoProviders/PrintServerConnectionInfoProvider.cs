@@ -15,7 +15,7 @@ namespace DesktopClient.Service.Providers.ConnectionInfoProviders;
 /// Picks the address source for the detected server type and forwards its address changes to local
 /// listeners and over IPC.
 /// </summary>
-internal class PrintServerConnectionInfoProvider : IPrintServerConnectionInfoProvider
+internal class PrintServerConnectionInfoProvider : IPrintServerConnectionInfoProvider, IStartableService
 {
     private readonly ILogger _logger;
     private readonly IIndex<PrintServerSourceType, IConnectionServerSource> _connectionSourceInfoFactory;

@@ -197,7 +197,8 @@ class JobsUpgrader : IStartableService
             controlIdentifier,
             job.StoredCommand.Queue,
             username,
-            new FileInfo(dataFile).Length);
+            new FileInfo(dataFile).Length,
+            null);
         this._jobManagerProvider.JobManager.ReceiveJob(parameters);
         // The old files are deleted only after ReceiveJob returns; an exception leaves them for a
         // retry.
@@ -278,7 +279,7 @@ class JobsUpgrader : IStartableService
             },
             Sender = sender,
             Size = new FileInfo(dataFile).Length,
-            State = DesktopClient.Shared.Models.Jobs.JobState.Spooled,
+            State = DesktopClient.Shared.Models.Jobs.JobState.Ready,
             JobType = DesktopClient.Shared.Models.Jobs.JobType.ProcessingNotStarted
         };
 
@@ -295,7 +296,7 @@ class JobsUpgrader : IStartableService
         }
         // Marked as parsed and saved again before the manager sees it, so it is treated as ready
         // rather than re-parsed.
-        spoolJob.ParserResult = DesktopClient.Shared.Models.ParserResult.Ok;
+        spoolJob.ParserResult = DesktopClient.Shared.Models.ParserResult.Successful;
         this._jobStorage.UpdateJobMetadata(spoolJob);
 
         manager.AddReadyJob(spoolJob);

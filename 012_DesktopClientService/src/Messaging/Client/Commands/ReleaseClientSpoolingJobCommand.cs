@@ -83,6 +83,7 @@ internal class ReleaseClientSpoolingJobCommand : ICommand
                 jobData.Queue.Name,
                 job.Sender,
                 job.Name, 
+                clientVersion: null,
                 ippOperationAttributes: jobData.Job.IppOperationAttributes,
                 adminCredentials: jobData.Printer.AdminCredentials) 
         };

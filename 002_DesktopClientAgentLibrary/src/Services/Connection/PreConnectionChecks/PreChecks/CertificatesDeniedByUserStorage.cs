@@ -3,7 +3,6 @@ using DesktopClient.Agent.Library.Services.Connection.PreConnectionChecks.PreChe
 using DesktopClient.Ipc.Client;
 using DesktopClient.Shared.Configuration;
 using DesktopClient.Shared.Extensions;
-using DesktopClient.Shared.Models.DTOs;
 using Microsoft.Extensions.Logging;
 
 namespace DesktopClient.Agent.Library.Services.Connection.PreConnectionChecks.PreChecks;

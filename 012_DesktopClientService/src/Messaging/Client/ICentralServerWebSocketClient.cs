@@ -1,0 +1,6 @@
+namespace DesktopClient.Service.Messaging.Client
+{
+    internal interface ICentralServerWebSocketClient : IClient
+    {
+    }
+}
