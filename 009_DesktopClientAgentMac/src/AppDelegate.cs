@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using Autofac.Extensions.DependencyInjection;
 using DesktopClient.Agent.Library;
-using DesktopClient.Agent.Library.Events.ShutdownEvent;
 using DesktopClient.Agent.Library.Providers;
 using DesktopClient.Agent.Mac.Startup;
 using DesktopClient.Agent.Mac.ViewModels.LocalizationsModels;
@@ -11,11 +10,9 @@ using DesktopClient.Shared.Events;
 using DesktopClient.Shared.Helpers;
 using DesktopClient.Shared.Providers;
 using Foundation;
-using MessageHandlerCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
-using Services.JobProcessor.Jobs;
 
 namespace DesktopClient.Agent.Mac
 {
@@ -140,7 +137,7 @@ namespace DesktopClient.Agent.Mac
                 ITranslationProvider executingApplicationTranslation = ServiceProvider.GetService<ITranslationProvider>()!;
 
                 string content = executingApplicationTranslation.GetTranslation("Errors.AppIsAlreadyRunning");
-                await dialogBoxProvider.ShowMessageDialogAsync(content, "", DialogBoxType.Ok);
+                await dialogBoxProvider.ShowMessageDialogAsync(content, "", DialogBoxType.Info);
 
                 // Exits with -1 once the user has dismissed the dialog, so the core service is
                 // never started in the second instance.

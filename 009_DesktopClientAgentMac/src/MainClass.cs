@@ -9,6 +9,8 @@ static class MainClass
         // Init must run before Main, because Main starts the run loop and does not return while
         // the app is running.
         NSApplication.Init();
+        // The BootStrapper reads its settings from Contents/Resources under the working directory.
+        Environment.CurrentDirectory = NSBundle.MainBundle.BundlePath;
         NSApplication.Main(args);
     }
 }

@@ -65,7 +65,7 @@ namespace DesktopClient.Agent.Mac.Providers
 
             NSAlert dialogAlert = new()
             {
-                AlertStyle = GetAlertStyle(DialogBoxType.YesNoQuestion),
+                AlertStyle = GetAlertStyle(DialogBoxType.Info),
                 InformativeText = body,
                 MessageText = title
             };
@@ -87,7 +87,7 @@ namespace DesktopClient.Agent.Mac.Providers
             {
                 NSAlert dialogAlert = new()
                 {
-                    AlertStyle = GetAlertStyle(DialogBoxType.YesNoQuestion),
+                    AlertStyle = GetAlertStyle(DialogBoxType.Info),
                     InformativeText = body,
                     MessageText = title
                 };
@@ -105,7 +105,7 @@ namespace DesktopClient.Agent.Mac.Providers
         {
             return type switch
             {
-                DialogBoxType.Info or DialogBoxType.YesNoQuestion => NSAlertStyle.Informational,
+                DialogBoxType.Info => NSAlertStyle.Informational,
                 DialogBoxType.Error => NSAlertStyle.Critical,
                 DialogBoxType.Warning => NSAlertStyle.Warning,
                 _ => NSAlertStyle.Informational,

@@ -41,7 +41,7 @@ namespace DesktopClient.Agent.Mac.Startup
             ContainerBuilder cb = new();
             cb.RegisterModule<LibraryModule>();
             cb.RegisterModule<SharedModule>();
-            cb.RegisterType<TranslationProvider>().As<ITranslationProvider>().SingleInstance();
+            cb.RegisterType<Providers.TranslationProvider>().As<ITranslationProvider>().SingleInstance();
 
             // Property injection with circular dependencies allowed lets this singleton reach
             // services that in turn depend on it.
@@ -78,8 +78,8 @@ namespace DesktopClient.Agent.Mac.Startup
 
         public static void ConfigureServices(IServiceCollection services, string workDir)
         {
-            string userDataPath = Utils.GetUserDataPath(workDir);
-            string appDataPath = Utils.GetAppDataPath(workDir);
+            string userDataPath = Shared.Utils.Utils.GetUserDataPath(workDir);
+            string appDataPath = Shared.Utils.Utils.GetAppDataPath(workDir);
 
             IConfigurationRoot config = new ConfigurationBuilder()
                 .SetBasePath(workDir)

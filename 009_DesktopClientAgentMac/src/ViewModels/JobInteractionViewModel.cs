@@ -3,8 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using DesktopClient.Agent.Library.ViewModels;
 using DesktopClient.Agent.Library.Window;
 using DesktopClient.Agent.Mac.Collections;
-using DesktopClient.Agent.Mac.Collections.SourceList;
-using DesktopClient.Agent.Mac.Utils;
 using DesktopClient.Agent.Mac.Windows.JobInteraction.Tables;
 using DesktopClient.Agent.Mac.ViewModels.LocalizationsModels;
 using DesktopClient.Shared.RestApi.Models;
@@ -36,12 +34,12 @@ public sealed class JobInteractionViewModel : ViewModel<Library.ViewModels.JobIn
     public AccountListDataSource AccountListDataSource => new (BaseModel.AccountListDataSource);
 
     public JobInteractionViewModel(
-        LocalizationsJobInteractionModel localizationsJobInteractionModel, 
+        Func<JobInteractionViewModel, LocalizationsJobInteractionModel> localizationsJobInteractionModel, 
         LocalizationsJobDetailsModel localizationsJobDetailsModel,
         Library.ViewModels.JobInteractionViewModel baseViewModel
     ) : base(baseViewModel)
     {
-        Localizations = localizationsJobInteractionModel;
+        Localizations = localizationsJobInteractionModel(this);
         _localizationsJobDetailsModel = localizationsJobDetailsModel;
         
         // The localized texts depend on the job list, so they are refreshed after each processing

@@ -7,7 +7,6 @@ using DesktopClient.Agent.Library.ViewModels;
 using DesktopClient.Agent.Library.Window;
 using DesktopClient.Shared.RestApi.Models.Jobs;
 using DesktopClient.Agent.Mac.Windows.UploadDrivers;
-using DesktopClient.Agent.Mac.ViewModels;
 using DesktopClient.Agent.Mac.Windows.JobInteraction;
 using DesktopClient.Agent.Mac.Windows.Login;
 using DesktopClient.Agent.Mac.Windows.ScriptInteraction;

@@ -1,6 +1,5 @@
 using System.Runtime.Versioning;
 using AppKit;
-using DesktopClient.Agent.Library.Enums.Jobs;
 using DesktopClient.Agent.Mac.Control;
 using DesktopClient.Agent.Mac.Extensions;
 

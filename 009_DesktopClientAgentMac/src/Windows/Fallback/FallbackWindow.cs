@@ -2,7 +2,6 @@ using Foundation;
 using AppKit;
 using ObjCRuntime;
 using CoreGraphics;
-using DesktopClient.Agent.Library.Enums;
 using DesktopClient.Shared.Providers;
 
 namespace DesktopClient.Agent.Mac.Windows.Fallback

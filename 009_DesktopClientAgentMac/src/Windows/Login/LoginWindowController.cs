@@ -14,6 +14,7 @@ using Timer = System.Timers.Timer;
 using ColorExtensions = DesktopClient.Agent.Mac.Extensions.ColorExtensions;
 using LoginWindowOptions = DesktopClient.Agent.Library.Configuration.LoginWindowOptions;
 using ThemeProvider = DesktopClient.Agent.Library.Providers.ThemeProvider;
+using LoginViewModel = DesktopClient.Agent.Mac.ViewModels.LoginViewModel;
 
 namespace DesktopClient.Agent.Mac.Windows.Login;
 

@@ -4,7 +4,6 @@ using AppKit;
 using DesktopClient.Agent.Library.Configuration;
 using DesktopClient.Agent.Library.Providers;
 using DesktopClient.Agent.Library.Window;
-using DesktopClient.Agent.Mac.Utils;
 using DesktopClient.Agent.Mac.ViewModels;
 using DesktopClient.Shared.Providers;
 using DesktopClient.Shared.Security;

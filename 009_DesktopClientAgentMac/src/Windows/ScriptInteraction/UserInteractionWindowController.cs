@@ -268,6 +268,7 @@ class UserInteractionWindowController : WindowController<UserInteractionModel>, 
         // Logout may be raised off the main thread; AppKit windows must be closed on it.
         NSRunningApplication.CurrentApplication.InvokeOnMainThread(() =>
         {
+            QuestionResult = QuestionResult.UserLoggedOut;
             Close();
         });
     }

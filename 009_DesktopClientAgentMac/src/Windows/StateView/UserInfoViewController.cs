@@ -16,6 +16,8 @@ using DesktopClient.Shared.Providers;
 using Foundation;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using StateViewModel = DesktopClient.Agent.Mac.ViewModels.StateViewModel;
+using ContextMenuViewModel = DesktopClient.Agent.Mac.ViewModels.ContextMenuViewModel;
 
 namespace DesktopClient.Agent.Mac.Windows.StateView;
 

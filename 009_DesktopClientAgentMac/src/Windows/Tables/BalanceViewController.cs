@@ -3,6 +3,7 @@ using System.Linq;
 using AppKit;
 using DesktopClient.Agent.Library.ViewModels;
 using DesktopClient.Agent.Mac.ViewModels;
+using StateViewModel = DesktopClient.Agent.Mac.ViewModels.StateViewModel;
 
 namespace DesktopClient.Agent.Mac.Windows.Tables
 {

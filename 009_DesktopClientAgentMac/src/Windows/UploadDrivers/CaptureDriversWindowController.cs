@@ -111,22 +111,20 @@ class CaptureDriversWindowController : WindowController<CaptureDriversViewModel>
     {
         // The filters are lazy. PresetDataSource enumerates them again on every row count and row
         // lookup.
-        var jobPresets = Model.ActivePrinter.Presets.Where(preset => preset.PresetType == PresetType.JobPreset);
-        var customPresets = Model.ActivePrinter.Presets.Where(preset => preset.PresetType == PresetType.CustomPreset);
+        var jobPresets = Model.ActivePrinter.Presets.Where(preset => preset.PresetType == PresetType.Job);
+        var customPresets = Model.ActivePrinter.Presets.Where(preset => preset.PresetType == PresetType.Custom);
 
         var jobPresetDataSource = new PresetDataSource(jobPresets);
         var jobPresetsTableDelegate = new PresetsTableDelegate(jobPresetDataSource);
-        // The job-preset source is attached to CustomPresetsTableView and the custom-preset source
-        // to JobPresetsTableView. The outlet names are crossed with the data they show.
-        CustomPresetsTableView.DataSource = jobPresetDataSource;
-        CustomPresetsTableView.Delegate = jobPresetsTableDelegate;
+        JobPresetsTableView.DataSource = jobPresetDataSource;
+        JobPresetsTableView.Delegate = jobPresetsTableDelegate;
         CustomPresetsTableView.BackgroundColor = NSColor.Clear;
         JobPresetsTableView.BackgroundColor = NSColor.Clear;
 
         var customPresetDataSouce = new PresetDataSource(customPresets);
         var customPresetsTableDelegate = new PresetsTableDelegate(customPresetDataSouce);
-        JobPresetsTableView.DataSource = customPresetDataSouce;
-        JobPresetsTableView.Delegate = customPresetsTableDelegate;
+        CustomPresetsTableView.DataSource = customPresetDataSouce;
+        CustomPresetsTableView.Delegate = customPresetsTableDelegate;
 
         // Height of table view is limited (hard coded) to show 8 rows maximally
         // https://forums.xamarin.com/discussion/96117/equalto-autolayout-dynamically-resizing-table-view-not-working-well

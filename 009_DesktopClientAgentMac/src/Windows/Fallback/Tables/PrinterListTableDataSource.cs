@@ -9,7 +9,7 @@ namespace DesktopClient.Agent.Mac.Windows.Fallback.Tables;
 /// <summary>
 /// Table data source typed over printers keyed by string; all behaviour comes from ListDataSource.
 /// </summary>
-public class PrinterListTableDataSource : ListDataSource<PrinterViewModel, string>
+public class PrinterListTableDataSource : Control.ListDataSource<PrinterViewModel, string>
 {
     public PrinterListTableDataSource(PrinterDataSource dataSource) : base(dataSource)
     {

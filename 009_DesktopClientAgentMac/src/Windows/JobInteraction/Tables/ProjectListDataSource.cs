@@ -10,7 +10,7 @@ namespace DesktopClient.Agent.Mac.Windows.JobInteraction.Tables
 	/// Binds the project source from the library to an AppKit table, searched through
 	/// ProjectSearchArguments.
 	/// </summary>
-	public class ProjectListDataSource : ListDataSource<Project, ProjectSearchArguments>
+	public class ProjectListDataSource : Control.ListDataSource<Project, ProjectSearchArguments>
 	{
 		public ProjectListDataSource(ProjectListDataSourceLibrary dataSource)
 			: base(dataSource)

@@ -31,7 +31,7 @@ namespace DesktopClient.Agent.Mac.Windows.UploadDrivers.Collection
                 {
                     if (value == true)
                     {
-                        box.BoxType = NSBoxType.Custom;
+                        box.BoxType = NSBoxType.NSBoxCustom;
                         // The colours are resolved under the box's own appearance, so dynamic
                         // system colours match its light or dark mode rather than whatever
                         // appearance is current.
