@@ -775,6 +775,31 @@ public sealed class PrintServerHost : IAsyncDisposable
                 return Json(new JObject { ["userId"] = user["id"], ["jobId"] = job["id"] });
             });
         });
+        // A client-spooled job: its data stays on the client until the release command asks for it.
+        api.MapPost("/jobs/client", async (HttpContext c) =>
+        {
+            var body = await ReadJsonAsync(c.Request) as JObject;
+            return Locked(() =>
+            {
+                if ((string?)body?["uuid"] is not { Length: > 0 } uuid)
+                {
+                    return Error(400, "invalid_request", "A client job with a uuid is needed.");
+                }
+                if (_state.UserByName((string?)body["owner"]) is not { } user)
+                {
+                    return UserNotFound();
+                }
+                var queue = _state.Array("queues").FirstOrDefault(q => string.Equals((string?)q["name"], (string?)body["queue"]?["name"], StringComparison.OrdinalIgnoreCase));
+                var job = new JObject
+                {
+                    ["id"] = _state.NextJobId(), ["ownerId"] = user["id"], ["queueId"] = queue?["id"], ["state"] = "Paused",
+                    ["name"] = body["name"], ["externalId"] = uuid, ["submitter"] = body["owner"], ["computer"] = body["computer"],
+                    ["size"] = body["size"], ["jobFileLocation"] = 1,
+                };
+                _state.Array("jobs").Add(job);
+                return Json(new JObject { ["id"] = job["id"] });
+            });
+        });
     }
 
     private static readonly Regex s_projectClause = new(@"(\w+)=([~^])'((?:[^']|'')*)'");

@@ -46,7 +46,7 @@ public class DialogPopup : PopupMessage
         {
             case PopupMessageType.Error:
                 return DialogType.Error;
-            case PopupMessageType.Information:
+            case PopupMessageType.Info:
                 return DialogType.Information;
             case PopupMessageType.Warning:
                 return DialogType.Warning;

@@ -19,7 +19,7 @@ public class ExtendedItemsRepeater : ItemsRepeater
 
     // Create a dependency property to map the alternative tag to use.
     public static readonly DependencyProperty AlternateForTagProperty =
-        DependencyProperty.Register(nameof(AlternateForTag), typeof(string), typeof(string), new(null));
+        DependencyProperty.Register(nameof(AlternateForTag), typeof(string), typeof(ExtendedItemsRepeater), new(null));
 
     // Create a dependency property to map to the alternative background color
     public static readonly DependencyProperty AlternateBackgroundProperty =

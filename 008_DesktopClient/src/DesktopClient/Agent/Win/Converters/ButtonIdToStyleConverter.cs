@@ -1,5 +1,4 @@
 using DesktopClient.Agent.Win.UiWindows;
-using Microsoft.Graphics.Canvas;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;

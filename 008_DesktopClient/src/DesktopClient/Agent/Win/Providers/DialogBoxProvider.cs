@@ -173,7 +173,7 @@ internal class DialogBoxProvider : IDialogBoxProvider
         return type switch
         {
             DialogBoxType.Error => DialogType.Error,
-            DialogBoxType.Information => DialogType.Information,
+            DialogBoxType.Info => DialogType.Information,
             DialogBoxType.Warning => DialogType.Warning,
             _ => DialogType.Information,
         };

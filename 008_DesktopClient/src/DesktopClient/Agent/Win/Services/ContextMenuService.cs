@@ -188,12 +188,12 @@ internal class ContextMenuService
         try
         {
             await _configurationService.CallAsync(call => call.RefreshConfigurationAsync());
-            _notificationService.SendNotification(new() { TitleKey = "Notification.ClientConfigurationRefreshed.Title" });
+            _notificationService.SendNotification(new NotificationWithTranslationsKeys { TitleKey = "Notification.ClientConfigurationRefreshed.Title" });
         }
         catch (IpcException ex) when (ex.ErrorCode == 503)
         {
             _logger.LogError(ex, "Error occured while refreshing configuration. {Message}", ex.Message);
-            _notificationService.SendNotification(new()
+            _notificationService.SendNotification(new NotificationWithTranslationsKeys
             {
                 TitleKey = "Notification.RefreshingClientConfigurationFailed.Title",
                 BodyKey = "Errors.ServerIsBusyOrUnavailable",
@@ -202,7 +202,7 @@ internal class ContextMenuService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error occured while refreshing configuration. {Message}", ex.Message);
-            _notificationService.SendNotification(new()
+            _notificationService.SendNotification(new NotificationWithTranslationsKeys
             {
                 TitleKey = "Notification.RefreshingClientConfigurationFailed.Title",
                 BodyKey = "Errors.UnexpectedError",

@@ -1,6 +1,5 @@
 using DesktopClient.Agent.Library.ViewModels;
 using DesktopClient.Shared.Configuration.Options;
-using DesktopClient.Shared.Constants;
 using DesktopClient.Shared.Providers;
 using Microsoft.Extensions.Options;
 

@@ -8,6 +8,7 @@ using Windows.Win32.Foundation;
 using Windows.Win32.Graphics.Dwm;
 using Windows.Win32.UI.WindowsAndMessaging;
 using WinRT.Interop;
+using HWND = Windows.Win32.Foundation.HWND;
 using DesktopClient.Agent.Win.Helpers;
 using DesktopClient.Shared.Configuration.Options;
 using DesktopClient.Agent.Library.Window;

@@ -4,7 +4,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using DesktopClient.Shared.Configuration.Options;
-using DesktopClient.Shared.Constants;
 using DesktopClient.Shared.Providers;
 
 namespace DesktopClient.Agent.Win.UiWindows;

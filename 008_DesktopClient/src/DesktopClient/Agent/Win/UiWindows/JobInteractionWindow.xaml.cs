@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Timers;
 using CommunityToolkit.WinUI;
-using DesktopClient.Agent.Library.Messages;
 using DesktopClient.Agent.Library.Providers.UserErrorProviders;
 using DesktopClient.Agent.Library.ViewModels;
 using DesktopClient.Shared.Configuration.Options;

@@ -1,5 +1,4 @@
 using DesktopClient.Agent.Library.Configuration;
-using DesktopClient.Agent.Library.Models;
 using DesktopClient.Agent.Library.ViewModels;
 using DesktopClient.Agent.Library.Window;
 using DesktopClient.Shared.Models;
@@ -71,4 +70,10 @@ internal sealed partial class LoginWindow : BaseWindow, IWindow
     {
         DispatcherQueue.TryEnqueue(() => WindowExtensions.Hide(this, true));
     }
+
+    /// <summary>
+    /// The model gives icon paths relative to the application folder, such as
+    /// \Assets\Light\AppIcons\{Brand}\IdCard.svg.
+    /// </summary>
+    private static Uri ToAppUri(string path) => new("ms-appx:///" + path.TrimStart('\\').Replace('\\', '/'));
 }

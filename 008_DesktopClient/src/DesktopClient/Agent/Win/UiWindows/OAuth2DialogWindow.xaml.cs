@@ -7,12 +7,10 @@ using System.Threading.Tasks;
 
 using CommunityToolkit.WinUI;
 
-using DesktopClient.Agent.Library.Abstractions;
 using DesktopClient.Agent.Library.Configuration;
 using DesktopClient.Agent.Library.ViewModels;
 using DesktopClient.Agent.Library.Window;
 using DesktopClient.Shared.Security;
-using DesktopClient.Shared.Utilities;
 
 using H.NotifyIcon;
 
@@ -69,7 +67,7 @@ internal sealed partial class OAuth2DialogWindow : BaseWindow, IWindow, INotifyP
         Environment.SetEnvironmentVariable("WEBVIEW2_USER_DATA_FOLDER", dataFolder);
 
         InitializeComponent();
-        Initialize(options.Value.AppOptions, size: new(500, 500));
+        Initialize(options.Value.AppOptions, prefferedLaunchSize: new(500, 500));
 
         _certificateValidator = certificateValidator;
 
@@ -154,7 +152,7 @@ internal sealed partial class OAuth2DialogWindow : BaseWindow, IWindow, INotifyP
                 await ClearWebViewDataAsync().ConfigureAwait(false);
 
                 // Don't destroy the window, just hide it so it can be reused
-                this.Hide(force: true);
+                this.Hide(true);
             });
         });
     }

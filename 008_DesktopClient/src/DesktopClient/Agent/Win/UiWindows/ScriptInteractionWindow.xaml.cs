@@ -34,8 +34,7 @@ namespace DesktopClient.Agent.Win.UiWindows
         {
             this.InitializeComponent();
             Initialize(appOptions, translationProvider.GetTranslation("ScriptInteraction.Window.Title"),
-                new Windows.Foundation.Size(450, 200), WindowAligment.Center, isAlwaysOnTop: false,
-                hasTitleBar: false, setRoundedStyle: false, isPinnable: false, isMinimizable: false, isModeless: true);
+                new Windows.Foundation.Size(450, 200), WindowAligment.Center, isAlwaysOnTop: false);
             // Unhooked again in ScriptInteractionWindow_Closed, together with SessionEnded.
             this.Closed += ScriptInteractionWindow_Closed;
 
@@ -80,7 +79,7 @@ namespace DesktopClient.Agent.Win.UiWindows
 
         private void DeleteButton_Click(object sender, RoutedEventArgs e)
         {
-            QuestionResult = QuestionResult.Cancel;
+            QuestionResult = QuestionResult.Delete;
             Close();
         }
 

@@ -52,18 +52,15 @@ internal partial class UserStateWindow : BaseWindow
 
         Initialize(
             appOptions.Value,
-            titleBar: null,
-            windowSize: null,
-            windowAlignment: BaseWindow.WindowAligment.LeftDownCorner,
-            resizable: true,
-            maximizable: true,
-            minimizable: false,
-            backdropSupport: false,
-            taskbarVisible: true,
-            alwaysOnTop: true);
+            prefferedLaunchSize: null,
+            windowAligment: BaseWindow.WindowAligment.LeftDownCorner,
+            isAlwaysOnTop: true,
+            hasOwnTitleBar: true,
+            isMaximizable: true,
+            isResizable: true);
 
         SetRoundedBorderToWindow();
-        // Kept out of Alt+Tab and task switchers although taskbarVisible is passed as true.
+        // Kept out of Alt+Tab and task switchers.
         AppWindow.IsShownInSwitchers = false;
 
         StateViewModel.WindowActivationRequested += OnWindowActivateRequested;

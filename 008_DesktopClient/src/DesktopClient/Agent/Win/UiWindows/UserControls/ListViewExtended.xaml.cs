@@ -30,7 +30,7 @@ public sealed partial class ListViewExtended : UserControl, INotifyPropertyChang
 
     public static readonly DependencyProperty SelectAllVisibilityProperty =
         DependencyProperty.Register(nameof(SelectAllVisibility),
-            typeof(Visibility), typeof(ListViewExtended), new PropertyMetadata(null));
+            typeof(Visibility), typeof(ListViewExtended), new PropertyMetadata(Visibility.Collapsed));
 
     public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
         nameof(ItemsSource),
@@ -45,7 +45,7 @@ public sealed partial class ListViewExtended : UserControl, INotifyPropertyChang
     public static readonly DependencyProperty ExpandableListItemProperty = DependencyProperty.Register(
         nameof(ExpandableListItem),
         typeof(bool), typeof(ListViewExtended),
-        new PropertyMetadata(null));
+        new PropertyMetadata(false));
 
     private object _selectedItem;
     private bool _processingSelectionChangedEvent;

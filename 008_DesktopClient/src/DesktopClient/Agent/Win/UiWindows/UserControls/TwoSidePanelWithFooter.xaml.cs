@@ -84,4 +84,25 @@ public sealed partial class TwoSidePanelWithFooter
         get => (UIElement?)GetValue(FooterContentProperty);
         set => SetValue(FooterContentProperty, value);
     }
+
+    /// <summary>
+    /// Turns a width string into a column width: "*" or "2*" are star sizes, "Auto" sizes to the
+    /// content, and a number is pixels.
+    /// </summary>
+    private static GridLength ToGridLength(string? width)
+    {
+        if (string.IsNullOrWhiteSpace(width) || width == "*")
+        {
+            return new GridLength(1, GridUnitType.Star);
+        }
+
+        if (width.Equals("Auto", StringComparison.OrdinalIgnoreCase))
+        {
+            return GridLength.Auto;
+        }
+
+        return width.EndsWith('*')
+            ? new GridLength(double.Parse(width[..^1], System.Globalization.CultureInfo.InvariantCulture), GridUnitType.Star)
+            : new GridLength(double.Parse(width, System.Globalization.CultureInfo.InvariantCulture));
+    }
 }

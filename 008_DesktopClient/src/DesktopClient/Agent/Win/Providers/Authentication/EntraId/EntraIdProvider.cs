@@ -12,6 +12,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using AuthenticationResult = DesktopClient.Agent.Library.Providers.Authentication.AuthenticationResult;
 
 namespace DesktopClient.Agent.Win.Providers.Authentication.EntraId;
 
@@ -55,7 +56,7 @@ internal class EntraIdProvider : ISilentAuthenticationProvider
 
 		var machineEntraIdInformation = Net32Api.GetAzureJoinInformation();
 		// Passes only when join information exists and its state is anything other than NotJoined.
-		if (machineEntraIdInformation is not { JoinState: not AzureJoinInformation.AzureJoinState.NotJoined })
+		if (machineEntraIdInformation is not { JoinState: not AzureJoinState.NotJoined })
 		{
 			return false;
 		}
