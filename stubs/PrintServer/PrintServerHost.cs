@@ -512,7 +512,9 @@ public sealed class PrintServerHost : IAsyncDisposable
             }
             if ((bool)payment["closed"]!)
             {
-                return Error(409, "conflict", "The payment is committed already.");
+                // Committing a committed payment again finishes its session.
+                session!.Remove();
+                return Results.NoContent();
             }
             var account = FindAccount(_state.UserByName((string?)session!["username"])!, reference)!;
             var amount = (double)payment["amount"]!;

@@ -62,7 +62,7 @@ internal abstract class BaseFallbackStrategy
             job.File,
             printer.IpAddress,
             devicePort.Port,
-            devicePort.Protocol == PrintingProtocol.IPP ? printer.Ipp.IppUrl : printer.Ipp.IppsUrl,
+            devicePort.Protocol == PrintingProtocol.IPP ? printer.Ipp?.IppUrl : printer.Ipp?.IppsUrl,
             job.Computer,
             devicePort.Queue,
             job.Sender,

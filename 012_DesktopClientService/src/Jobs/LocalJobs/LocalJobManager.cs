@@ -243,9 +243,9 @@ internal class LocalJobManager(
             job.Printer = await AssingLpmPrinterAsync(job, ct).ConfigureAwait(false);
         }
 
-        // A job with no rejection reason, or Unknown, counts as accepted and goes on to
+        // A job with no rejection reason, or Ok, counts as accepted and goes on to
         // statistics; any other reason takes the rejected-job path.
-        job.State = job.ReasonForRejection is null or RejectReason.Unknown
+        job.State = job.ReasonForRejection is null or RejectReason.Ok
             ? LocalJobState.ServerIdAssigned
             : LocalJobState.AssingPrinter;
     }

@@ -213,7 +213,6 @@ class JobsUpgrader : IStartableService
         localJob.Printer.Id = null;
         localJob.Source = LocalJobSource.Fallback;
 
-        this._jobStorage.CreateJob(localJob);
         this._localJobManager.EnqueueLocalJob(localJob);
 
         this._logger.LogInformation("Job upgraded. | Uuid={Uuid}", job.LocalJobId);
@@ -226,7 +225,6 @@ class JobsUpgrader : IStartableService
         localJob.PrinterName = job.ServerJobData.LocalPrinterName;
         localJob.Source = LocalJobSource.Lpm;
 
-        this._jobStorage.CreateJob(localJob);
         this._localJobManager.EnqueueLocalJob(localJob);
 
         this._logger.LogInformation("Job upgraded. | Uuid={Uuid}", job.LocalJobId);

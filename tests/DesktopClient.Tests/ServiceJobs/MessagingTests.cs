@@ -1,0 +1,35 @@
+using Autofac;
+using Microsoft.Extensions.DependencyInjection;
+using DesktopClient.Service.Messaging.Client;
+using DesktopClient.Shared.Models.Messages.Topics;
+using DesktopClient.Shared.Providers;
+using DesktopClient.Shared.Services;
+using Newtonsoft.Json.Linq;
+
+namespace DesktopClient.Tests.ServiceJobs;
+
+/// <summary>
+/// J11: the service's WebSocket client connects to the print server, says Hello and receives the
+/// messages of the topics it subscribed.
+/// </summary>
+public class MessagingTests
+{
+    [Fact]
+    public async Task ClientSaysHelloAndReceivesTopicMessages()
+    {
+        await using var service = await ServiceFixture.StartAsync(services => services.AddClientConfiguration());
+        await service.StartServicesAsync([.. StandInControl.Connecting, typeof(WebSocketClientsManager), typeof(CommandClient)]);
+        var received = new TaskCompletionSource<SettingsChanged>(TaskCreationOptions.RunContinuationsAsynchronously);
+        using var subscription = service.Container.Resolve<IPrintServerMessagingClient>().Subscribe<SettingsChanged>(new SettingsChangedTopic(), received.SetResult);
+
+        JArray clients = [];
+        await ServiceFixture.WaitUntilAsync(() => (clients = (JArray)service.Server.ControlAsync("clients").GetAwaiter().GetResult()).Any(c => c["subscriptions"]!.Any(s => (string?)s["topic"] == "settings.change")));
+        var client = clients.Single();
+        Assert.Equal(service.Container.Resolve<IHostnameProvider>().Hostname(), (string?)client["hello"]?["clientId"]);
+        Assert.Contains("settings.change", client["subscriptions"]!.Select(s => (string?)s["topic"]));
+
+        var delivered = await service.Server.ControlAsync("publish", new JObject { ["topic"] = "settings.change", ["params"] = new JObject { ["properties"] = new JObject { ["setup.currency"] = "CZK" } } });
+        Assert.Equal(1, (int)delivered["delivered"]!);
+        Assert.Equal("CZK", (await received.Task.WaitAsync(TimeSpan.FromSeconds(10))).Properties["setup.currency"]);
+    }
+}
