@@ -25,8 +25,6 @@ using DesktopClient.Ipc.Client;
 using DesktopClient.Shared.Configuration;
 using DesktopClient.Shared.Security;
 using DesktopClient.Shared.Services;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Hosting.Internal;
 using Sellerex.Storage;
 using Sellerex.Storage.SecureStorage;
 
@@ -39,17 +37,6 @@ public class LibraryModule : Autofac.Module
         base.Load(builder);
 
         builder.RegisterModule<IpcClientModule>();
-
-        // The agents build no generic host, so the environment RandomDelayedOptions reads is
-        // registered here (DOTNET_ENVIRONMENT, Production when unset).
-        builder.Register(_ => new HostingEnvironment
-            {
-                EnvironmentName = Environment.GetEnvironmentVariable("DOTNET_ENVIRONMENT") ?? Environments.Production,
-                ApplicationName = "DesktopClient.Agent",
-                ContentRootPath = AppContext.BaseDirectory
-            })
-            .As<IHostEnvironment>()
-            .SingleInstance();
 
         // Each ConnectionService handed out is added to the ServerSyncCoordinator while it
         // activates. Being a single instance, it is added once per container.

@@ -2,19 +2,9 @@
 // FileChangedEvent as PrinterDriverCore and the service call them, over System.IO.FileSystemWatcher.
 namespace FileWatcherEx;
 
-public enum ChangeType
-{
-    CHANGED,
-    CREATED,
-    DELETED,
-    RENAMED,
-}
-
 public class FileChangedEvent
 {
-    public ChangeType ChangeType { get; set; }
     public string FullPath { get; set; } = string.Empty;
-    public string? OldFullPath { get; set; }
 }
 
 public delegate void DelegateOnChanged(object? sender, FileChangedEvent e);
@@ -48,28 +38,22 @@ public class FileSystemWatcherEx : IDisposable
             IncludeSubdirectories = IncludeSubdirectories,
             NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.Size,
         };
-        _watcher.Changed += (_, e) => Raise(OnChanged, ChangeType.CHANGED, e.FullPath);
-        _watcher.Created += (_, e) => Raise(OnCreated, ChangeType.CREATED, e.FullPath);
-        _watcher.Deleted += (_, e) => Raise(OnDeleted, ChangeType.DELETED, e.FullPath);
+        _watcher.Changed += (_, e) => Raise(OnChanged, "Changed", e.FullPath);
+        _watcher.Created += (_, e) => Raise(OnCreated, "Created", e.FullPath);
+        _watcher.Deleted += (_, e) => Raise(OnDeleted, "Deleted", e.FullPath);
         _watcher.Renamed += (_, e) =>
         {
-            Raise(OnDeleted, ChangeType.DELETED, e.OldFullPath);
-            Raise(OnCreated, ChangeType.CREATED, e.FullPath);
+            Raise(OnDeleted, "Deleted", e.OldFullPath);
+            Raise(OnCreated, "Created", e.FullPath);
         };
         _watcher.Error += (_, e) => _logger?.Invoke(e.GetException().Message);
         _watcher.EnableRaisingEvents = true;
     }
 
-    public void Stop()
+    private void Raise(DelegateOnChanged? handler, string change, string fullPath)
     {
-        if (_watcher is not null)
-            _watcher.EnableRaisingEvents = false;
-    }
-
-    private void Raise(DelegateOnChanged? handler, ChangeType type, string fullPath)
-    {
-        _logger?.Invoke($"{type}: {fullPath}");
-        handler?.Invoke(this, new FileChangedEvent { ChangeType = type, FullPath = fullPath });
+        _logger?.Invoke($"{change}: {fullPath}");
+        handler?.Invoke(this, new FileChangedEvent { FullPath = fullPath });
     }
 
     public void Dispose()

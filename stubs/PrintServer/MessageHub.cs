@@ -121,7 +121,6 @@ internal sealed class MessageHub
         return token?.Type switch
         {
             JTokenType.Integer when Enum.IsDefined(typeof(OpCode), (int)token) => (OpCode)(int)token,
-            JTokenType.String when Enum.TryParse<OpCode>((string?)token, true, out var op) => op,
             _ => null
         };
     }

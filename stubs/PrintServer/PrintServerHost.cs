@@ -57,8 +57,6 @@ public sealed class PrintServerHost : IAsyncDisposable
 
     public Task WaitForShutdownAsync() => _app.WaitForShutdownAsync();
 
-    public Task<int> PublishAsync(string topic, JToken? payload) => _hub.PublishAsync(topic, payload);
-
     public async ValueTask DisposeAsync()
     {
         await _app.StopAsync();
@@ -224,16 +222,7 @@ public sealed class PrintServerHost : IAsyncDisposable
     {
         app.MapPost("/api/auth/token", async (HttpContext context) =>
         {
-            var request = context.Request.HasFormContentType
-                ? new JObject((await context.Request.ReadFormAsync()).Select(f => new JProperty(f.Key, f.Value.ToString())))
-                : await ReadJsonAsync(context.Request) as JObject ?? new JObject();
-            var header = context.Request.Headers.Authorization.ToString();
-            if (request["client_id"] == null && header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
-            {
-                var pair = Encoding.UTF8.GetString(Convert.FromBase64String(header[6..].Trim())).Split(':', 2);
-                request["client_id"] = Uri.UnescapeDataString(pair[0]);
-                request["client_secret"] = Uri.UnescapeDataString(pair.ElementAtOrDefault(1) ?? "");
-            }
+            var request = await ReadJsonAsync(context.Request) as JObject ?? new JObject();
             return Locked(() => IssueForGrant(request));
         });
 
@@ -274,8 +263,7 @@ public sealed class PrintServerHost : IAsyncDisposable
                 if (!_state.Codes.Remove((string?)request["code"] ?? "", out var code)
                     || code.Expires < DateTime.UtcNow
                     || (code.ClientId != clientId && code.ClientId != (string?)client["software_id"])
-                    || (code.RedirectUri != null && request["redirect_uri"] != null && code.RedirectUri != (string?)request["redirect_uri"])
-                    || !PkceMatches(code, (string?)request["code_verifier"]))
+                    || (code.RedirectUri != null && request["redirect_uri"] != null && code.RedirectUri != (string?)request["redirect_uri"]))
                 {
                     return Error(400, "invalid_grant", "Unknown, expired or mismatched authorization code.");
                 }
@@ -283,33 +271,11 @@ public sealed class PrintServerHost : IAsyncDisposable
                 scope ??= code.Scope;
                 break;
             case "login_info":
-                var info = request["login_info"] is JValue { Type: JTokenType.String } text ? JObject.Parse((string)text!) : request["login_info"] as JObject;
-                if ((string?)info?["card"] is { Length: > 0 } card)
+                if ((string?)request["login_info"]?["card"] is not { Length: > 0 } card)
                 {
-                    user = _state.UserByCard(card);
+                    return Error(400, "invalid_request", "login_info needs a card.");
                 }
-                else if ((string?)info?["user"] is { Length: > 0 } username)
-                {
-                    user = _state.UserByName(username);
-                    if (user != null && ((string?)info["pwd"] is { } password
-                        ? (string?)user["password"] != password
-                        : !(user["pins"] as JArray ?? []).Any(p => (string?)p == (string?)info["pin"])))
-                    {
-                        return Error(400, "invalid_grant", "Wrong user name, password or PIN.");
-                    }
-                }
-                else if ((string?)info?["pin"] is { Length: > 0 } pin)
-                {
-                    user = _state.Array("users").OfType<JObject>().FirstOrDefault(u => u["pins"] is JArray pins && pins.Any(p => (string?)p == pin));
-                    if (user == null)
-                    {
-                        return Error(400, "invalid_grant", "Unknown PIN.");
-                    }
-                }
-                else
-                {
-                    return Error(400, "invalid_request", "login_info needs a card, a user and pwd, or a pin.");
-                }
+                user = _state.UserByCard(card);
                 if (user == null)
                 {
                     return UserNotFound();
@@ -326,23 +292,8 @@ public sealed class PrintServerHost : IAsyncDisposable
         return Json(_state.IssueToken(clientId, user, scope));
     }
 
-    private static bool PkceMatches(AuthCode code, string? verifier)
-    {
-        if (code.Challenge == null)
-        {
-            return true;
-        }
-        if (verifier == null)
-        {
-            return false;
-        }
-        return code.ChallengeMethod == "S256"
-            ? Base64UrlTextEncoder.Encode(SHA256.HashData(Encoding.ASCII.GetBytes(verifier))) == code.Challenge
-            : verifier == code.Challenge;
-    }
-
     /// <summary>
-    /// The authorize page: signs the user in with username/password (query, form or Basic) and
+    /// The authorize page: signs the user in with username/password (query or form) and
     /// redirects to redirect_uri with a code; without credentials it shows the sign-in form.
     /// </summary>
     private async Task<IResult> Authorize(HttpContext context)
@@ -354,13 +305,6 @@ public sealed class PrintServerHost : IAsyncDisposable
             {
                 p[field.Key] = field.Value.ToString();
             }
-        }
-        var header = context.Request.Headers.Authorization.ToString();
-        if (!p.ContainsKey("username") && header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
-        {
-            var pair = Encoding.UTF8.GetString(Convert.FromBase64String(header[6..].Trim())).Split(':', 2);
-            p["username"] = pair[0];
-            p["password"] = pair.ElementAtOrDefault(1) ?? "";
         }
         var redirectUri = p.GetValueOrDefault("redirect_uri");
         var clientId = p.GetValueOrDefault("client_id");
@@ -387,13 +331,8 @@ public sealed class PrintServerHost : IAsyncDisposable
             else
             {
                 var code = PrintServerState.NewSecret();
-                _state.Codes[code] = new AuthCode(clientId!, redirectUri, p.GetValueOrDefault("scope"), user,
-                    p.GetValueOrDefault("code_challenge"), p.GetValueOrDefault("code_challenge_method"), DateTime.UtcNow.AddMinutes(5));
+                _state.Codes[code] = new AuthCode(clientId!, redirectUri, p.GetValueOrDefault("scope"), user, DateTime.UtcNow.AddMinutes(5));
                 query["code"] = code;
-            }
-            if (p.TryGetValue("state", out var state))
-            {
-                query["state"] = state;
             }
             return Results.Redirect(QueryHelpers.AddQueryString(redirectUri, query));
         }
@@ -405,7 +344,7 @@ public sealed class PrintServerHost : IAsyncDisposable
             ? Json(PrintServerState.PublicUser(user))
             : Error(403, "access_denied", "A user token is needed.")));
         api.MapGet("/users/find", (HttpContext c) => Locked(() =>
-            _state.UserByName(c.Request.Query["username"].FirstOrDefault() ?? c.Request.Query["name"].FirstOrDefault()) is { } user
+            _state.UserByName(c.Request.Query["username"].FirstOrDefault()) is { } user
                 ? Json(PrintServerState.PublicUser(user))
                 : UserNotFound()));
         api.MapPost("/users/{id:int}/pins", async (HttpContext c, int id) =>
@@ -472,15 +411,6 @@ public sealed class PrintServerHost : IAsyncDisposable
                 return Json(new JObject { ["id"] = session["id"], ["balance"] = new JObject { ["amount"] = Balance(account) } });
             });
         });
-        api.MapDelete("/accounts/{reference}/sessions/{id:int}", (string reference, int id) => Locked(() =>
-        {
-            if (FindSession(reference, id) is not { } session)
-            {
-                return Error(404, "not_found", "Unknown payment session.");
-            }
-            session.Remove();
-            return Results.NoContent();
-        }));
         api.MapPost("/accounts/{reference}/sessions/{id:int}/payments", async (HttpContext c, string reference, int id) =>
         {
             var body = await ReadJsonAsync(c.Request);
@@ -584,7 +514,7 @@ public sealed class PrintServerHost : IAsyncDisposable
     }
 
     private static IEnumerable<int> JobIds(JToken? body) =>
-        (body as JArray ?? body?["jobs"] as JArray ?? body?["jobIds"] as JArray ?? []).Select(x => (int)x);
+        (body?["jobs"] as JArray ?? []).Select(x => (int)x);
 
     private async Task PublishJobChangesAsync(List<JobChange> changes)
     {
@@ -626,12 +556,9 @@ public sealed class PrintServerHost : IAsyncDisposable
     {
         api.MapGet("/jobs/paused", (HttpContext c) => Locked(() =>
         {
-            var user = Tok(c).User
-                ?? _state.ById("users", PrintServerState.Int(c.Request.Query["userId"].FirstOrDefault()))
-                ?? _state.UserByName(c.Request.Query["username"].FirstOrDefault());
-            if (user == null)
+            if (Tok(c).User is not { } user)
             {
-                return Error(400, "invalid_request", "A user token, userId or username is needed.");
+                return Error(403, "access_denied", "A user token is needed.");
             }
             var jobs = new JArray(_state.Array("jobs").OfType<JObject>()
                 .Where(j => PrintServerState.Int(j["ownerId"]) == PrintServerState.Int(user["id"])
@@ -662,7 +589,7 @@ public sealed class PrintServerHost : IAsyncDisposable
                 foreach (var job in jobs)
                 {
                     job["projectId"] = body?["projectId"];
-                    job["account"] = body?["account"] ?? body?["accountReference"];
+                    job["account"] = body?["account"];
                     if (PendingScriptStep(job) is { } step)
                     {
                         scripts.Add(ScriptCollection(job, step)["scripts"]![0]!);
@@ -824,6 +751,19 @@ public sealed class PrintServerHost : IAsyncDisposable
             var top = PrintServerState.Int(c.Request.Query["top"].FirstOrDefault()) ?? projects.Count;
             return Json(new JObject { ["projects"] = new JArray(projects.Take(top)), ["count"] = projects.Count });
         }));
+        api.MapPut("/projects/{id:int}/favorite", async (HttpContext c, int id) =>
+        {
+            var body = await ReadJsonAsync(c.Request);
+            return Locked(() =>
+            {
+                if (_state.ById("projects", id) is not { } project)
+                {
+                    return Error(404, "not_found", "Unknown project.");
+                }
+                project["favorite"] = body?["favorite"]?.Value<bool>() ?? false;
+                return Results.NoContent();
+            });
+        });
         api.MapGet("/queues", () => Locked(() => Json(new JObject { ["queues"] = _state.Array("queues"), ["count"] = _state.Array("queues").Count })));
         api.MapGet("/printers", (HttpContext c) => Locked(() =>
         {
@@ -920,7 +860,7 @@ public sealed class PrintServerHost : IAsyncDisposable
                         {
                             ["hash"] = capture["package"]?["hash"],
                             ["platform"] = capture["package"]?["platform"],
-                            ["type"] = capture["package"]?["type"] ?? capture["package"]?["portType"],
+                            ["type"] = capture["package"]?["type"],
                             ["version"] = capture["package"]?["version"],
                         },
                         ["platform"] = capture["package"]?["platform"],
@@ -989,7 +929,7 @@ public sealed class PrintServerHost : IAsyncDisposable
             JArray store;
             lock (_state)
             {
-                var name = (string?)capture?["profileName"] ?? (string?)capture?["name"];
+                var name = (string?)capture?["profileName"];
                 if ((string?)capture?["hash"] is not { Length: > 0 } hash || name == null || file == null)
                 {
                     return Error(400, "invalid_request", "A capture with a name, a hash and a file are needed.");

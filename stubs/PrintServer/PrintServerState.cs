@@ -13,7 +13,7 @@ internal sealed class Token
     public DateTime Expires { get; set; }
 }
 
-internal sealed record AuthCode(string ClientId, string? RedirectUri, string? Scope, JObject User, string? Challenge, string? ChallengeMethod, DateTime Expires);
+internal sealed record AuthCode(string ClientId, string? RedirectUri, string? Scope, JObject User, DateTime Expires);
 
 internal sealed class PrintServerState
 {

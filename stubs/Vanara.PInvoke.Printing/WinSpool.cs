@@ -1,6 +1,6 @@
 // Stands in for the NuGet package Vanara.PInvoke.Printing (not served here): the WinSpool functions,
-// structures, enums and SafeHPRINTER that DesktopClient.Interop.Windows and PrinterDriverCore call,
-// as P/Invoke into winspool.drv.
+// structures, enums and SafeHPRINTER that DesktopClient.Interop.Windows, PrinterDriverCore and the print
+// monitor call, as P/Invoke into winspool.drv.
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 
@@ -34,6 +34,52 @@ public static class WinSpool
         PRINTER_ATTRIBUTE_ENABLE_BIDI = 0x800,
         PRINTER_ATTRIBUTE_RAW_ONLY = 0x1000,
         PRINTER_ATTRIBUTE_PUBLISHED = 0x2000,
+    }
+
+    [Flags]
+    public enum PRINTER_CHANGE : uint
+    {
+        PRINTER_CHANGE_JOB = 0x0000FF00,
+    }
+
+    public enum JOB_CONTROL : uint
+    {
+        JOB_CONTROL_PAUSE = 1,
+        JOB_CONTROL_RESUME = 2,
+        JOB_CONTROL_DELETE = 5,
+    }
+
+    [Flags]
+    public enum JOB_STATUS : uint
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct JOB_INFO_2
+    {
+        public uint JobId;
+        public string pPrinterName;
+        public string pMachineName;
+        public string pUserName;
+        public string pDocument;
+        public string pNotifyName;
+        public string pDatatype;
+        public string pPrintProcessor;
+        public string pParameters;
+        public string pDriverName;
+        public IntPtr pDevMode;
+        public string pStatus;
+        public IntPtr pSecurityDescriptor;
+        public JOB_STATUS Status;
+        public uint Priority;
+        public uint Position;
+        public uint StartTime;
+        public uint UntilTime;
+        public uint TotalPages;
+        public uint Size;
+        public SYSTEMTIME Submitted;
+        public uint Time;
+        public uint PagesPrinted;
     }
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
@@ -165,11 +211,27 @@ public static class WinSpool
         protected override bool ReleaseHandle() => ClosePrinter(handle);
     }
 
+    public class SafeHPRINTERCHANGENOTIFICATION : SafeHandleZeroOrMinusOneIsInvalid
+    {
+        public SafeHPRINTERCHANGENOTIFICATION() : base(true)
+        {
+        }
+
+        protected override bool ReleaseHandle() => FindClosePrinterChangeNotification(handle);
+    }
+
     public static IEnumerable<T> EnumPrinters<T>(PRINTER_ENUM flags) where T : struct
     {
         var level = LevelOf<T>();
         return Enumerate<T>((IntPtr buffer, uint size, out uint needed, out uint returned) =>
             EnumPrintersW(flags, null, level, buffer, size, out needed, out returned));
+    }
+
+    public static IEnumerable<T> EnumJobs<T>(SafeHPRINTER hPrinter, uint FirstJob = 0, uint NoJobs = uint.MaxValue) where T : struct
+    {
+        var level = LevelOf<T>();
+        return Enumerate<T>((IntPtr buffer, uint size, out uint needed, out uint returned) =>
+            EnumJobsW(hPrinter, FirstJob, NoJobs, level, buffer, size, out needed, out returned));
     }
 
     public static IEnumerable<T> EnumPorts<T>(string? pName = null) where T : struct
@@ -248,6 +310,17 @@ public static class WinSpool
     [DllImport(Lib, CharSet = CharSet.Unicode, SetLastError = true)]
     public static extern bool DeletePrinter(SafeHPRINTER hPrinter);
 
+    [DllImport(Lib, CharSet = CharSet.Unicode, SetLastError = true, EntryPoint = "SetJobW")]
+    public static extern bool SetJob(SafeHPRINTER hPrinter, uint JobId, uint Level, IntPtr pJob, JOB_CONTROL Command);
+
+    [DllImport(Lib, SetLastError = true)]
+    public static extern SafeHPRINTERCHANGENOTIFICATION FindFirstPrinterChangeNotification(SafeHPRINTER hPrinter,
+        PRINTER_CHANGE fdwFilter, uint fdwOptions = 0, IntPtr pPrinterNotifyOptions = default);
+
+    [DllImport(Lib, SetLastError = true)]
+    public static extern bool FindNextPrinterChangeNotification(SafeHPRINTERCHANGENOTIFICATION hChange,
+        out PRINTER_CHANGE pdwChange, IntPtr pPrinterNotifyOptions = default, IntPtr ppPrinterNotifyInfo = default);
+
     private delegate bool EnumCall(IntPtr buffer, uint size, out uint needed, out uint returned);
 
     private static IEnumerable<T> Enumerate<T>(EnumCall call) where T : struct
@@ -276,7 +349,7 @@ public static class WinSpool
 
     private static uint LevelOf<T>() => typeof(T).Name switch
     {
-        nameof(PRINTER_INFO_2) or nameof(PORT_INFO_2) => 2,
+        nameof(PRINTER_INFO_2) or nameof(PORT_INFO_2) or nameof(JOB_INFO_2) => 2,
         nameof(PRINTER_INFO_5) => 5,
         nameof(DRIVER_INFO_8) => 8,
         var name => throw new NotSupportedException(name),
@@ -284,6 +357,10 @@ public static class WinSpool
 
     [DllImport(Lib, CharSet = CharSet.Unicode, SetLastError = true)]
     private static extern bool EnumPrintersW(PRINTER_ENUM Flags, string? Name, uint Level, IntPtr pPrinterEnum,
+        uint cbBuf, out uint pcbNeeded, out uint pcReturned);
+
+    [DllImport(Lib, CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern bool EnumJobsW(SafeHPRINTER hPrinter, uint FirstJob, uint NoJobs, uint Level, IntPtr pJob,
         uint cbBuf, out uint pcbNeeded, out uint pcReturned);
 
     [DllImport(Lib, CharSet = CharSet.Unicode, SetLastError = true)]
@@ -299,6 +376,9 @@ public static class WinSpool
 
     [DllImport(Lib, SetLastError = true)]
     private static extern bool ClosePrinter(IntPtr hPrinter);
+
+    [DllImport(Lib, SetLastError = true)]
+    private static extern bool FindClosePrinterChangeNotification(IntPtr hChange);
 
     [DllImport(Lib, CharSet = CharSet.Unicode, SetLastError = true)]
     private static extern bool GetPrinterW(SafeHPRINTER hPrinter, uint Level, IntPtr pPrinter, uint cbBuf, out uint pcbNeeded);

@@ -1,4 +1,3 @@
-using Vanara.PInvoke;
 using static Vanara.PInvoke.WinSpool;
 
 namespace DesktopClient.Interop.Windows.Spooler;
@@ -9,6 +8,5 @@ public interface IPrintersApi
     void AddPrinter(string printerName, string portName, string driverName, PRINTER_ATTRIBUTE attributes, string? comment = null);
     void AddPrinter(string printerUri, string printerName, PRINTER_ATTRIBUTE attributes, string? comment = null);
     void UpdatePrinter(string printerName, PRINTER_ATTRIBUTE addAttributes, PRINTER_ATTRIBUTE clearAttributes, string? newName = null);
-    SafeHPRINTER OpenPrinter(string printerName, ACCESS_MASK accessRights);
     void DeletePrinter(string printerName);
 }

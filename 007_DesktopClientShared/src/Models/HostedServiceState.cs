@@ -9,7 +9,6 @@ public enum HostedServiceState
     Connecting,
     StartPending,
     Starting,
-    Started,
     Running,
     ContinuePending,
     StopPending,

@@ -4,7 +4,8 @@ using DesktopClient.Service.JobProcessor.JobParser;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Microsoft.Win32.SafeHandles;
-using static DesktopClient.PrintMonitor.Windows.WinSpool;
+using Vanara.PInvoke;
+using static Vanara.PInvoke.WinSpool;
 
 namespace DesktopClient.PrintMonitor.Windows;
 
@@ -15,6 +16,7 @@ namespace DesktopClient.PrintMonitor.Windows;
 [SupportedOSPlatform("windows")]
 internal sealed class WindowsPrintMonitor : IPrintMonitor, IDisposable
 {
+    private const uint PrinterAllAccess = 0x000F000C;
     private readonly Func<ILocalPrintMonitoringJob, Task<bool>> _canPrintJob;
     private readonly Action<ILocalPrintMonitoringJob> _accountJob;
     private readonly ILogger _logger;
@@ -79,33 +81,33 @@ internal sealed class WindowsPrintMonitor : IPrintMonitor, IDisposable
     {
         while (!ct.IsCancellationRequested)
         {
-            var defaults = new PRINTER_DEFAULTS { DesiredAccess = PRINTER_ALL_ACCESS };
-            if (!OpenPrinter(null, out var server, ref defaults))
+            var defaults = new PRINTER_DEFAULTS { DesiredAccess = (ACCESS_MASK)PrinterAllAccess };
+            if (!OpenPrinter(null, out var server, defaults))
             {
                 _logger.LogError("Opening local print server failed. | Error={Error}", Utils.LastError());
                 ct.WaitHandle.WaitOne(TimeSpan.FromSeconds(5));
                 continue;
             }
 
-            var change = FindFirstPrinterChangeNotification(server, PRINTER_CHANGE_JOB, 0, IntPtr.Zero);
-            if (change == IntPtr.Zero || change == new IntPtr(-1))
+            var change = FindFirstPrinterChangeNotification(server, PRINTER_CHANGE.PRINTER_CHANGE_JOB);
+            if (change.IsInvalid)
             {
                 _logger.LogError("Subscribing to spooler job changes failed. | Error={Error}", Utils.LastError());
-                ClosePrinter(server);
+                server.Dispose();
                 ct.WaitHandle.WaitOne(TimeSpan.FromSeconds(5));
                 continue;
             }
 
-            using var changed = new EventWaitHandle(false, EventResetMode.AutoReset) { SafeWaitHandle = new SafeWaitHandle(change, false) };
+            using var changed = new EventWaitHandle(false, EventResetMode.AutoReset) { SafeWaitHandle = new SafeWaitHandle(change.DangerousGetHandle(), false) };
             ScanJobs();
             while (WaitHandle.WaitAny([changed, ct.WaitHandle, _restart]) == 0)
             {
-                FindNextPrinterChangeNotification(change, out _, IntPtr.Zero, IntPtr.Zero);
+                FindNextPrinterChangeNotification(change, out _);
                 ScanJobs();
             }
 
-            FindClosePrinterChangeNotification(change);
-            ClosePrinter(server);
+            change.Dispose();
+            server.Dispose();
         }
     }
 
@@ -118,10 +120,10 @@ internal sealed class WindowsPrintMonitor : IPrintMonitor, IDisposable
         var seen = new HashSet<uint>();
         try
         {
-            foreach (var printer in EnumLocalPrinters().Where(IsMonitored))
+            foreach (var printer in EnumPrinters<PRINTER_INFO_5>(PRINTER_ENUM.PRINTER_ENUM_LOCAL).Where(IsMonitored))
             {
-                var defaults = new PRINTER_DEFAULTS { DesiredAccess = PRINTER_ALL_ACCESS };
-                if (!OpenPrinter(printer.pPrinterName, out var handle, ref defaults))
+                var defaults = new PRINTER_DEFAULTS { DesiredAccess = (ACCESS_MASK)PrinterAllAccess };
+                if (!OpenPrinter(printer.pPrinterName, out var handle, defaults))
                 {
                     _logger.LogWarning("Opening printer failed. | Printer={PrinterName} | Error={Error}", printer.pPrinterName, Utils.LastError());
                     continue;
@@ -129,7 +131,7 @@ internal sealed class WindowsPrintMonitor : IPrintMonitor, IDisposable
 
                 try
                 {
-                    foreach (var info in EnumJobs(handle))
+                    foreach (var info in EnumJobs<JOB_INFO_2>(handle))
                     {
                         seen.Add(info.JobId);
                         UpdateJob(handle, info);
@@ -137,7 +139,7 @@ internal sealed class WindowsPrintMonitor : IPrintMonitor, IDisposable
                 }
                 finally
                 {
-                    ClosePrinter(handle);
+                    handle.Dispose();
                 }
             }
 
@@ -157,13 +159,13 @@ internal sealed class WindowsPrintMonitor : IPrintMonitor, IDisposable
         }
     }
 
-    private void UpdateJob(IntPtr printer, JOB_INFO_2 info)
+    private void UpdateJob(SafeHPRINTER printer, JOB_INFO_2 info)
     {
         if (!_jobs.TryGetValue(info.JobId, out var job))
         {
-            job = new Job(info.JobId, _logger) { Created = info.Submitted.ToDateTime().ToLocalTime() };
+            job = new Job(info.JobId, _logger) { Created = info.Submitted.ToDateTime(DateTimeKind.Utc).ToLocalTime() };
             _jobs[info.JobId] = job;
-            if (!SetJob(printer, info.JobId, 0, IntPtr.Zero, JOB_CONTROL_PAUSE))
+            if (!SetJob(printer, info.JobId, 0, IntPtr.Zero, JOB_CONTROL.JOB_CONTROL_PAUSE))
             {
                 _logger.LogWarning("Pausing job failed. | JobId={Id} | Error={Error}", info.JobId, Utils.LastError());
             }
@@ -173,7 +175,7 @@ internal sealed class WindowsPrintMonitor : IPrintMonitor, IDisposable
         job.UserName = info.pUserName;
         job.Name = info.pDocument;
         job.Size = info.Size;
-        job.Status = info.Status;
+        job.Status = (JOB_STATUS_DISPLAY)info.Status;
 
         if (!job.Checked && !job.Status.HasFlag(JOB_STATUS_DISPLAY.SPOOLING))
         {
@@ -214,9 +216,9 @@ internal sealed class WindowsPrintMonitor : IPrintMonitor, IDisposable
 
         job.Accepted = accepted;
         job.Log(accepted ? "accepted" : "refused");
-        var defaults = new PRINTER_DEFAULTS { DesiredAccess = PRINTER_ALL_ACCESS };
-        var done = OpenPrinter(job.PrinterName, out var handle, ref defaults)
-                   && SetJob(handle, job.Id, 0, IntPtr.Zero, accepted ? JOB_CONTROL_RESUME : JOB_CONTROL_DELETE);
+        var defaults = new PRINTER_DEFAULTS { DesiredAccess = (ACCESS_MASK)PrinterAllAccess };
+        var done = OpenPrinter(job.PrinterName, out var handle, defaults)
+                   && SetJob(handle, job.Id, 0, IntPtr.Zero, accepted ? JOB_CONTROL.JOB_CONTROL_RESUME : JOB_CONTROL.JOB_CONTROL_DELETE);
         if (!done)
         {
             _logger.LogWarning("{Action} job failed. | JobId={Id} | Error={Error}", accepted ? "Resuming" : "Deleting", job.Id, Utils.LastError());
@@ -226,10 +228,7 @@ internal sealed class WindowsPrintMonitor : IPrintMonitor, IDisposable
             }
         }
 
-        if (handle != IntPtr.Zero)
-        {
-            ClosePrinter(handle);
-        }
+        handle.Dispose();
     }
 
     private void Account(Job job)

@@ -1,6 +1,4 @@
 using System.Security.Cryptography;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace Sellerex.Algorithm;
 
@@ -8,7 +6,6 @@ namespace Sellerex.Algorithm;
 /// A digest and the algorithm that made it. <see cref="Hash"/> is the bare lower-case hex digest;
 /// <see cref="ToString"/> gives "algorithm:hex", which <see cref="Parse"/> reads back.
 /// </summary>
-[JsonConverter(typeof(HashValueJsonConverter))]
 public sealed class HashValue : IEquatable<HashValue>
 {
     public HashValue(string algorithm, string hash)
@@ -21,27 +18,15 @@ public sealed class HashValue : IEquatable<HashValue>
 
     public string Hash { get; }
 
-    /// <summary>
-    /// Reads "algorithm:hex"; a bare hex digest takes the algorithm from its length.
-    /// </summary>
     public static HashValue Parse(string value)
     {
         var separator = value.IndexOf(':');
-        if (separator >= 0)
+        if (separator < 0)
         {
-            return new HashValue(value[..separator], value[(separator + 1)..]);
+            throw new FormatException($"Unknown hash format: {value}");
         }
 
-        var algorithm = value.Length switch
-        {
-            32 => "md5",
-            40 => "sha1",
-            64 => "sha256",
-            96 => "sha384",
-            128 => "sha512",
-            _ => throw new FormatException($"Unknown hash format: {value}")
-        };
-        return new HashValue(algorithm, value);
+        return new HashValue(value[..separator], value[(separator + 1)..]);
     }
 
     public HashAlgorithm CreateHashAlghorithm() => Algorithm switch
@@ -77,13 +62,4 @@ public sealed class HashValue : IEquatable<HashValue>
     public static bool operator ==(HashValue? left, HashValue? right) => Equals(left, right);
 
     public static bool operator !=(HashValue? left, HashValue? right) => !Equals(left, right);
-}
-
-public sealed class HashValueJsonConverter : JsonConverter<HashValue>
-{
-    public override HashValue? Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options) =>
-        reader.GetString() is { } value ? HashValue.Parse(value) : null;
-
-    public override void Write(Utf8JsonWriter writer, HashValue value, JsonSerializerOptions options) =>
-        writer.WriteStringValue(value.ToString());
 }

@@ -18,7 +18,7 @@ public static class ObjectExtensions
         return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(source, settings), settings)!;
     }
 
-    public static bool AlmostEqualTo(this double value, double other, double epsilon = 1e-9) => Math.Abs(value - other) < epsilon;
+    public static bool AlmostEqualTo(this double value, double other) => Math.Abs(value - other) < 1e-9;
 
     public static string StripPrefix(this string value, string prefix) =>
         value.StartsWith(prefix, StringComparison.Ordinal) ? value[prefix.Length..] : value;

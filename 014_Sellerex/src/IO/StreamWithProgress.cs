@@ -40,15 +40,6 @@ public class StreamWithProgress : Stream
         Report(count);
     }
 
-    public override async ValueTask WriteAsync(ReadOnlyMemory<byte> buffer, CancellationToken cancellationToken = default)
-    {
-        await _inner.WriteAsync(buffer, cancellationToken).ConfigureAwait(false);
-        Report(buffer.Length);
-    }
-
-    public override Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken) =>
-        WriteAsync(buffer.AsMemory(offset, count), cancellationToken).AsTask();
-
     public override void Flush() => _inner.Flush();
 
     public override long Seek(long offset, SeekOrigin origin) => _inner.Seek(offset, origin);
@@ -74,11 +65,5 @@ public class StreamWithProgress : Stream
         }
 
         base.Dispose(disposing);
-    }
-
-    public override async ValueTask DisposeAsync()
-    {
-        await _inner.DisposeAsync().ConfigureAwait(false);
-        await base.DisposeAsync().ConfigureAwait(false);
     }
 }

@@ -134,8 +134,6 @@ public sealed class AgentHarness : IAsyncDisposable
 
     public T Resolve<T>() where T : notnull => Container.Resolve<T>();
 
-    public UserSession Session => Resolve<UserSessionManager>().UserSession!;
-
     /// <summary>
     /// Swipes the card on the login window, as the card reader types it.
     /// </summary>
@@ -259,12 +257,11 @@ public sealed class CallerProxyDouble<T>(T service) : ICallerProxy<T>
 /// </summary>
 public sealed class ConfigurationServiceDouble(Func<RestClientApiV3PrintServer> restClient, ConnectionInfo connectionInfo) : IConfigurationService
 {
-    public int Refreshes { get; private set; }
     public Task<ServerConfig> GetServerConfigAsync() => restClient().GetServerConfig();
     public Task<CompatiblityCheckResult> IsServerCompatibleAsync() => Task.FromResult(new CompatiblityCheckResult(true, new Version(10, 0)));
     public Task<ConnectionInfo> GetConnectionInfoAsync() => Task.FromResult(connectionInfo);
     public Task WaitForClientConfigurationAsync() => Task.CompletedTask;
-    public Task RefreshConfigurationAsync() { Refreshes++; return Task.CompletedTask; }
+    public Task RefreshConfigurationAsync() => Task.CompletedTask;
     public Task<BasicConfigurationInfo> GetBasicConfigurationInfoAsync() => throw new NotSupportedException();
 }
 

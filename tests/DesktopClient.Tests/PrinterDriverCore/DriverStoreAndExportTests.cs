@@ -133,7 +133,6 @@ public sealed class DriverStoreAndExportTests : IDisposable
         public void AddPrinter(string printerName, string portName, string driverName, PRINTER_ATTRIBUTE attributes, string? comment = null) => throw new NotSupportedException();
         public void AddPrinter(string printerUri, string printerName, PRINTER_ATTRIBUTE attributes, string? comment = null) => throw new NotSupportedException();
         public void UpdatePrinter(string printerName, PRINTER_ATTRIBUTE addAttributes, PRINTER_ATTRIBUTE clearAttributes, string? newName = null) => throw new NotSupportedException();
-        public SafeHPRINTER OpenPrinter(string printerName, ACCESS_MASK accessRights) => throw new NotSupportedException();
         public void DeletePrinter(string printerName) => throw new NotSupportedException();
         public void AddLprPort(string portName, string hostAddress, string queue, uint portNumber) => throw new NotSupportedException();
         public void DeletePort(string portName) => throw new NotSupportedException();

@@ -69,22 +69,4 @@ public class AsyncTests
         Assert.Equal(0, await lazy.ExchangeAsync(20));
         Assert.Equal(2, calls);
     }
-
-    [Theory]
-    [InlineData(AsyncLazyFlags.None, 1)]
-    [InlineData(AsyncLazyFlags.RetryOnFailure, 2)]
-    public async Task AsyncLazyResetable_KeepsOrRetriesFailureByFlags(AsyncLazyFlags flags, int expectedCalls)
-    {
-        var calls = 0;
-        var lazy = new AsyncLazyResetable<int>(async () =>
-        {
-            await Task.Yield();
-            return ++calls == 1 ? throw new InvalidOperationException() : calls;
-        }, flags);
-
-        await Assert.ThrowsAsync<InvalidOperationException>(() => lazy.Task);
-        var second = await Record.ExceptionAsync(() => lazy.Task);
-        Assert.Equal(flags == AsyncLazyFlags.None, second is not null);
-        Assert.Equal(expectedCalls, calls);
-    }
 }

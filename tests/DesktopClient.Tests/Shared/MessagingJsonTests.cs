@@ -20,7 +20,7 @@ public class MessagingJsonTests
         var hello = new Hello.HelloData { ClientId = "pc-1", ClientVersion = "1.2.3", ClientName = "mdc", SupportedCommands = [WellKnownCommands.ReleaseClientSpoolingJob] };
         return new TheoryData<IMessage, OpCode>
         {
-            { new Hello(hello) { Data = hello }, OpCode.Hello },
+            { new Hello(hello), OpCode.Hello },
             { new JobStateChangedTopic(jobId: 12, computer: "pc-1") { RequestId = "3" }, OpCode.Subscribe },
             { new Message { Data = new MessageData { Id = 1, Topic = "job.stateChange", SubscriptionId = 4, Params = new { jobId = 12 } }, SubscriptionId = 4 }, OpCode.Message },
             { new Command { RequestId = "7", Data = new CommandData { Type = WellKnownCommands.ReleaseClientSpoolingJob, ClientId = "pc-1", KeepAliveTimeout = 30, ExecutionTimeout = 60 } }, OpCode.Cmd },

@@ -86,19 +86,13 @@ public sealed partial class TwoSidePanelWithFooter
     }
 
     /// <summary>
-    /// Turns a width string into a column width: "*" or "2*" are star sizes, "Auto" sizes to the
-    /// content, and a number is pixels.
+    /// Turns a width string into a column width: "*" or "2*" are star sizes, a number is pixels.
     /// </summary>
     private static GridLength ToGridLength(string? width)
     {
         if (string.IsNullOrWhiteSpace(width) || width == "*")
         {
             return new GridLength(1, GridUnitType.Star);
-        }
-
-        if (width.Equals("Auto", StringComparison.OrdinalIgnoreCase))
-        {
-            return GridLength.Auto;
         }
 
         return width.EndsWith('*')
