@@ -23,7 +23,7 @@ public class MessagingTests
         using var subscription = service.Container.Resolve<IPrintServerMessagingClient>().Subscribe<SettingsChanged>(new SettingsChangedTopic(), received.SetResult);
 
         JArray clients = [];
-        await ServiceFixture.WaitUntilAsync(() => (clients = (JArray)service.Server.ControlAsync("clients").GetAwaiter().GetResult()).Any(c => c["subscriptions"]!.Any(s => (string?)s["topic"] == "settings.change")));
+        await ServiceFixture.WaitUntilAsync(() => (clients = (JArray)service.Server.ControlAsync("clients").GetAwaiter().GetResult()).Any(c => c["hello"] is JObject && c["subscriptions"]!.Any(s => (string?)s["topic"] == "settings.change")));
         var client = clients.Single();
         Assert.Equal(service.Container.Resolve<IHostnameProvider>().Hostname(), (string?)client["hello"]?["clientId"]);
         Assert.Contains("settings.change", client["subscriptions"]!.Select(s => (string?)s["topic"]));
