@@ -1,24 +1,14 @@
-using System.Linq.Expressions;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using Autofac;
-using Autofac.Extensions.DependencyInjection;
-using DesktopClient.Ipc.Server;
-using DesktopClient.Ipc.Server.Services;
-using DesktopClient.Service;
 using DesktopClient.Service.Jobs.Lpr;
 using DesktopClient.Service.Jobs.SpoolingJobs;
-using DesktopClient.Service.Notifications;
-using DesktopClient.Shared;
-using DesktopClient.Shared.Configuration.Options;
 using DesktopClient.Shared.Models.Jobs;
-using DesktopClient.Shared.Providers;
 using DesktopClient.Shared.Services.JobAuthenticationService;
+using DesktopClient.Tests.ServiceJobs;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
-using Sellerex.Storage.SecureStorage;
 
 namespace DesktopClient.Tests.Service;
 
@@ -27,48 +17,29 @@ namespace DesktopClient.Tests.Service;
 /// </summary>
 public sealed class LprJobTests : IAsyncLifetime
 {
-    private readonly string _dataFolder = Directory.CreateTempSubdirectory("svc012-").FullName;
-    private readonly TestAgent _agent = new();
-    private readonly int _port = FreePort();
-    private IContainer _container = null!;
+    private readonly int _port = ServiceFixture.FreePort();
+    private readonly TaskCompletionSource<SpoolJob> _authorizing = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    private readonly TaskCompletionSource<Result> _answer = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    private ServiceFixture _service = null!;
 
-    private string JobsFolder => Path.Combine(_dataFolder, "Jobs");
+    private string JobsFolder => _service.JobsFolder;
 
     public async Task InitializeAsync()
     {
-        var services = new ServiceCollection().AddLogging();
-        services.AddHttpClient();
-        services.Configure<StorageOptions>(o => o.DataApplicationFolder = _dataFolder);
-        services.Configure<LprOptions>(o => o.Port = (ushort)_port);
-
-        var builder = new ContainerBuilder();
-        builder.Populate(services);
-        builder.RegisterModule<SharedModule>();
-        builder.RegisterModule<IpcServerModule>();
-        foreach (var section in new[] { "InitMessagingSection", "InitJobsSection", "InitServerConnectionInfoSection" })
+        _service = await ServiceFixture.StartAsync(services => services.Configure<LprOptions>(o => o.Port = (ushort)_port));
+        // The agent holds its answer, so the job stays queued while the test looks at it.
+        _service.Agent.Authorize = job =>
         {
-            typeof(ServiceModule).GetMethod(section, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)!.Invoke(new ServiceModule(), [builder]);
-        }
-        builder.RegisterType<NotificationProxy>();
-        builder.RegisterType<SecureStorageFileProvider>().As<ISecuredStorageFileProvider>().SingleInstance();
-        builder.RegisterType<Filestorage>().As<IStorageFileProvider>().SingleInstance();
-        // The service registers the Windows or the macOS provider; this one runs anywhere.
-        builder.RegisterType<HostnameProviderMac>().As<IHostnameProvider>();
-        // The agent is another program: its side of the pipe answers from here.
-        builder.RegisterInstance(_agent).As<ICallerProxy<IJobAuthenticateService>>();
-        _container = builder.Build();
-
-        await _container.Resolve<JobManagerProvider>().StartAsync(default);
-        await _container.Resolve<LprServer>().StartAsync(default);
+            _authorizing.TrySetResult(job);
+            return new AuthorizationResult { Result = _answer.Task.GetAwaiter().GetResult(), Username = job.Sender, Queue = job.Queue };
+        };
+        await _service.StartServicesAsync(typeof(JobManagerProvider), typeof(LprServer));
     }
 
     public async Task DisposeAsync()
     {
-        _agent.Answer(Result.UserRefusedJobs);
-        await _container.Resolve<LprServer>().StopAsync(default);
-        await _container.Resolve<JobManagerProvider>().StopAsync(default);
-        await _container.DisposeAsync();
-        Directory.Delete(_dataFolder, true);
+        _answer.TrySetResult(Result.UserRefusedJobs);
+        await _service.DisposeAsync();
     }
 
     [Theory]
@@ -84,8 +55,8 @@ public sealed class LprJobTests : IAsyncLifetime
             await lpr.SendFileAsync(3, "dfA001client", data);
         }
 
-        var job = await _agent.Authorizing.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        Assert.IsType<ServerSpoolManager>(_container.Resolve<JobManagerProvider>().JobManager);
+        var job = await _authorizing.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.IsType<ServerSpoolManager>(_service.Container.Resolve<JobManagerProvider>().JobManager);
         Assert.Equal(("alice", "secure", expectedName, JobState.Pending), (job.Sender, job.Queue.Name, job.Name, job.State));
 
         var prn = Path.Combine(JobsFolder, job.Uuid + ".prn");
@@ -117,7 +88,7 @@ public sealed class LprJobTests : IAsyncLifetime
             await lpr.WaitForServerCloseAsync();
         }
 
-        Assert.False(_agent.Authorizing.Task.IsCompleted);
+        Assert.False(_authorizing.Task.IsCompleted);
         Assert.Empty(Directory.EnumerateFileSystemEntries(JobsFolder));
         var prefix = data.AsSpan(0, 32).ToArray();
         Assert.DoesNotContain(new DirectoryInfo(Path.GetTempPath()).EnumerateFiles().Where(f => f.Length is >= 32 and <= 5032),
@@ -127,50 +98,17 @@ public sealed class LprJobTests : IAsyncLifetime
     [Fact]
     public async Task JobLeftInUnknownStateIsQueuedAgainAsPendingAtStart()
     {
-        var provider = _container.Resolve<JobManagerProvider>();
+        var provider = _service.Container.Resolve<JobManagerProvider>();
         await provider.StopAsync(default);
         var left = new SpoolJob { Uuid = "left", Name = "Report", Computer = "PC", Sender = "alice", Size = 1, State = JobState.Unknown,
             Queue = new Queue { Name = "secure" }, File = Path.Combine(JobsFolder, "left.prn") };
         await File.WriteAllTextAsync(left.File, "x");
-        _container.Resolve<DesktopClient.Service.Jobs.Storage.JobStorage>().UpdateJobMetadata(left);
+        _service.Container.Resolve<DesktopClient.Service.Jobs.Storage.JobStorage>().UpdateJobMetadata(left);
 
         await provider.StartAsync(default);
 
-        var job = await _agent.Authorizing.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        var job = await _authorizing.Task.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Equal(("left", "alice", JobState.Pending), (job.Uuid, job.Sender, job.State));
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
-    private sealed class TestAgent : IJobAuthenticateService, ICallerProxy<IJobAuthenticateService>
-    {
-        private readonly TaskCompletionSource<Result> _answer = new(TaskCreationOptions.RunContinuationsAsynchronously);
-
-        public TaskCompletionSource<SpoolJob> Authorizing { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
-
-        public void Answer(Result result) => _answer.TrySetResult(result);
-
-        public async Task<AuthorizationResult> AuthorizeJob(SpoolJob job)
-        {
-            Authorizing.TrySetResult(job);
-            return new AuthorizationResult { Result = await _answer.Task, Username = job.Sender, Queue = job.Queue };
-        }
-
-        public Task<TResult> CallAsync<TResult>(string clientName, Expression<Func<IJobAuthenticateService, Task<TResult>>> exp, TimeSpan? timeout = null, CancellationToken cancellationToken = default)
-            => exp.Compile()(this);
-
-        public Task CallAsync(string clientName, Expression<Action<IJobAuthenticateService>> exp, TimeSpan? timeout = null, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public Task<TResult> CallAsync<TResult>(string clientName, Expression<Func<IJobAuthenticateService, TResult>> exp, TimeSpan? timeout = null, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public Task CallAsync(string clientName, Expression<Func<IJobAuthenticateService, Task>> exp, TimeSpan? timeout = null, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public Task<Stream> CallAsyncStream(string clientName, Expression<Func<IJobAuthenticateService, Stream>> exp, TimeSpan timeout = default, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public Task<Stream> CallAsyncStream(string clientName, Expression<Func<IJobAuthenticateService, Task<Stream>>> exp, TimeSpan timeout = default, CancellationToken cancellationToken = default) => throw new NotSupportedException();
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ public class ConfigurationSyncTests
     public async Task ClientConfigurationIsWrittenAndChangedOptionsReachTheirListeners()
     {
         var folder = Directory.CreateTempSubdirectory("svc-config-").FullName;
-        var (oldPort, newPort) = (FreePort(), FreePort());
+        var (oldPort, newPort) = (ServiceFixture.FreePort(), ServiceFixture.FreePort());
         var configFile = Path.Combine(folder, "config.ini");
         await File.WriteAllTextAsync(configFile, $"[Lpr]\nPort={oldPort}\n[Jobs]\nMode=SendAfterSpooling\n");
         // The Windows service's settings source (AddSettingsConfiguration).
@@ -94,14 +94,5 @@ public class ConfigurationSyncTests
         {
             return false;
         }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }

@@ -130,6 +130,15 @@ public sealed class ServiceFixture : IAsyncDisposable
         Directory.Delete(_folder, true);
     }
 
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
     public static byte[] PostScript() => Encoding.ASCII.GetBytes("%!PS-Adobe-3.0\n%%Pages: 1\n" + Guid.NewGuid() + "\nshowpage\n%%EOF\n");
 }
 
