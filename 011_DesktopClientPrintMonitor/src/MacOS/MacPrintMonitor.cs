@@ -79,8 +79,9 @@ internal class MacPrintMonitor : IPrintMonitor
 
             switch (job.State)
             {
-                // Our own hold and release bring the job back as held and pending: it is checked once.
-                case JobState.Pending when _checkedJobs.TryAdd(job.Id, job):
+                // A job arrives pending, or held when submitted by Create-Job and Send-Document; our own
+                // hold and release bring it back as held and pending: it is checked once.
+                case JobState.Pending or JobState.PendingHeld when _checkedJobs.TryAdd(job.Id, job):
                     await CheckJobAsync(job, printer);
                     break;
                 case JobState.Completed:

@@ -1,6 +1,8 @@
 using DesktopClient.PrintMonitor.MacOS;
 using DesktopClient.PrintMonitor.MacOS.Ipp;
+using System.Reflection;
 using System.ServiceModel.Syndication;
+using DesktopClient.PrintMonitor;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace DesktopClient.Tests.PrintMonitor;
@@ -109,6 +111,39 @@ public class CupsIppTests(CupsFixture cups) : IClassFixture<CupsFixture>
         monitor.Stop();
 
         Assert.Equal((id, CupsFixture.Queue, JobState.PendingHeld), (job.Id, job.PrinterName, job.State));
+        File.Delete(file);
+    }
+
+    /// <summary>
+    /// J7: a job submitted as applications and lp submit it (Create-Job, then Send-Document: first seen held)
+    /// is held and asked about; refused, it is cancelled and not accounted.
+    /// </summary>
+    [Fact]
+    public async Task Monitor_CancelsRefusedJob()
+    {
+        var file = Path.GetTempFileName();
+        await File.WriteAllTextAsync(file, "refused job");
+        var asked = new TaskCompletionSource<ILocalPrintMonitoringJob>();
+        var accounted = false;
+        var monitor = new MacPrintMonitor(job =>
+        {
+            if (job.Name == Path.GetFileName(file)) asked.TrySetResult(job);
+            return Task.FromResult(false);
+        }, _ => accounted = true, Logger, null!, false, []);
+        // StartAsync but for the cupsd.conf check, which would rewrite this machine's CUPS configuration.
+        object? Part(string name) => typeof(MacPrintMonitor).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(monitor);
+        await ((PrinterMonitor)Part("_printerMonitor")!).StartAsync();
+        await ((PrintJobMonitor)Part("_printJobMonitor")!).StartAsync();
+
+        var job = JobOf(cups.SubmitJob(file));
+        var refused = await asked.Task.WaitAsync(TimeSpan.FromSeconds(15));
+        var printer = (await GetPrinterAsync())!;
+        for (var i = 0; i < 100 && (await new JobApi(Logger).GetJobAttributes(job, printer)).JobState != 7; i++) await Task.Delay(100);
+        await monitor.StopAsync();
+
+        Assert.Equal(job.Id, refused.Id);
+        Assert.Equal(7, (await new JobApi(Logger).GetJobAttributes(job, printer)).JobState);
+        Assert.False(accounted);
         File.Delete(file);
     }
 }

@@ -1,4 +1,5 @@
 using DesktopClient.Service.JobProcessor.Models;
+using DesktopClient.Service.Jobs.LocalJobs;
 using DesktopClient.Service.Jobs.SpoolingJobs;
 using DesktopClient.Shared.Configuration.Options;
 using DesktopClient.Shared.Models.Jobs;
@@ -7,6 +8,7 @@ using DesktopClient.Shared.RestApi.Models;
 using DesktopClient.Shared.RestApi.Models.DesktopClientConfiguration;
 using DesktopClient.Shared.Services.JobAuthenticationService;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 
 namespace DesktopClient.Tests.ServiceJobs;
 
@@ -27,7 +29,7 @@ public class FallbackPrintingTests
         var printer = new Printer { Id = 1, Name = "Floor2-Color", IpAddress = "127.0.0.1" };
         await using var service = await ServiceFixture.StartAsync(s => s.Configure<FallbackPrintingOptions>(o =>
             (o.Enabled, o.Printers, o.DevicePort) = (true, [printer], new DevicePort(PrintingProtocol.RAW, device.Port, null))));
-        await service.StartServicesAsync([.. StandInControl.Connecting, typeof(JobManagerProvider)]);
+        await service.StartServicesAsync([.. StandInControl.Connecting, typeof(JobManagerProvider), typeof(LocalJobManager)]);
         service.Agent.Authorize = job => new AuthorizationResult { Result = Result.ServerOffline, Username = "alice", Queue = job.Queue };
         service.Agent.Policy = job => new PrintJobResponse { RejectReason = policy, AccountReference = "credit-1", UserName = "alice" };
         service.Agent.SelectPrinter = (_, printers) => new GetFallbackPrinterResponse { Result = GetFallbackPrinterResult.DirectPrint, Printer = printers.Single() };
@@ -39,5 +41,13 @@ public class FallbackPrintingTests
         Assert.Equal(notification, service.Agent.Notifications.Single().BodyKey);
         await ServiceFixture.WaitUntilAsync(() => policy != RejectReason.Ok || !device.Received.IsEmpty);
         Assert.Equal(policy == RejectReason.Ok, device.Received.TryPeek(out var printed) && printed.Body.SequenceEqual(data));
+
+        // The printed job is accounted as a local job once the server answers: statistics on its printer,
+        // and one page at printer 1's prices charged to the account.
+        var price = policy == RejectReason.Ok ? 25.0 - 0.14 : 25.0;
+        JObject state = null!;
+        await ServiceFixture.WaitUntilAsync(() =>
+            Math.Abs((double)(state = service.Server.StateAsync().GetAwaiter().GetResult())["users"]![0]!["accounts"]![0]!["limits"]!["price"]! - price) < 0.001);
+        Assert.Equal(policy == RejectReason.Ok ? [1] : [], state["statistics"]!.Select(s => (int)s["printerId"]!));
     }
 }

@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using DesktopClient.Service.Messaging.Client;
 using DesktopClient.Shared.Models.Messages.Topics;
 using DesktopClient.Shared.Providers;
+using CommandResult = DesktopClient.Shared.Models.Messages.Commands.CommandResult;
 using DesktopClient.Shared.Services;
 using Newtonsoft.Json.Linq;
 
@@ -31,5 +32,18 @@ public class MessagingTests
         var delivered = await service.Server.ControlAsync("publish", new JObject { ["topic"] = "settings.change", ["params"] = new JObject { ["properties"] = new JObject { ["setup.currency"] = "CZK" } } });
         Assert.Equal(1, (int)delivered["delivered"]!);
         Assert.Equal("CZK", (await received.Task.WaitAsync(TimeSpan.FromSeconds(10))).Properties["setup.currency"]);
+    }
+
+    [Fact]
+    public async Task UnknownCommandIsAnsweredWithErrorAndDoesNotHoldUpTheStop()
+    {
+        await using var service = await ServiceFixture.StartAsync(services => services.AddClientConfiguration());
+        await service.StartServicesAsync([.. StandInControl.Connecting, typeof(WebSocketClientsManager), typeof(CommandClient)]);
+        await ServiceFixture.WaitUntilAsync(() => service.Server.ControlAsync("clients").GetAwaiter().GetResult().Any(c => c["hello"] is JObject));
+
+        var command = await service.Server.ControlAsync("command", new JObject { ["type"] = "NoSuchCommand", ["params"] = new JObject() });
+
+        Assert.Equal(CommandResult.Error, Enum.Parse<CommandResult>((string)command["response"]!["data"]!["commandResult"]!));
+        await service.Container.Resolve<CommandClient>().StopAsync(default).WaitAsync(TimeSpan.FromSeconds(5));
     }
 }

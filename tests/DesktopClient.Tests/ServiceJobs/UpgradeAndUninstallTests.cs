@@ -4,6 +4,7 @@ using DesktopClient.Service.Jobs.LocalJobs;
 using DesktopClient.Service.Jobs.SpoolingJobs;
 using DesktopClient.Service.Jobs.Storage;
 using DesktopClient.Service.Upgrade.JobsUpgrade;
+using DesktopClient.Shared.Models;
 using DesktopClient.Shared.Models.Jobs;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -11,17 +12,18 @@ using Newtonsoft.Json.Linq;
 namespace DesktopClient.Tests.ServiceJobs;
 
 /// <summary>
-/// J13: jobs the old client left in the data folder are taken over and accounted once.
+/// J13: jobs the old client left in the data folder are taken over: kept jobs stored for release, local jobs accounted once.
 /// J14: the uninstaller's "uinstallcleanup" run deletes the server jobs of ready client-spooled jobs.
 /// </summary>
 public class UpgradeAndUninstallTests
 {
     [Fact]
-    public async Task OldLocalJobIsUpgradedAndReportedOnce()
+    public async Task OldJobsAreUpgradedAndTheLocalJobReportedOnce()
     {
-        await using var service = await ServiceFixture.StartAsync();
+        await using var service = await ServiceFixture.StartAsync(s => s.AddClientConfiguration().Configure<SpoolingJobsOptions>(o => o.Mode = JobSpoolingMode.StopBeforeSpooling));
         var oldJobs = Path.Combine(Path.GetDirectoryName(service.JobsFolder)!, "jobs");
         Directory.CreateDirectory(Path.Combine(oldJobs, "cfl"));
+        Directory.CreateDirectory(Path.Combine(oldJobs, "dfl"));
         await File.WriteAllTextAsync(Path.Combine(oldJobs, "abc.spsjob"), new JObject
         {
             ["LocalJobId"] = "abc", ["HasJobData"] = false,
@@ -31,11 +33,29 @@ public class UpgradeAndUninstallTests
                 ["LocalPrinterName"] = "Office", ["JobInfo"] = new JObject { ["Version"] = 1, ["MonoCount"] = 3, ["Copies"] = 1 },
             },
         }.ToString());
+        // Two jobs the old client kept for release: an LPR control file and its data.
+        foreach (var id in new[] { "c1", "c2" })
+        {
+            var control = Path.Combine(oldJobs, "cfl", id + ".spsjob");
+            var data = Path.Combine(oldJobs, "dfl", id + ".spsjob");
+            await File.WriteAllTextAsync(control, $"HWS\nPalice\nJKept {id}\n");
+            await File.WriteAllTextAsync(data, "%!PS\n");
+            await File.WriteAllTextAsync(Path.Combine(oldJobs, id + ".spsjob"), new JObject
+            {
+                ["LocalJobId"] = id, ["HasJobData"] = true, ["SentToFennoNo"] = true,
+                ["StoredCommand"] = new JObject
+                {
+                    ["CommandCode"] = 2, ["Queue"] = "SecurePrint",
+                    ["SubCommands"] = new JArray(new JObject { ["CommandCode"] = 2, ["BackingDataFilePath"] = control }, new JObject { ["CommandCode"] = 3, ["BackingDataFilePath"] = data }),
+                },
+            }.ToString());
+        }
 
         // PlatformService's order.
         await service.StartServicesAsync([.. StandInControl.Connecting, typeof(JobManagerProvider), typeof(JobsUpgrader), typeof(LocalJobManager)]);
 
         Assert.Empty(Directory.EnumerateFileSystemEntries(oldJobs));
+        Assert.Equal(["c1.prn", "c2.prn"], Directory.EnumerateFiles(service.JobsFolder, "*.prn").Select(Path.GetFileName).Order());
         await ServiceFixture.WaitUntilAsync(() => !Directory.EnumerateFiles(service.JobsFolder, "*.MDC.local.json").Any());
         var statistics = (await service.Server.StateAsync())["statistics"]!;
         Assert.Equal("Old.pdf", (string?)statistics.Single()["jobs"]![0]!["name"]);
@@ -46,7 +66,8 @@ public class UpgradeAndUninstallTests
     {
         await using var service = await ServiceFixture.StartAsync(services => services.AddTransient<UinstallerCleaner>());
         var storage = service.Container.Resolve<JobStorage>();
-        foreach (var (serverId, state) in new[] { (102, JobState.Ready), (101, JobState.Pending) })
+        // The upgraded job (Ready, no server id) is not on the server.
+        foreach (var (serverId, state) in new (int?, JobState)[] { (102, JobState.Ready), (101, JobState.Pending), (null, JobState.Ready) })
         {
             var file = Path.GetTempFileName();
             storage.CreateJob(new SpoolJob { Name = "Report", Computer = "PC", Sender = "alice", ServerId = serverId, State = state, Queue = new Queue { Name = "secure" } }, file);

@@ -6,7 +6,9 @@ public enum LocalJobState
     Created,
     AssingPrinter,
     ServerIdAssigned,
-    HeldUntilRest,
     Statistics,
-    Finished
+    Finished,
+    // A job printed by fallback while the server was unreachable is new to the local-job store,
+    // so it is stored and accounted from the start, as an unknown job is.
+    HeldUntilRest = Unknown
 }

@@ -7,8 +7,8 @@ public enum Result
     AccessDenied,
     OfflineQueue,
     /// <summary>
-    /// Kept apart from the discard values because the failure lies with the server, not with the
-    /// job.
+    /// Kept apart from the refusals (UserRefusedJobs, AccessDenied, OfflineQueue) because the failure
+    /// lies with the server, not with the job.
     /// </summary>
     ServerOffline
 }

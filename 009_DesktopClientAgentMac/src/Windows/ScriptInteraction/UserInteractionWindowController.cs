@@ -298,7 +298,7 @@ class UserInteractionWindowController : WindowController<UserInteractionModel>, 
     private NSStackView MainStackView { get; set; }
 
     /// <summary>
-    /// Delete is the only path that sets QuestionResult.Delete; every other close leaves Ok.
+    /// Delete is the only path that sets QuestionResult.Delete; a logout sets UserLoggedOut, every other close leaves Ok.
     /// </summary>
     [Action("OnDeleteButtonClicked:")]
     private void OnDeleteButtonClicked(NSButton sender)

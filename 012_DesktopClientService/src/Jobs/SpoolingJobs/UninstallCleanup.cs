@@ -21,9 +21,9 @@ internal class UninstallCleanup: IUninstallCleanup {
     }
     
     public async Task CleanUpAsync(CancellationToken cancellationToken) {
-        // Only Ready jobs hold a server-side job. ServerId must be set for them, or Value throws.
+        // Only Ready jobs with a server id hold a server-side job; upgraded jobs have none yet.
         var jobIds = _jobStorage.GetSpoolJobs()
-                              .Where(job => job.State == Shared.Models.Jobs.JobState.Ready)
+                              .Where(job => job.State == Shared.Models.Jobs.JobState.Ready && job.ServerId.HasValue)
                               .Select(job => job.ServerId!.Value);
         
         // The query is evaluated lazily, once here and again when it is logged and sent.

@@ -175,6 +175,11 @@ internal class CommandClient : IStartableService
         // it is not resent after a reconnect.
         if (!_command2Executors.TryGetValue(command.Data.Type, out var executor))
         {
+            lock (_lock)
+            {
+                _processingCommandList.Remove(command);
+            }
+
             await _client.SendAsync(new CommandResponse(command.RequestId, CommandResult.Error, $"Command is not supported. | Command={command.Data.Type}"));
             _logger.LogError("Command is not supported. | Command={Type}", command.Data.Type);
             return;

@@ -268,6 +268,7 @@ class JobsUpgrader : IStartableService
         var queueName = job.StoredCommand.Queue;
         var spoolJob = new DesktopClient.Shared.Models.Jobs.SpoolJob()
         {
+            Uuid = job.LocalJobId,
             Name = job_name,
             Computer = computer,
             Queue = new DesktopClient.Shared.Models.Jobs.Queue()

@@ -25,7 +25,7 @@ namespace DesktopClient.Agent.Win.UiWindows
         private readonly JobViewModel _jobViewModel;
 
         /// <summary>
-        /// Stays Ok unless the delete button is used, so a close on sign-out also reports Ok.
+        /// Stays Ok unless the delete button is used or the user signs out (UserLoggedOut).
         /// </summary>
         public QuestionResult QuestionResult { get; set; } = QuestionResult.Ok;
 
@@ -68,6 +68,7 @@ namespace DesktopClient.Agent.Win.UiWindows
             // whichever thread raises SessionEnded.
             DispatcherQueue.TryEnqueue(() =>
             {
+                QuestionResult = QuestionResult.UserLoggedOut;
                 Close();
             });
         }

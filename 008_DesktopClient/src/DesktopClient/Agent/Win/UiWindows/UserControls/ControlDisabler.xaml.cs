@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using DesktopClient.Agent.Win.Controls;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -9,7 +8,7 @@ namespace DesktopClient.Agent.Win.UiWindows.UserControls;
 /// Shows InnerContent and disables it, or its whole window, while IsDisabled is true. Input comes
 /// back no sooner than DisabledAtLeastFor after it was taken away, so short work does not flicker.
 /// </summary>
-public sealed partial class ControlDisabler : UserControl, INotifyPropertyChanged
+public sealed partial class ControlDisabler : UserControl
 {
     public static readonly DependencyProperty DisableWholeWindowProperty = DependencyProperty.Register(
         nameof(DisableWholeWindow), typeof(bool), typeof(ControlDisabler), new PropertyMetadata(false));
@@ -25,8 +24,6 @@ public sealed partial class ControlDisabler : UserControl, INotifyPropertyChange
 
     private ControlDisablerWithDelayedEnabling? _disabler;
     private bool _enabling;
-
-    public event PropertyChangedEventHandler? PropertyChanged;
 
     public ControlDisabler()
     {
@@ -46,12 +43,6 @@ public sealed partial class ControlDisabler : UserControl, INotifyPropertyChange
         get => (bool)GetValue(IsDisabledProperty);
         set => SetValue(IsDisabledProperty, value);
     }
-
-    /// <summary>
-    /// True from disabling until input is really given back, which may be later than IsDisabled
-    /// turning false.
-    /// </summary>
-    public bool IsDisabledInternal => _disabler is not null;
 
     public TimeSpan DisabledAtLeastFor
     {
@@ -81,7 +72,6 @@ public sealed partial class ControlDisabler : UserControl, INotifyPropertyChange
         if (IsDisabled && _disabler is null && IsLoaded)
         {
             _disabler = new ControlDisablerWithDelayedEnabling(this, DisableWholeWindow, DisabledAtLeastFor);
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsDisabledInternal)));
         }
         else if (!IsDisabled && _disabler is not null)
         {
@@ -89,7 +79,6 @@ public sealed partial class ControlDisabler : UserControl, INotifyPropertyChange
             await _disabler.DisposeAsync();
             _disabler = null;
             _enabling = false;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsDisabledInternal)));
 
             // IsDisabled may have turned true again while enabling was delayed.
             UpdateDisabledState();
