@@ -8,12 +8,12 @@ namespace SharpIpp.Protocol;
 
 internal static class IppEncoder
 {
-    public static byte[] Encode(IppRequestMessage request)
+    public static byte[] Encode(IppRequestMessage request, int requestId)
     {
         using var stream = new MemoryStream();
         stream.Write([1, 1]);
         WriteInt16(stream, (short)request.IppOperation);
-        WriteInt32(stream, request.RequestId);
+        WriteInt32(stream, requestId);
         foreach (var section in request.Sections)
         {
             stream.WriteByte((byte)section.Tag);
@@ -45,8 +45,7 @@ internal static class IppEncoder
     {
         var response = new IppResponseMessage
         {
-            StatusCode = (IppStatusCode)BinaryPrimitives.ReadInt16BigEndian(data.AsSpan(2)),
-            RequestId = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(4))
+            StatusCode = (IppStatusCode)BinaryPrimitives.ReadInt16BigEndian(data.AsSpan(2))
         };
         var position = 8;
         IppSection? section = null;

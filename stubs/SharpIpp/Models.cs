@@ -36,10 +36,7 @@ namespace SharpIpp.Models
         public string[]? RequestedAttributes { get; set; }
     }
 
-    public class GetPrinterAttributesRequest : IppPrinterRequest
-    {
-        public string[]? RequestedAttributes { get; set; }
-    }
+    public class GetPrinterAttributesRequest : IppPrinterRequest;
 
     public class HoldJobRequest : IppJobRequest;
 
@@ -49,27 +46,22 @@ namespace SharpIpp.Models
 
     public class GetJobAttributesRequest : IppJobRequest;
 
-    public class CupsGetDocumentRequest : IppJobRequest
-    {
-        public int DocumentNumber { get; set; } = 1;
-    }
+    public class CupsGetDocumentRequest : IppJobRequest;
 
     public class IppRequestMessage
     {
         public IppOperation IppOperation { get; set; }
-        public int RequestId { get; set; }
         public List<IppSection> Sections { get; set; } = [];
     }
 
     public class IppResponseMessage
     {
-        public IppStatusCode StatusCode { get; set; }
-        public int RequestId { get; set; }
+        internal IppStatusCode StatusCode { get; set; }
         public List<IppSection> Sections { get; set; } = [];
         /// <summary>
         /// Bytes after the end-of-attributes tag (the document of CUPS-Get-Document).
         /// </summary>
-        public byte[] Data { get; set; } = [];
+        internal byte[] Data { get; set; } = [];
     }
 
     public class CUPSGetPrintersResponse : IppResponseMessage;
@@ -86,21 +78,15 @@ namespace SharpIpp.Models
         public Stream Stream { get; set; } = Stream.Null;
     }
 
-    public class IppResponseException(string message, IppResponseMessage response) : Exception(message)
-    {
-        public IppResponseMessage ResponseMessage { get; } = response;
-    }
+    public class IppResponseException(string message) : Exception(message);
 }
 
 namespace SharpIpp.Protocol.Models
 {
     public class JobAttributes
     {
-        public int JobId { get; set; }
-        public string? JobName { get; set; }
         public string? JobOriginatingUserName { get; set; }
         public int? JobKOctets { get; set; }
-        public int? JobState { get; set; }
     }
 
     public class IppSection
@@ -120,17 +106,11 @@ namespace SharpIpp.Protocol.Models
         JobAttributes = 0x02,
         EndOfAttributes = 0x03,
         PrinterAttributes = 0x04,
-        UnsupportedAttributes = 0x05,
-        SubscriptionAttributes = 0x06,
-        EventNotificationAttributes = 0x07,
-        DocumentAttributes = 0x09
+        SubscriptionAttributes = 0x06
     }
 
     public enum Tag : byte
     {
-        Unsupported = 0x10,
-        Unknown = 0x12,
-        NoValue = 0x13,
         Integer = 0x21,
         Boolean = 0x22,
         Enum = 0x23,
@@ -138,19 +118,13 @@ namespace SharpIpp.Protocol.Models
         DateTime = 0x31,
         Resolution = 0x32,
         RangeOfInteger = 0x33,
-        BegCollection = 0x34,
         TextWithLanguage = 0x35,
         NameWithLanguage = 0x36,
-        EndCollection = 0x37,
-        TextWithoutLanguage = 0x41,
         NameWithoutLanguage = 0x42,
         Keyword = 0x44,
         Uri = 0x45,
-        UriScheme = 0x46,
         Charset = 0x47,
-        NaturalLanguage = 0x48,
-        MimeMediaType = 0x49,
-        MemberAttrName = 0x4A
+        NaturalLanguage = 0x48
     }
 
     public enum IppOperation : short

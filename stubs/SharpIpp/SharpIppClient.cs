@@ -10,17 +10,8 @@ namespace SharpIpp;
 
 public class SharpIppClient : IDisposable
 {
-    private readonly HttpClient _httpClient;
+    private readonly HttpClient _httpClient = new();
     private int _requestId;
-
-    public SharpIppClient() : this(new HttpClient())
-    {
-    }
-
-    public SharpIppClient(HttpClient httpClient)
-    {
-        _httpClient = httpClient;
-    }
 
     public async Task<CUPSGetPrintersResponse> GetCUPSPrintersAsync(CUPSGetPrintersRequest request, CancellationToken cancellationToken = default)
     {
@@ -30,7 +21,7 @@ public class SharpIppClient : IDisposable
 
     public async Task<GetPrinterAttributesResponse> GetPrinterAttributesAsync(GetPrinterAttributesRequest request, CancellationToken cancellationToken = default)
     {
-        var response = await SendAsync(request.PrinterUri, PrinterRequest(IppOperation.GetPrinterAttributes, request, request.RequestedAttributes), cancellationToken);
+        var response = await SendAsync(request.PrinterUri, PrinterRequest(IppOperation.GetPrinterAttributes, request, null), cancellationToken);
         return new GetPrinterAttributesResponse { StatusCode = response.StatusCode, Sections = response.Sections };
     }
 
@@ -53,11 +44,8 @@ public class SharpIppClient : IDisposable
             Sections = response.Sections,
             JobAttributes = new JobAttributes
             {
-                JobId = attributes.FirstOrDefault(x => x.Name == "job-id")?.Value as int? ?? 0,
-                JobName = attributes.FirstOrDefault(x => x.Name == "job-name")?.Value as string,
                 JobOriginatingUserName = attributes.FirstOrDefault(x => x.Name == "job-originating-user-name")?.Value as string,
-                JobKOctets = attributes.FirstOrDefault(x => x.Name == "job-k-octets")?.Value as int?,
-                JobState = attributes.FirstOrDefault(x => x.Name == "job-state")?.Value as int?
+                JobKOctets = attributes.FirstOrDefault(x => x.Name == "job-k-octets")?.Value as int?
             }
         };
     }
@@ -65,7 +53,7 @@ public class SharpIppClient : IDisposable
     public async Task<CupsGetDocumentResponse> CUPSGetDocument(CupsGetDocumentRequest request, CancellationToken cancellationToken = default)
     {
         var message = JobRequest(IppOperation.CupsGetDocument, request);
-        message.Sections[0].Attributes.Add(new IppAttribute(Tag.Integer, "document-number", request.DocumentNumber));
+        message.Sections[0].Attributes.Add(new IppAttribute(Tag.Integer, "document-number", 1));
         var response = await SendAsync(request.PrinterUri, message, cancellationToken);
         return new CupsGetDocumentResponse { StatusCode = response.StatusCode, Sections = response.Sections, Stream = new MemoryStream(response.Data) };
     }
@@ -75,20 +63,19 @@ public class SharpIppClient : IDisposable
     /// </summary>
     public async Task<IppResponseMessage> SendAsync(Uri printerUri, IppRequestMessage request, CancellationToken cancellationToken = default)
     {
-        request.RequestId = Interlocked.Increment(ref _requestId);
         var httpUri = new UriBuilder(printerUri)
         {
             Scheme = printerUri.Scheme is "ipps" or "https" ? "https" : "http",
             Port = printerUri.Port == -1 ? 631 : printerUri.Port
         }.Uri;
-        using var content = new ByteArrayContent(IppEncoder.Encode(request));
+        using var content = new ByteArrayContent(IppEncoder.Encode(request, Interlocked.Increment(ref _requestId)));
         content.Headers.ContentType = new MediaTypeHeaderValue("application/ipp");
         using var httpResponse = await _httpClient.PostAsync(httpUri, content, cancellationToken);
         httpResponse.EnsureSuccessStatusCode();
         var response = IppEncoder.Decode(await httpResponse.Content.ReadAsByteArrayAsync(cancellationToken));
         if ((int)response.StatusCode > 0xFF)
         {
-            throw new IppResponseException($"IPP request {request.IppOperation} failed with status {response.StatusCode}", response);
+            throw new IppResponseException($"IPP request {request.IppOperation} failed with status {response.StatusCode}");
         }
 
         return response;

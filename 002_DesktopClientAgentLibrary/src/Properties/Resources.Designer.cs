@@ -432,16 +432,6 @@ namespace DesktopClient.Agent.Library.Properties {
                 return ResourceManager.GetString("Errors.Login.TooManyRequests", resourceCulture);
             }
         }
-        internal static string Errors_RequestDenied {
-            get {
-                return ResourceManager.GetString("Errors.RequestDenied", resourceCulture);
-            }
-        }
-        internal static string Errors_RequestsBlockedDueToFailedAttempts {
-            get {
-                return ResourceManager.GetString("Errors.RequestsBlockedDueToFailedAttempts", resourceCulture);
-            }
-        }
         internal static string Errors_ScriptInteraction_Failed {
             get {
                 return ResourceManager.GetString("Errors.ScriptInteraction.Failed", resourceCulture);
@@ -455,11 +445,6 @@ namespace DesktopClient.Agent.Library.Properties {
         internal static string Errors_UnexpectedError {
             get {
                 return ResourceManager.GetString("Errors.UnexpectedError", resourceCulture);
-            }
-        }
-        internal static string Errors_UserUnauthorized {
-            get {
-                return ResourceManager.GetString("Errors.UserUnauthorized", resourceCulture);
             }
         }
         internal static string Exit_Label {

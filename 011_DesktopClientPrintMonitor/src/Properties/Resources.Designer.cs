@@ -63,11 +63,11 @@ namespace DesktopClient.PrintMonitor.Properties {
         ///
         ///# Show shared printers on the local network.
         ///Browsing Yes
+        ///BrowseTimeout 1800
+        ///BrowseOrder allow,deny
+        ///BrowseAllow @LOCAL
         ///
-        ///# Default authentication type, when authentication is required...
-        ///DefaultAuthType Basic
-        ///
-        ///# Web interface s [rest of string was truncated]&quot;;.
+        ///# Default authenticat [rest of string was truncated]&quot;;.
         /// </summary>
         internal static string cupsdWebInterfaceOff {
             get {
@@ -91,11 +91,11 @@ namespace DesktopClient.PrintMonitor.Properties {
         ///
         ///# Show shared printers on the local network.
         ///Browsing Yes
+        ///BrowseTimeout 1800
+        ///BrowseOrder allow,deny
+        ///BrowseAllow @LOCAL
         ///
-        ///# Default authentication type, when authentication is required...
-        ///DefaultAuthType Basic
-        ///
-        ///# Web interface s [rest of string was truncated]&quot;;.
+        ///# Default authenticat [rest of string was truncated]&quot;;.
         /// </summary>
         internal static string cupsdWebInterfaceOn {
             get {

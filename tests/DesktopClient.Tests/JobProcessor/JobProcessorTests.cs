@@ -11,6 +11,7 @@ using DesktopClient.Service.JobProcessor.JobSender;
 using DesktopClient.Service.JobProcessor.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
+using DesktopClient.Tests.ServiceJobs;
 using Sellerex.Options;
 
 namespace DesktopClient.Tests.JobProcessor;
@@ -42,15 +43,6 @@ public class JobProcessorTests
         return builder.Build();
     }
 
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     private static void Attribute(MemoryStream s, byte tag, string name, string value)
     {
         byte[] n = Encoding.UTF8.GetBytes(name), v = Encoding.UTF8.GetBytes(value);
@@ -63,7 +55,7 @@ public class JobProcessorTests
     [Fact]
     public async Task IppPrintJob_ReachesReceiverWithQueueAndFile()
     {
-        int port = FreePort();
+        int port = ServiceFixture.FreePort();
         var receiver = new Receiver();
         using var container = Build(port, receiver);
         var manager = container.Resolve<IJobProcessorManager>();
@@ -128,7 +120,7 @@ public class JobProcessorTests
         try
         {
             using var container = Build();
-            var senderParams = container.Resolve<ISenderParamsFactory>().Raw(file, "127.0.0.1", FreePort());
+            var senderParams = container.Resolve<ISenderParamsFactory>().Raw(file, "127.0.0.1", ServiceFixture.FreePort());
 
             var ex = Assert.Throws<JobProcessorException>(() => container.Resolve<ISenderProxy>().SendJob(senderParams));
             Assert.False(ex.Unrecoverable);

@@ -24,6 +24,16 @@ public class CupsIppTests(CupsFixture cups) : IClassFixture<CupsFixture>
     private static Job JobOf(uint id) =>
         Job.Parse(new SyndicationItem($"Print Job: {CupsFixture.Queue}-{id} (doc) pending", "", new Uri($"http://localhost:631/printers/{CupsFixture.Queue}")));
 
+    /// <summary>
+    /// The job-state CUPS reports (3 pending, 4 held, 7 canceled).
+    /// </summary>
+    private static async Task<int> JobStateAsync(Job job, Printer printer)
+    {
+        using var ipp = new SharpIpp.SharpIppClient();
+        var response = await ipp.GetJobAttributesAsync(new SharpIpp.Models.GetJobAttributesRequest { PrinterUri = printer.PrinterUriSupported, JobId = (int)job.Id, RequestingUserName = "root" });
+        return (int)response.Sections.SelectMany(s => s.Attributes).First(a => a.Name == "job-state").Value!;
+    }
+
     [Theory]
     [InlineData(new string[0], true)]
     [InlineData(new[] { "lpmtest" }, true)]
@@ -65,17 +75,18 @@ public class CupsIppTests(CupsFixture cups) : IClassFixture<CupsFixture>
         var jobApi = new JobApi(Logger);
 
         await jobApi.PauseJobAsync(job, printer);
-        var held = await jobApi.GetJobAttributes(job, printer);
+        var held = await JobStateAsync(job, printer);
+        var owner = (await jobApi.GetJobAttributes(job, printer)).JobOriginatingUserName;
         var document = await jobApi.GetJobFile(job, printer);
         await jobApi.ReleaseJob(job, printer);
-        var released = await jobApi.GetJobAttributes(job, printer);
+        var released = await JobStateAsync(job, printer);
         await jobApi.CancelJob(job, printer);
-        var canceled = await jobApi.GetJobAttributes(job, printer);
+        var canceled = await JobStateAsync(job, printer);
 
-        Assert.Equal((4, "root"), (held.JobState, held.JobOriginatingUserName));
+        Assert.Equal((4, "root"), (held, owner));
         Assert.Equal("local print monitoring", await File.ReadAllTextAsync(document));
-        Assert.Equal(3, released.JobState);
-        Assert.Equal(7, canceled.JobState);
+        Assert.Equal(3, released);
+        Assert.Equal(7, canceled);
         File.Delete(file);
         File.Delete(document);
     }
@@ -138,11 +149,11 @@ public class CupsIppTests(CupsFixture cups) : IClassFixture<CupsFixture>
         var job = JobOf(cups.SubmitJob(file));
         var refused = await asked.Task.WaitAsync(TimeSpan.FromSeconds(15));
         var printer = (await GetPrinterAsync())!;
-        for (var i = 0; i < 100 && (await new JobApi(Logger).GetJobAttributes(job, printer)).JobState != 7; i++) await Task.Delay(100);
+        for (var i = 0; i < 100 && await JobStateAsync(job, printer) != 7; i++) await Task.Delay(100);
         await monitor.StopAsync();
 
         Assert.Equal(job.Id, refused.Id);
-        Assert.Equal(7, (await new JobApi(Logger).GetJobAttributes(job, printer)).JobState);
+        Assert.Equal(7, await JobStateAsync(job, printer));
         Assert.False(accounted);
         File.Delete(file);
     }

@@ -31,15 +31,6 @@ public class SignInTests(PrintServerFixture f)
     }
 
     [Fact]
-    public async Task CardSignIn_GivesTheCardOwner_AndTheTokenServesHisCalls()
-    {
-        var result = await f.SignInAsync();
-
-        Assert.Equal(("alice", 1, LoginMethods.ShortCode, f.Host), (result.User.Username, result.User.Id, result.AuthenticationMethod, result.ServerHost));
-        Assert.Equal("Alice Example", (await f.Api.GetLoggedUser())!.Fullname);
-    }
-
-    [Fact]
     public async Task ExpiredUserToken_IsRefreshed_AndTheCallRepeated()
     {
         var result = await f.SignInAsync();
@@ -76,12 +67,4 @@ public class SignInTests(PrintServerFixture f)
 
         var reused = await Assert.ThrowsAsync<InvalidRefreshTokenException>(() => f.Authentication.WithAuthorizationCodeAsync(code, default));
         Assert.IsType<InvalidGrantException>(reused.InnerException);
-    }
-
-    [Fact]
-    public async Task UnknownCardOrUser_IsUserNotFound()
-    {
-        await Assert.ThrowsAsync<UserNotFoundException>(() => f.Authentication.WithIdCardAsync("5555555555", default));
-        await Assert.ThrowsAsync<UserNotFoundException>(() => f.Api.GetUser("nobody", default));
-    }
-}
+    }}

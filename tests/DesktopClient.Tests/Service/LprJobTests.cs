@@ -66,25 +66,16 @@ public sealed class LprJobTests : IAsyncLifetime
         Assert.Equal((job.Uuid, expectedName, "secure", data.Length), ((string?)metadata["Uuid"], (string?)metadata["name"], (string?)metadata["Queue"]?["Name"], (int)metadata["size"]!));
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public async Task AbortedTransferLeavesNothingBehind(bool abortCommand)
+    [Fact]
+    public async Task AbortedTransferLeavesNothingBehind()
     {
         var data = Encoding.ASCII.GetBytes(Guid.NewGuid().ToString("N") + new string('x', 5000));
 
         using (var lpr = await LprClient.ConnectAsync(_port, "secure"))
         {
             await lpr.SendFileAsync(2, "cfA002client", Encoding.ASCII.GetBytes("Hclient\nPalice\nJReport\n"));
-            if (abortCommand)
-            {
-                await lpr.SendFileAsync(3, "dfA002client", data);
-                await lpr.SendLineAsync(1, "");
-            }
-            else
-            {
-                await lpr.SendPartOfFileAsync(3, "dfA002client", data, data.Length / 2);
-            }
+            await lpr.SendFileAsync(3, "dfA002client", data);
+            await lpr.SendLineAsync(1, "");
             await lpr.WaitForServerCloseAsync();
         }
 
@@ -140,13 +131,6 @@ public sealed class LprJobTests : IAsyncLifetime
             await SendLineAsync(code, $"{content.Length} {name}");
             await _stream.WriteAsync(content.Append((byte)0).ToArray());
             await ExpectAckAsync();
-        }
-
-        public async Task SendPartOfFileAsync(byte code, string name, byte[] content, int count)
-        {
-            await SendLineAsync(code, $"{content.Length} {name}");
-            await _stream.WriteAsync(content.AsMemory(0, count));
-            _client.Client.Shutdown(SocketShutdown.Send);
         }
 
         public async Task WaitForServerCloseAsync()

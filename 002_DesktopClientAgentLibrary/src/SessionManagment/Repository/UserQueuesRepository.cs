@@ -54,7 +54,6 @@ namespace DesktopClient.Agent.Library.SessionManagment.Repository
         protected override void Dispose(bool disposing)
         {
             _serverConfigurationChanged.Dispose();
-            _updateQueueRandomDelayedExecutor.Dispose();
             base.Dispose(disposing);
         }
     }

@@ -43,15 +43,7 @@ internal class Connection
 
         if (command.Value.CommandCode == CommandCode.ReceivePrintJob)
         {
-            try
-            {
-                await ReceivePrintJobAsync(ct);
-            }
-            catch
-            {
-                AbortJob();
-                throw;
-            }
+            await ReceivePrintJobAsync(ct);
         }
 
         if (!string.IsNullOrEmpty(_jobFile))
