@@ -21,7 +21,7 @@ public class SharpIppClient : IDisposable
 
     public async Task<GetPrinterAttributesResponse> GetPrinterAttributesAsync(GetPrinterAttributesRequest request, CancellationToken cancellationToken = default)
     {
-        var response = await SendAsync(request.PrinterUri, PrinterRequest(IppOperation.GetPrinterAttributes, request, null), cancellationToken);
+        var response = await SendAsync(request.PrinterUri, NewMessage(IppOperation.GetPrinterAttributes, request), cancellationToken);
         return new GetPrinterAttributesResponse { StatusCode = response.StatusCode, Sections = response.Sections };
     }
 

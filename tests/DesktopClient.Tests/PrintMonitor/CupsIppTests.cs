@@ -30,7 +30,7 @@ public class CupsIppTests(CupsFixture cups) : IClassFixture<CupsFixture>
     private static async Task<int> JobStateAsync(Job job, Printer printer)
     {
         using var ipp = new SharpIpp.SharpIppClient();
-        var response = await ipp.GetJobAttributesAsync(new SharpIpp.Models.GetJobAttributesRequest { PrinterUri = printer.PrinterUriSupported, JobId = (int)job.Id, RequestingUserName = "root" });
+        var response = await ipp.GetJobAttributesAsync(new SharpIpp.Models.GetJobAttributesRequest { PrinterUri = printer.PrinterUriSupported, JobId = (int)job.Id, RequestingUserName = Constants.RequestingUserName });
         return (int)response.Sections.SelectMany(s => s.Attributes).First(a => a.Name == "job-state").Value!;
     }
 

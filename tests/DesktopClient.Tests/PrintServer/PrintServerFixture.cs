@@ -76,11 +76,11 @@ public sealed class PrintServerFixture : IAsyncLifetime
     }
 
     /// <summary>
-    /// Signs in by card and keeps the user token, as the agent's session manager does.
+    /// Signs alice in by her card and keeps the user token, as the agent's session manager does.
     /// </summary>
-    public async Task<AuthenticationResult> SignInAsync(string card = "0123456789")
+    public async Task<AuthenticationResult> SignInAsync()
     {
-        var result = await Authentication.WithIdCardAsync(card, CancellationToken.None);
+        var result = await Authentication.WithIdCardAsync("0123456789", CancellationToken.None);
         await Tokens.StoreUserTokenAsync(result.ServerHost, result.UserToken, false);
         return result;
     }
