@@ -30,7 +30,7 @@ public class UpgradeAndUninstallTests
             ["ServerJobData"] = new JObject
             {
                 ["Owner"] = "alice", ["Computer"] = "WS", ["Name"] = "Old.pdf", ["Size"] = 100, ["Timestamp"] = "2024-05-01T10:00:00",
-                ["LocalPrinterName"] = "Office", ["JobInfo"] = new JObject { ["Version"] = 1, ["MonoCount"] = 3, ["Copies"] = 1 },
+                ["LocalPrinterName"] = "Office", ["AccountReference"] = "credit-1", ["JobInfo"] = new JObject { ["Version"] = 1, ["MonoCount"] = 3, ["Copies"] = 1 },
             },
         }.ToString());
         // Two jobs the old client kept for release: an LPR control file and its data.
@@ -56,9 +56,13 @@ public class UpgradeAndUninstallTests
 
         Assert.Empty(Directory.EnumerateFileSystemEntries(oldJobs));
         Assert.Equal(["c1.prn", "c2.prn"], Directory.EnumerateFiles(service.JobsFolder, "*.prn").Select(Path.GetFileName).Order());
+        // The local job is accounted as alice's: charged to her credit and reported with its size.
         await ServiceFixture.WaitUntilAsync(() => !Directory.EnumerateFiles(service.JobsFolder, "*.MDC.local.json").Any());
-        var statistics = (await service.Server.StateAsync())["statistics"]!;
-        Assert.Equal("Old.pdf", (string?)statistics.Single()["jobs"]![0]!["name"]);
+        var state = await service.Server.StateAsync();
+        // Three mono pages at the default price list's 0.1 + 0.05 each.
+        Assert.Equal(25.0 - 0.45, (double)state["users"]![0]!["accounts"]![0]!["limits"]!["price"]!, 3);
+        var reported = state["statistics"]!.Single()["jobs"]![0]!;
+        Assert.Equal(("Old.pdf", 100), ((string?)reported["name"], (int)reported["size"]!));
     }
 
     [Fact]

@@ -241,7 +241,9 @@ class JobsUpgrader : IStartableService
             Created = job.ServerJobData.Timestamp,
             ReasonForRejection = job.ServerJobData.ReasonForRejection,
             Sender = job.ServerJobData.Owner,
+            UserName = job.ServerJobData.Owner,
             Name = job.ServerJobData.Name,
+            Size = job.ServerJobData.Size,
             JobInfo = job.ServerJobData.JobInfo
         };
     }
