@@ -136,7 +136,14 @@ public class SubscriberProxy<MessagingClientInterface> : ILocalSubscriberProxy, 
                 }
             }
             
-            ((Action<object>)subscription.Handler)?.Invoke(JsonConvert.DeserializeObject(publishMsg.Payload, subscription.Type, _jsonSerializerSettings));
+            try
+            {
+                ((Action<object>)subscription.Handler)?.Invoke(JsonConvert.DeserializeObject(publishMsg.Payload, subscription.Type, _jsonSerializerSettings));
+            }
+            catch (Exception e)
+            {
+                _logger.LogError(e, "Handling published event failed.");
+            }
         }
     }
     

@@ -31,6 +31,8 @@ public class SubscriptionTests
         {
             ticks.Add(t.N);
             if (ticks.Count == 3) threeTicks.SetResult();
+            // A handler that fails on one event still gets the next ones.
+            if (t.N == 1) throw new InvalidOperationException();
         });
         using var markerSubscription = events.Subscribe<Marker>(_ => marker.SetResult());
         await servicePipe.WaitHandledAsync(2);
