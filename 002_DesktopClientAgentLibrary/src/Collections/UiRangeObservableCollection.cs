@@ -41,7 +41,7 @@ public class UiRangeObservableCollection<T> : RangeObservableCollection<T>
                     }
                     else
                     {
-                        base.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems[j], i));
+                        base.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems[j], e.OldStartingIndex + e.NewItems.Count));
                     }
                     j++;
                 }
@@ -57,7 +57,7 @@ public class UiRangeObservableCollection<T> : RangeObservableCollection<T>
             {
                 try
                 {
-                    base.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, i, e.OldStartingIndex));
+                    base.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems[i], e.OldStartingIndex));
                 }
                 catch{ }
             }
