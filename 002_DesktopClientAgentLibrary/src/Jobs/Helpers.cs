@@ -69,7 +69,7 @@ namespace DesktopClient.Agent.Library.Jobs
         }
 
         /// <summary>
-        /// When projects are enabled, a single project is not picked automatically, so projectId
+        /// When projects are disabled, no project is picked, so projectId
         /// stays null while the method still returns true.
         /// </summary>
         internal static bool TryAutoProjectSelect(Job job, IEnumerable<Project> projects, bool projectsEnabled, out int? projectId)
@@ -81,7 +81,7 @@ namespace DesktopClient.Agent.Library.Jobs
                 return false;
             }
 
-            if (projectsEnabled)
+            if (!projectsEnabled)
             {
                 return true;
             }
