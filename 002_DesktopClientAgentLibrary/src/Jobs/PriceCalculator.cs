@@ -33,9 +33,9 @@ namespace DesktopClient.Agent.Library.Jobs
 
             if (job.Duplex != null && job.Duplex == true)
             {
-                // Duplex halves the sheet count using integer division, so 5 pages become 2
+                // Duplex halves the sheet count, rounding up, so 5 pages become 3
                 // sheets. Copies are not applied to the paper price.
-                pagesCount /= 2;
+                pagesCount = (pagesCount + 1) / 2;
             }
 
             double paperPrice = counterPrice[(int)paper] * pagesCount;

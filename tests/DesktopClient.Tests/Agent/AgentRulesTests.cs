@@ -17,7 +17,7 @@ public class AgentRulesTests
     [InlineData(Paper.A4, 10, 0, 1, false, 10 * 0.1 + 10 * 0.02)]
     [InlineData(Paper.A4, 10, 4, 2, false, 6 * 0.1 * 2 + 4 * 0.5 * 2 + 10 * 0.02)]
     [InlineData(Paper.A3, 10, 4, 1, false, 6 * 2 * 0.1 + 4 * 2 * 0.5 + 10 * 0.04)]
-    [InlineData(Paper.A4, 5, 0, 0, true, 5 * 0.1 + 2 * 0.02)]
+    [InlineData(Paper.A4, 5, 0, 0, true, 5 * 0.1 + 3 * 0.02)]
     public void PriceCalculator_CountsClicksCopiesAndSheets(Paper paper, int pages, int color, int copies, bool duplex, double expected)
     {
         var job = new Job { Paper = paper, PageCount = pages, ColorCount = color, Copies = copies, Duplex = duplex };
