@@ -52,9 +52,10 @@ namespace DesktopClient.Agent.Library.PrinterManagment
 
         /// <summary>
         /// Cancelling first makes waiting updates and a running operation stop. The task read under
-        /// the lock is what the caller awaits.
+        /// the lock is awaited, and the semaphore is taken so a running update has finished before
+        /// the token source is disposed.
         /// </summary>
-        public ValueTask DisposeAsync()
+        public async ValueTask DisposeAsync()
         {
             _stoppingCancellationTokenSource.Cancel();
 
@@ -64,8 +65,12 @@ namespace DesktopClient.Agent.Library.PrinterManagment
                 task = _runningOperationTask;
             }
 
+            await task.ConfigureAwait(false);
+            using (await _asyncSemaphore.LockAsync().ConfigureAwait(false))
+            {
+            }
+
             _stoppingCancellationTokenSource.Dispose();
-            return new ValueTask(task);
         }
 
         public async Task UpdatePrintersAsync(
@@ -117,8 +122,9 @@ namespace DesktopClient.Agent.Library.PrinterManagment
                     _logger.LogError(exception, "Updating printers failed | Error={Message}", exception.Message);
                 }
 
-                // In silent mode the user is never prompted; the failure is only logged.
-                if (failSilently)
+                // In silent mode, or once stopping, the user is never prompted; the failure is only
+                // logged.
+                if (failSilently || _stoppingCancellationTokenSource.IsCancellationRequested)
                 {
                     break;
                 }
