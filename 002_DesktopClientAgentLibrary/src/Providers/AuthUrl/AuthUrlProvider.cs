@@ -116,7 +116,9 @@ namespace DesktopClient.Agent.Library.Providers.AuthUrl
                          .TrimStart('?')
                          .Split('&')
                          .Select(param => param.Split('='))
-                         .ToDictionary(kv => kv[0], kv => kv[1]);
+                         .Where(kv => kv.Length >= 2)
+                         .GroupBy(kv => kv[0])
+                         .ToDictionary(g => g.Key, g => g.First()[1]);
 
             // An error takes precedence over a code when both are present. A "cancel" subcode, in
             // any case, is reported as Cancelled with no error details.
