@@ -66,9 +66,16 @@ internal sealed class ServerConnectionMonitor : IServerConnectionMonitor
             var serverConnectionInfo = status.PrintServerInfo;
             online = serverConnectionInfo.ConnectionState == ConnectionStateInfo.State.Connected;
 
-            // Sets the event after any successful status call, even when the server is offline.
-            // The push path clears it again when the server drops.
-            _connectionEstablishedEvent.Set();
+            // Sets the event only when the status call reports the server as connected, and
+            // clears it otherwise.
+            if (online)
+            {
+                _connectionEstablishedEvent.Set();
+            }
+            else
+            {
+                _connectionEstablishedEvent.Reset();
+            }
 
         }
         catch
