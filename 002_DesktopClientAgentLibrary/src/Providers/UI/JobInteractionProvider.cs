@@ -110,20 +110,27 @@ public class JobInteractionProvider : IUserInteractionMonitor
         // The window closing, not the Show call, marks the end of the interaction, so the response
         // is read only after the event is set.
         var asyncManualResetEvent = new AsyncManualResetEvent();
-        using var jobInteractionViewModel = await _jobInteractionViewModelFactory.CreateAsync(job, true).ConfigureAwait(false);
-
-        var window = await _windowsFactory.CreateJobInteractionWindow(jobInteractionViewModel).ConfigureAwait(false);
-        RegisterSetResetEventOnClosed(asyncManualResetEvent, window);
-        
-        await ShowWindow(window).ConfigureAwait(false);
-        await asyncManualResetEvent.WaitAsync().ConfigureAwait(false);
-
-        // Read before the using block disposes the view model at method exit.
-        var printResponse = jobInteractionViewModel.PrintJobResponse;
-        lock (_lock)
+        PrintJobResponse? printResponse;
+        try
         {
-            // Passes the slot on to any queued session job, or clears it when none remain.
-            CheckRemainingJobs();
+            using var jobInteractionViewModel = await _jobInteractionViewModelFactory.CreateAsync(job, true).ConfigureAwait(false);
+
+            var window = await _windowsFactory.CreateJobInteractionWindow(jobInteractionViewModel).ConfigureAwait(false);
+            RegisterSetResetEventOnClosed(asyncManualResetEvent, window);
+            
+            await ShowWindow(window).ConfigureAwait(false);
+            await asyncManualResetEvent.WaitAsync().ConfigureAwait(false);
+
+            // Read before the using block disposes the view model at block exit.
+            printResponse = jobInteractionViewModel.PrintJobResponse;
+        }
+        finally
+        {
+            lock (_lock)
+            {
+                // Passes the slot on to any queued session job, or clears it when none remain.
+                CheckRemainingJobs();
+            }
         }
 
         return printResponse;
@@ -169,16 +176,30 @@ public class JobInteractionProvider : IUserInteractionMonitor
 
     private async Task ShowJob(Job job)
     {
-        var jobInteractionViewModel = await _jobInteractionViewModelFactory.CreateAsync(job, false);
-        jobInteractionViewModel.InteractionFinished += OnInteractionFinished;
-        if (jobInteractionViewModel.InteractionNeeded)
+        var interactionFinished = false;
+        try
         {
-            var window = await _windowsFactory.CreateJobInteractionWindow(jobInteractionViewModel);
-            await ShowWindow(window);
+            var jobInteractionViewModel = await _jobInteractionViewModelFactory.CreateAsync(job, false);
+            jobInteractionViewModel.InteractionFinished += (_, _) => interactionFinished = true;
+            jobInteractionViewModel.InteractionFinished += OnInteractionFinished;
+            if (jobInteractionViewModel.InteractionNeeded)
+            {
+                var window = await _windowsFactory.CreateJobInteractionWindow(jobInteractionViewModel);
+                await ShowWindow(window);
+            }
+            else
+            {
+                await jobInteractionViewModel.PrintWithoutUserInteractionAsync();
+            }
         }
-        else
+        catch
         {
-            await jobInteractionViewModel.PrintWithoutUserInteractionAsync();
+            lock (_lock)
+            {
+                if (!interactionFinished)
+                    UserInteractionActive = false;
+            }
+            throw;
         }
     }
     
