@@ -56,7 +56,20 @@ internal sealed class LoginProvider : ILoginProvider
         {
             // Awaited before waiting, so the first caller returns only once the login is finished
             // or the interactive flow has started.
-            await ExecuteLoginAsync(requestOptions, loginContext).ConfigureAwait(false);
+            try
+            {
+                await ExecuteLoginAsync(requestOptions, loginContext).ConfigureAwait(false);
+            }
+            catch
+            {
+                lock (_lock)
+                {
+                    _loginContext = null;
+                }
+
+                loginContext.FinishEvent.Set();
+                throw;
+            }
         }
 
         // wait for login, or login cancellation
