@@ -28,6 +28,11 @@ public class QuestionProvider
 
     public async Task ProcessScriptCollection(UserSession userSession, JobScriptInteractionCollection scriptCollection)
     {
+        await ProcessScripts(userSession, scriptCollection);
+    }
+
+    private async Task<QuestionResult> ProcessScripts(UserSession userSession, JobScriptInteractionCollection scriptCollection)
+    {
         foreach (var script in scriptCollection.Scripts)
         {
             // Scripts whose job is not in the session's repository are skipped.
@@ -35,9 +40,11 @@ public class QuestionProvider
             if (job != null && await ProcessQuestions(userSession, job, script.FieldSets) == QuestionResult.UserLoggedOut)
             { // user logged out
                 // Stops at the first logout, so the remaining scripts are not processed.
-                return; // cancel processing job!
+                return QuestionResult.UserLoggedOut; // cancel processing job!
             }
         }
+
+        return QuestionResult.Ok;
     }
 
     private async Task<QuestionResult> ProcessQuestions(UserSession userSession, Job job, Questions questions)
@@ -79,7 +86,10 @@ public class QuestionProvider
         {
             // Recursion continues while the server keeps returning script collections. A null
             // result ends it.
-            await ProcessScriptCollection(userSession, scriptCollectionResult);
+            if (await ProcessScripts(userSession, scriptCollectionResult) == QuestionResult.UserLoggedOut)
+            {
+                return QuestionResult.UserLoggedOut;
+            }
         }
 
             return QuestionResult.Ok;
