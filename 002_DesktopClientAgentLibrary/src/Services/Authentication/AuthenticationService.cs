@@ -62,6 +62,10 @@ namespace DesktopClient.Agent.Library.Services.Authentication
             StateChanged?.Invoke(this, AuthenticationState);
         }
 
+        private void OnStrategyUserLogged(object? sender, UserSession e) => UserLogged?.Invoke(sender, e);
+
+        private void OnStrategyUserLogout(object? sender, EventArgs e) => UserLogout?.Invoke(sender, e);
+
         /// <summary>
         /// Only a client-mode change matters here; other option changes are ignored.
         /// </summary>
@@ -85,8 +89,8 @@ namespace DesktopClient.Agent.Library.Services.Authentication
 
             // Removing the same delegates that were added unhooks the old strategy; leaving them
             // would let a discarded strategy raise events.
-            _strategy.UserLogged -= UserLogged;
-            _strategy.UserLogout -= UserLogout;
+            _strategy.UserLogged -= OnStrategyUserLogged;
+            _strategy.UserLogout -= OnStrategyUserLogout;
             _strategy = null;
 
             _logger.LogInformation("Client mode changed. | ClientMode={ClientMode}", options.ClientMode);
@@ -101,8 +105,8 @@ namespace DesktopClient.Agent.Library.Services.Authentication
             using (_lifetimeScope.BeginLifetimeScope())
             {
                 _strategy = _authenticationStrategyFactory.Create();
-                _strategy.UserLogged += UserLogged;
-                _strategy.UserLogout += UserLogout;
+                _strategy.UserLogged += OnStrategyUserLogged;
+                _strategy.UserLogout += OnStrategyUserLogout;
             }
 
             return _strategy.OnInitializingAsync();
