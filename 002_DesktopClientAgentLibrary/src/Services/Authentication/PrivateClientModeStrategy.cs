@@ -47,8 +47,6 @@ internal sealed class PrivateClientModeStrategy : AuthenticationStrategy, IDispo
         // Guarantees Value is non-null for every later member, which dereference it without
         // checks.
         _privateProfileStorage.Value = _privateProfileStorage.Value ?? new PrivateProfile();
-
-        TokenManager.UserRefreshTokenInvalid += OnUserRefreshTokenInvalid;
     }
 
     public override async Task LogoutAsync()
