@@ -81,7 +81,10 @@ public class ConnectionService : IDisposable, IServerSyncParticipant
         {
             // Connect has already logged the error. It is swallowed because this runs from an
             // async void timer handler, where an escaping exception would end the process.
-            await Connect();
+            using (await _lock.LockAsync())
+            {
+                await Connect();
+            }
         }
         catch (Exception)
         {
@@ -96,8 +99,8 @@ public class ConnectionService : IDisposable, IServerSyncParticipant
             try
             {
                 await _preConnectionValidationService.InitializeAsync();
-                await Connect().ConfigureAwait(false);
                 _preConnectionValidationService.ValidationStateChanged += OnValidationStateChanged;
+                await Connect().ConfigureAwait(false);
             }
             catch (Exception ex)
             {
