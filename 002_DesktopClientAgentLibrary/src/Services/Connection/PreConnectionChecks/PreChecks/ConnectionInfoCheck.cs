@@ -19,6 +19,7 @@ internal class ConnectionInfoCheck : IConnectionPreCheck
     ITranslationProvider translationProvider)
   {
     _printServerConnectionInfoProvider = printServerConnectionInfoProvider;
+    _printServerAddressAvailable = _printServerConnectionInfoProvider.ConnectionInfo != null;
     _printServerConnectionInfoProvider.ConnectionInfoChanged += OnConnectionInfoChanged;
     // Both results are built once and reused, so every event and Check returns the same instances.
     _errorState = new ValidationStateInfo { State = ValidationState.Failed, TranslatedError = translationProvider.GetTranslation("HealthCheck.PrintServerAddressNotAvailableYet") };
