@@ -42,7 +42,7 @@ public class ConnectionService : IDisposable
         _reconnectionTimer = new System.Timers.Timer(TimeSpan.FromSeconds(30).TotalMilliseconds);
         // Runs every 30 seconds while started; Connect stops it first and only a failed service
         // initialization starts it again.
-        _reconnectionTimer.Elapsed += (sender, eventargs) => Task.Run(Connect);
+        _reconnectionTimer.Elapsed += (sender, eventargs) => Task.Run(ConnectUnderGateAsync);
         _desktopClientServiceStateProvider = desktopClientServiceStateProvider;
         _healthCheckService = healthCheckService;
 
@@ -176,9 +176,14 @@ public class ConnectionService : IDisposable
         }
     }
 
+    private async Task ConnectUnderGateAsync()
+    {
+        using var releaser = await _semaphore.EnterAsync().ConfigureAwait(false);
+        await Connect().ConfigureAwait(false);
+    }
+
     /// <summary>
-    /// Callers hold the gate, except InitializeAsync and the reconnection timer, which call it
-    /// without it.
+    /// Callers hold the gate, except InitializeAsync, which calls it without it.
     /// </summary>
     private async Task Connect()
     {
