@@ -197,9 +197,14 @@ namespace DesktopClient.Agent.Library.SessionManagment
             int removableJobCount = 0;
             foreach (var jobStateChanged in jobListChanged.JobsStateChange)
             {
+	            if (!userQueues.ContainsKey(jobStateChanged.Job.QueueId))
+	            {
+		            continue;
+	            }
+
 	            bool jobStoppedBecauseCanceled = jobStateChanged.NewState.IsCanceled();
 				// On a no-interaction queue, a job counts as finished once it reaches Ready or
-				// Paused. The queue lookup throws if QueueId is not among the user's queues.
+				// Paused. Jobs whose QueueId is not among the user's queues are skipped above.
 				bool jobStoppedBecauseAutoFinished = userQueues[jobStateChanged.Job.QueueId].Client.Interaction.NoInteraction &&
                                                  (jobStateChanged.NewState.IsReady() || jobStateChanged.NewState.IsPaused());
 
