@@ -121,8 +121,15 @@ namespace DesktopClient.Agent.Library.SessionManagment.Private
         private async void OnOptionsChanged(AuthenticationOptions options)
         {
             // Only a stored login method is checked; with no saved profile the change is ignored.
-            if (_privateProfileStorage.GetLoginMethod() is { } usedLoginMethod)
-                await ValidateUserLoginMethodAsync(usedLoginMethod, options.LoginMethods).ConfigureAwait(false);
+            try
+            {
+                if (_privateProfileStorage.GetLoginMethod() is { } usedLoginMethod)
+                    await ValidateUserLoginMethodAsync(usedLoginMethod, options.LoginMethods).ConfigureAwait(false);
+            }
+            catch (Exception e)
+            {
+                Logger.LogError(e, "Validation of the login method after an options change failed.");
+            }
         }
 
         /// <summary>
