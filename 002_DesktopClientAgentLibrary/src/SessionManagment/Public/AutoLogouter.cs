@@ -150,13 +150,18 @@ namespace DesktopClient.Agent.Library.SessionManagment.Public
             {
                 var jobCanceled = jobState.NewState.IsCanceled();
 
+                if (!queues.TryGetValue(jobState.Job.QueueId, out var queue))
+                {
+                    continue;
+                }
+
                 // On no-interaction queues both ready and paused count as done; on interaction
                 // queues only ready does. Canceled counts in both cases.
-                var jobCompletedNoInteraction = queues[jobState.Job.QueueId].Client.Interaction.NoInteraction &&
+                var jobCompletedNoInteraction = queue.Client.Interaction.NoInteraction &&
                                        (jobState.NewState.IsReady() ||
                                         jobState.NewState.IsPaused());
 
-                var jobCompletedInteraction = !queues[jobState.Job.QueueId].Client.Interaction.NoInteraction &&
+                var jobCompletedInteraction = !queue.Client.Interaction.NoInteraction &&
                                      jobState.NewState.IsReady();
 
                 if (jobCompletedNoInteraction || jobCompletedInteraction || jobCanceled)
