@@ -26,7 +26,7 @@ public sealed class UserSessionManager(
 
     private ManagerStrategy? _strategy;
 
-    public UserSessionState State { get; private set; }
+    public UserSessionState State { get; private set; } = UserSessionState.LoggedOut;
     public UserSession? UserSession => _strategy?.UserSession;
 
     public bool IsLoggedIn => UserSession is not null;
