@@ -548,21 +548,23 @@ public class AccountFormatter
         int monthDifference = GetMonthDifference(dateTime, currentTime);
         if (monthDifference >= 1)
         {
-            // Same day and time as now, but in the target's month, stepped back a month if past
-            // the target, so only days beyond whole months remain. E.g. now day 10 at 12:00,
-            // target two months later on day 25 at 08:00, gives 2 months and 14 days.
+            // Same day (capped at the month's length) and time as now, but in the target's month,
+            // stepped back a month if past the target or if the day had to be capped, so only days
+            // beyond whole months remain.
+            // E.g. now day 10 at 12:00, target two months later on day 25 at 08:00, gives 2 months
+            // and 14 days.
             var currentSamePointInTimeInLastTimeUnit = new DateTime(
                 dateTime.Year,
                 dateTime.Month,
-                currentTime.Day,
+                Math.Min(currentTime.Day, DateTime.DaysInMonth(dateTime.Year, dateTime.Month)),
                 currentTime.Hour,
                 currentTime.Minute,
                 currentTime.Second,
                 DateTimeKind.Unspecified);
 
-            if (currentSamePointInTimeInLastTimeUnit > dateTime)
+            if (currentSamePointInTimeInLastTimeUnit > dateTime || currentSamePointInTimeInLastTimeUnit.Day != currentTime.Day)
             {
-                currentSamePointInTimeInLastTimeUnit = currentSamePointInTimeInLastTimeUnit.AddMonths(-1);
+                currentSamePointInTimeInLastTimeUnit = currentTime.AddMonths(monthDifference);
             }
 
             var differenceInFullDays = dateTime - currentSamePointInTimeInLastTimeUnit;
