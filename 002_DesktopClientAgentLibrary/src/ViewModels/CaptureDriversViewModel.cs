@@ -36,17 +36,18 @@ public class CaptureDriversViewModel : NotifyPropertyModel, IDisposable
 	private PrinterDriverViewModel _selectedPrinter;
 	private readonly UserSession _userSession;
 	private bool disposedValue;
+	private AsyncRelayCommand _captureCommand;
 
 	public event EventHandler CloseRequested;
 
 	public IWindow Window { get; set; }
 
 	/// <summary>
-	/// Each read returns a new command. Its CanExecute reads UploadButtonEnabled at the time it is
+	/// The command is created on first read and reused. Its CanExecute reads UploadButtonEnabled at the time it is
 	/// queried.
 	/// </summary>
 	public ICommand CaptureCommand
-		=> new AsyncRelayCommand(CapturePrinters, () => UploadButtonEnabled);
+		=> _captureCommand ??= new AsyncRelayCommand(CapturePrinters, () => UploadButtonEnabled);
 
 	public PrinterDriverViewModel ActivePrinter
 	{
@@ -181,6 +182,7 @@ public class CaptureDriversViewModel : NotifyPropertyModel, IDisposable
 			// Raises a change for UploadButtonEnabled so that bindings and the capture command
 			// re-read it.
 			OnPropertyChangingChanged(nameof(UploadButtonEnabled));
+			_captureCommand?.NotifyCanExecuteChanged();
 		}
 	}
 
