@@ -139,18 +139,16 @@ internal class DriverManager : Drivers.IDriverManager
             Path.Combine(driverFolderPath, "Library", "Printers")
         };
 
-        // A top-level folder is left out when an excluded path starts with it, so "Library" is
-        // skipped as a whole because it contains "Library/Printers". Its other subfolders are not
-        // copied here.
-        var directories = Directory.EnumerateDirectories(driverFolderPath, "*", SearchOption.TopDirectoryOnly)
-            .Where(dir => !excludedPaths.Exists(excluded => excluded.StartsWith(dir)));
+        var directories = Directory.EnumerateDirectories(driverFolderPath, "*", SearchOption.TopDirectoryOnly);
 
-        var files = directories.SelectMany(dir => Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories));
+        var files = directories.SelectMany(dir => Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories))
+            .Where(file => !excludedPaths.Exists(excluded => file.StartsWith(excluded + Path.DirectorySeparatorChar)));
         foreach (var file in files)
         {
             // Strips the store prefix so each file goes to the same absolute path on the system
             // disk.
             var destinationPath = file.Replace(driverFolderPath, "");
+            Directory.CreateDirectory(Path.GetDirectoryName(destinationPath)!);
             File.Copy(file, destinationPath, true);
         }
     }

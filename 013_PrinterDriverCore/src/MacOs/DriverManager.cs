@@ -154,6 +154,7 @@ namespace PrinterDriverCore.MacOs
                 // Despite the name this is the absolute destination, formed by dropping the store
                 // prefix.
                 var absoluteFilePath = driverFile.Replace(driverFolderPath, "");
+                Directory.CreateDirectory(Path.GetDirectoryName(absoluteFilePath));
                 // Files here are overwritten one by one; files already at the destination but
                 // absent from the store are left untouched.
                 File.Copy(driverFile, absoluteFilePath, true);
