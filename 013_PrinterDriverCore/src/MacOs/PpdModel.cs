@@ -175,8 +175,11 @@ internal sealed class PpdModel : IEquatable<PpdModel>
         // The driver folder is added first so filter paths inside it are recognised as covered and
         // not added a second time.
         AddDriverFolder(result);
-        // Reads the whole PPD as plain text, unlike header parsing, which also handles gzip input.
-        AddFilesFromPatterns(result, File.ReadAllText(PpdFile));
+        // Reads the whole PPD, decompressing gzip input as header parsing does.
+        var ppdContent = PpdFile.IsGzArchiveFile()
+            ? string.Join(Environment.NewLine, UnzipGz(PpdFile, int.MaxValue))
+            : File.ReadAllText(PpdFile);
+        AddFilesFromPatterns(result, ppdContent);
         AddManufacturerFolders(result);
 
         return result;

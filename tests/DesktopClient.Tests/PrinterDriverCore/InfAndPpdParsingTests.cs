@@ -131,10 +131,12 @@ public sealed class InfAndPpdParsingTests : IDisposable
         Assert.False(PpdModel.TryParse(Path.Combine(_dir, "missing.ppd"), out _));
     }
 
-    [Fact]
-    public void Ppd_DependencyEntries_AreDriverFolderAndFiltersOutsideIt()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Ppd_DependencyEntries_AreDriverFolderAndFiltersOutsideIt(bool gzip)
     {
-        var file = WritePpd(PpdHeader + "\n" + PpdFilters, false);
+        var file = WritePpd(PpdHeader + "\n" + PpdFilters, gzip);
         Assert.True(PpdModel.TryParse(file, out var model));
 
         var entries = model.GetDependencyEntries();
