@@ -29,6 +29,8 @@ namespace DesktopClient.Shared.Exceptions
                     {
                         if (ex is SocketException sex)
                             HandleException(sex, logger, eventId);
+                        else
+                            logger.LogError(eventId, ex, "Task error: '{Message}'", ex.Message);
                     }
                 }
 
