@@ -28,6 +28,9 @@ namespace DesktopClient.Shared.Security.OAuth2
         // Locks per token type to handle concurrency.
         private readonly Dictionary<TokenType, AsyncLock> _tokenTypeLocks;
 
+        // Guards changes to the caches against the full enumeration done when persisting.
+        private readonly object _persistLock = new object();
+
         // Token cache.
         private readonly Dictionary<TokenType, Dictionary<string, OAuth2Token>> _tokenCache;
 
@@ -102,10 +105,13 @@ namespace DesktopClient.Shared.Security.OAuth2
             {
                 // Replaces any cached user token for this host; persist=false keeps it in memory
                 // only, and the write below drops it from storage.
-                _tokenCache[TokenType.User][serverHost] = token;
-                _persistenceMap[TokenType.User][serverHost] = persist;
+                lock (_persistLock)
+                {
+                    _tokenCache[TokenType.User][serverHost] = token;
+                    _persistenceMap[TokenType.User][serverHost] = persist;
 
-                PersistTokens();
+                    PersistTokens();
+                }
             }
         }
 
@@ -116,10 +122,13 @@ namespace DesktopClient.Shared.Security.OAuth2
             {
                 // Clears every server's token of this type, both in memory and in the persisted
                 // copy rewritten below.
-                _tokenCache[tokenType].Clear();
-                _persistenceMap[tokenType].Clear();
+                lock (_persistLock)
+                {
+                    _tokenCache[tokenType].Clear();
+                    _persistenceMap[tokenType].Clear();
 
-                PersistTokens();
+                    PersistTokens();
+                }
             }
         }
 
@@ -184,12 +193,15 @@ namespace DesktopClient.Shared.Security.OAuth2
             catch (InvalidRefreshTokenException)
             {
                 // Refresh token not valid. Clear cache and persisted tokens.
-                _tokenCache[TokenType.User].Remove(serverUrl);
-                // The rejected token is dropped before reauthenticating, so a cancelled sign-in
-                // leaves no stale token in memory or storage.
-                _persistenceMap[TokenType.User].Remove(serverUrl);
+                lock (_persistLock)
+                {
+                    _tokenCache[TokenType.User].Remove(serverUrl);
+                    // The rejected token is dropped before reauthenticating, so a cancelled sign-in
+                    // leaves no stale token in memory or storage.
+                    _persistenceMap[TokenType.User].Remove(serverUrl);
 
-                PersistTokens();
+                    PersistTokens();
+                }
 
                 if (_reauthenticationHandler != null)
                 {
@@ -213,11 +225,14 @@ namespace DesktopClient.Shared.Security.OAuth2
                 throw new ReauthenticationCanceledException();
             }
 
-            _tokenCache[TokenType.User][serverUrl] = result.Token;
-            // The user's choice in the result decides whether the new token is written to storage.
-            _persistenceMap[TokenType.User][serverUrl] = result.Persist;
+            lock (_persistLock)
+            {
+                _tokenCache[TokenType.User][serverUrl] = result.Token;
+                // The user's choice in the result decides whether the new token is written to storage.
+                _persistenceMap[TokenType.User][serverUrl] = result.Persist;
 
-            PersistTokens();
+                PersistTokens();
+            }
 
             return result.Token;
         }
@@ -227,9 +242,12 @@ namespace DesktopClient.Shared.Security.OAuth2
             var newToken = await _oauth2Client.GetTokenAsync(serverUrl, oauth2Request, ct);
             // The persistence flag is left unchanged, so a refreshed token stays stored only if
             // its predecessor was; client tokens are never flagged and so are never written.
-            _tokenCache[tokenType][serverUrl] = newToken;
-            
-            PersistTokens();
+            lock (_persistLock)
+            {
+                _tokenCache[tokenType][serverUrl] = newToken;
+
+                PersistTokens();
+            }
 
             return newToken;
         }
