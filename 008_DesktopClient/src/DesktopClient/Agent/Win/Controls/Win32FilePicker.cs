@@ -15,17 +15,17 @@ internal static class Win32FilePicker
     /// </summary>
     public static unsafe string SaveFileDialog(string defaultFolder, nint hWnd, string defaultFileName, params KeyValuePair<string, string>[] filters)
     {
+        var pinnedStrings = new List<GCHandle>();
         try
         {
-            // The fixed pointers are used after their blocks end; the managed strings are not
-            // pinned while the dialog reads them.
+            // The filter strings stay pinned until the dialog is done with them.
             var comDlgFilterSpecEnumerable = filters.Select(filter =>
             {
-                fixed (char* pszName = filter.Key)
-                fixed (char* pszSpec = filter.Value)
-                {
-                    return new COMDLG_FILTERSPEC { pszName = pszName, pszSpec = pszSpec };
-                }
+                var nameHandle = GCHandle.Alloc(filter.Key, GCHandleType.Pinned);
+                pinnedStrings.Add(nameHandle);
+                var specHandle = GCHandle.Alloc(filter.Value, GCHandleType.Pinned);
+                pinnedStrings.Add(specHandle);
+                return new COMDLG_FILTERSPEC { pszName = (char*)nameHandle.AddrOfPinnedObject(), pszSpec = (char*)specHandle.AddrOfPinnedObject() };
             });
 
             var sfd = typeof(FileSaveDialog).GUID;
@@ -89,6 +89,13 @@ internal static class Win32FilePicker
 
             // Other failures, including a bad defaultFolder, propagate to the caller.
             throw;
+        }
+        finally
+        {
+            foreach (var handle in pinnedStrings)
+            {
+                handle.Free();
+            }
         }
     }
 }
