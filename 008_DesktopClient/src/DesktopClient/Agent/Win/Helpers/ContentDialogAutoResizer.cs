@@ -63,10 +63,13 @@ internal class ContentDialogAutoResizer : IDisposable
         if (!disposedValue)
         {
             // The size is restored only if the first size change actually grew the window.
-            if (disposing && _resized)
+            if (disposing)
             {
                 _disabledAutoresizingParentWindow.Dispose();
-                _window.Resize((int)_originalSize.Width, (int)_originalSize.Height, true);
+                if (_resized)
+                {
+                    _window.Resize((int)_originalSize.Width, (int)_originalSize.Height, true);
+                }
                 _contentDialog.SizeChanged -= OnSizeChanged;
             }
 
