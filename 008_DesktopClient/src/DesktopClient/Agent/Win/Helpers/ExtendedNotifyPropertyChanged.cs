@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 
 namespace DesktopClient.Agent.Win.Helpers;
 
-internal abstract class ExtendedNotifyPropertyChanged
+internal abstract class ExtendedNotifyPropertyChanged : INotifyPropertyChanged
 {
    public event PropertyChangedEventHandler? PropertyChanged;
 
