@@ -143,12 +143,19 @@ internal class ContextMenuService
         // Only files whose names start with "service" (any case) count, and the most recently
         // written one wins. GetFiles throws if the folder is missing, and First throws
         // InvalidOperationException if no file matches.
-        var newestServiceLogFile = new DirectoryInfo(_storageOptions.DataApplicationLogFolder).GetFiles()
-        .Where(file => file.Name.StartsWith("service", StringComparison.OrdinalIgnoreCase))
-            .OrderByDescending(x => x.LastWriteTime)
-            .First();
+        try
+        {
+            var newestServiceLogFile = new DirectoryInfo(_storageOptions.DataApplicationLogFolder).GetFiles()
+            .Where(file => file.Name.StartsWith("service", StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(x => x.LastWriteTime)
+                .First();
 
-        OpenLogFile(newestServiceLogFile.FullName);
+            OpenLogFile(newestServiceLogFile.FullName);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Error while opening service log file. | Error={Message}", ex.Message);
+        }
     }
 
     private void OpenAgentCommandCommand_ExecuteRequested(XamlUICommand sender, ExecuteRequestedEventArgs args)
@@ -174,7 +181,7 @@ internal class ContextMenuService
     {
         // The bootstrapper is disposed before Exit is called, so its services are torn down while
         // the app is still running.
-        await BootStrapper.DisposeAsync().ConfigureAwait(false);
+        await BootStrapper.DisposeAsync();
         Application.Current.Exit();
     }
 
