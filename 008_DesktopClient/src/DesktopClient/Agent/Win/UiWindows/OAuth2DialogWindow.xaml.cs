@@ -124,7 +124,10 @@ internal sealed partial class OAuth2DialogWindow : BaseWindow, IWindow, INotifyP
     {
         // Every close drops both handler sets, and Reinitialize adds them back. Keep these paired,
         // or a reused window will receive each event twice.
-        UnregisterNavigationHandlers();
+        if (OAuthPage != null)
+        {
+            UnregisterNavigationHandlers();
+        }
         UnregisterModelHandlers();
 
         // During disposal the close is allowed to go through, and the window is torn down for
@@ -149,7 +152,7 @@ internal sealed partial class OAuth2DialogWindow : BaseWindow, IWindow, INotifyP
             {
                 // Clear browsing data to mitigate errors like:
                 // ERROR:CONSOLE(1)] "The file is not available in the web app's zip file", source: chrome-untrusted://rewrite/
-                await ClearWebViewDataAsync().ConfigureAwait(false);
+                await ClearWebViewDataAsync();
 
                 // Don't destroy the window, just hide it so it can be reused
                 this.Hide(true);
