@@ -112,6 +112,12 @@ namespace Windows.Win32.System.Com
                 throw new ArgumentException("Required null terminator missing.", nameof(szNameBuf));
             }
 
+            // ppTInfo and rgMemId each hold a single element, so no more than one result may be requested.
+            if (pcFound > 1)
+            {
+                throw new ArgumentOutOfRangeException(nameof(pcFound));
+            }
+
             fixed (char* _szNameBuf_local = &szNameBuf.GetPinnableReference())
             {
                 PWSTR __szNameBuf_local_phrase = new(_szNameBuf_local);
