@@ -176,7 +176,8 @@ internal class MenuBarIcon : ITrayIconService
     public void RemovePopover()
     {
         HidePopover();
-        currentPopoverView?.Dispose();
+        if (currentPopoverView != _userInfoViewController)
+            currentPopoverView?.Dispose();
         currentPopoverView = null;
     }
 
