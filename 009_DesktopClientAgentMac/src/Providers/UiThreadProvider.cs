@@ -6,13 +6,17 @@ namespace DesktopClient.Agent.Mac.Providers;
 public class UiThreadProvider : IUiThreadProvider
 {
     /// <summary>
-    /// These return at once with a completed task; the callback runs later on the main thread, and
-    /// its completion is not awaited.
+    /// The callback runs on the main thread; the returned task completes once it has finished.
     /// </summary>
     public Task InvokeAsync(Func<Task> callback)
     {
-        NSApplication.SharedApplication.InvokeOnMainThread(async () => await callback());
-        return Task.CompletedTask;
+        var tcs = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        NSApplication.SharedApplication.InvokeOnMainThread(async () =>
+        {
+            try { await callback(); tcs.SetResult(); }
+            catch (Exception ex) { tcs.SetException(ex); }
+        });
+        return tcs.Task;
     }
 
     public Task InvokeAsync(Action callback)
@@ -23,10 +27,13 @@ public class UiThreadProvider : IUiThreadProvider
 
     public Task<T> InvokeAsync<T>(Func<Task<T>> callback)
     {
-        T result = default;
-        NSApplication.SharedApplication.InvokeOnMainThread(async () => result = await callback());
-        // The result is read before the callback has run, so it is default(T) unless the callback
-        // completes synchronously.
-        return Task.FromResult(result);
+        var tcs = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        NSApplication.SharedApplication.InvokeOnMainThread(async () =>
+        {
+            try { tcs.SetResult(await callback()); }
+            catch (Exception ex) { tcs.SetException(ex); }
+        });
+        // The returned task completes with the callback's result once it has run on the main thread.
+        return tcs.Task;
     }
 }
