@@ -12,8 +12,8 @@ namespace DesktopClient.Agent.Mac.UiControls;
 [Register($"{nameof(AutoHeightRichtTextBox)}")]
 public class AutoHeightRichtTextBox : NSTextView
 {
-    private readonly NSLayoutConstraint _heightConstraint;
-    private readonly NSLayoutConstraint _widthConstraint;
+    private NSLayoutConstraint _heightConstraint;
+    private NSLayoutConstraint _widthConstraint;
 
     public AutoHeightRichtTextBox()
     {
@@ -40,8 +40,8 @@ public class AutoHeightRichtTextBox : NSTextView
     }
 
     /// <summary>
-    /// Only this constructor builds the constraints; objects made through the others leave them
-    /// null, and Layout would then throw.
+    /// Only this constructor builds the constraints up front; objects made through the others
+    /// get them created on first layout.
     /// </summary>
     protected internal AutoHeightRichtTextBox(NativeHandle handle)
         : base(handle)
@@ -62,6 +62,8 @@ public class AutoHeightRichtTextBox : NSTextView
 
         // Rounded up so a fractional height such as 17.2 becomes 18 and the last line is not
         // clipped.
+        _heightConstraint ??= HeightAnchor.ConstraintEqualTo(0);
+        _widthConstraint ??= WidthAnchor.ConstraintEqualTo(0);
         _heightConstraint.Constant = (nfloat)Math.Ceiling(contentSize.Height);
         _heightConstraint.Active = true;
         _widthConstraint.Constant = (nfloat)Math.Ceiling(contentSize.Width);
