@@ -44,8 +44,8 @@ namespace DesktopClient.Agent.Mac.UiControls.Buttons
             get
             {
                 // Reads from the live child, so after Rebuild the title survives only because
-                // ConfigureSplit and ConfigureUnified copy Title before the old child is
-                // discarded.
+                // Rebuild saves Title before the old child is discarded and sets it on the new
+                // child.
                 return this.segmented?.GetLabel(0) ?? this.unified?.Title ?? string.Empty;
             }
 
@@ -214,6 +214,9 @@ namespace DesktopClient.Agent.Mac.UiControls.Buttons
 
         private void Rebuild()
         {
+            string title = this.Title;
+            NSImage? image = this.Image;
+
             // The fields are cleared first so the property getters read during the rebuild see no
             // child and return empty values.
             this.segmented = null;
@@ -234,6 +237,9 @@ namespace DesktopClient.Agent.Mac.UiControls.Buttons
             {
                 this.ConfigureUnified();
             }
+
+            this.Title = title;
+            this.Image = image;
 
             this.InvalidateIntrinsicContentSize();
         }
@@ -258,6 +264,7 @@ namespace DesktopClient.Agent.Mac.UiControls.Buttons
             sc.SetAlignment(NSTextAlignment.Justified, 0);
             // The tag marks segment 1 as the menu segment.
             sc.SetTag(1, 1);
+            sc.SetMenu(this.Menu, 1);
 
             // Selecting both segments makes the pair draw with the accent bezel; SelectedSegment
             // is then set to 0 so a later click reports the segment actually pressed.
@@ -311,6 +318,7 @@ namespace DesktopClient.Agent.Mac.UiControls.Buttons
             };
 
             db.SetButtonType(NSButtonType.MomentaryPushIn);
+            db.DelayedMenu = this.Menu;
             db.Font = NSFont.SystemFontOfSize(NSFont.SystemFontSizeForControlSize(this.ControlSize));
 
 
