@@ -19,8 +19,13 @@ public class CustomActionsButtonLayout : NSStackView
     {
         base.ViewDidMoveToWindow();
 
-        // Assumes the accessibility parent is the window; any other parent makes the cast throw.
-        foreach (var constraint in ((NSWindow)AccessibilityParent).ContentView.Constraints)
+        // Only acts when the accessibility parent is the window itself.
+        if (AccessibilityParent is not NSWindow window || window.ContentView is null)
+        {
+            return;
+        }
+
+        foreach (var constraint in window.ContentView.Constraints)
         {
             if (constraint.FirstItem == this || constraint.SecondItem == this)
             {
