@@ -77,6 +77,11 @@ internal class SignInWithButton : NSButton
     public override void ViewDidMoveToWindow()
     {
         base.ViewDidMoveToWindow();
+        if (Window == null)
+        {
+            return;
+        }
+
         Window.DidResignMain += OnWindowDidResignMain;
         Window.DidBecomeMain += OnWindowDidBecomeMain;
     }
