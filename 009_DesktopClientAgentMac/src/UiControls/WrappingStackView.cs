@@ -19,6 +19,8 @@ public class WrappingStackView : NSStackView
 
     public WrappingStackView()
     {
+        _heightAnchor = HeightAnchor.ConstraintEqualTo(0);
+        _widthAnchor = WidthAnchor.ConstraintEqualTo(0);
     }
 
     public WrappingStackView(NSCoder coder) : base(coder)
@@ -27,6 +29,8 @@ public class WrappingStackView : NSStackView
 
     public WrappingStackView(CGRect frameRect) : base(frameRect)
     {
+        _heightAnchor = HeightAnchor.ConstraintEqualTo(0);
+        _widthAnchor = WidthAnchor.ConstraintEqualTo(0);
     }
 
     protected WrappingStackView(NSObjectFlag t) : base(t)
@@ -34,8 +38,8 @@ public class WrappingStackView : NSStackView
     }
 
     /// <summary>
-    /// Only this constructor creates the size constraints; with the other constructors, layout
-    /// dereferences a null constraint.
+    /// This constructor, like the parameterless and frame constructors, creates the size
+    /// constraints; with the other constructors, layout dereferences a null constraint.
     /// </summary>
     protected internal WrappingStackView(NativeHandle handle) : base(handle)
     {
