@@ -40,8 +40,8 @@ public class CaptureDriversViewModel : ViewModel<Library.ViewModels.CaptureDrive
             SetValue(ref _activePrinter, value, nameof(ActivePrinter), nameof(PresetsAvailable), 
                 nameof(CustomPresetsAvailable), nameof(JobPresetsAvailable));
             
-            // Reads the field after SetValue, so assigning null throws here.
-            BaseModel.SelectedPrinter = _activePrinter.BaseModel;
+            // Reads the field after SetValue, so assigning null clears the selection.
+            BaseModel.SelectedPrinter = _activePrinter?.BaseModel;
         }
     }
 
