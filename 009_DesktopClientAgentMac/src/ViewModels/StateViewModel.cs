@@ -95,11 +95,11 @@ namespace DesktopClient.Agent.Mac.ViewModels
         public string UserName => BaseModel.UserName;
 
         /// <summary>
-        /// Same text as FullNameWithUserName. For example, "Ann Lee" and "alee" give "Ann Lee
-        /// (alee)". A null part becomes an empty string.
+        /// The plain full name, without the user name. For example, "Ann Lee" and "alee" give
+        /// "Ann Lee".
         /// </summary>
         [ExportExtended("FullName")]
-        public string FullName => BaseModel.FullName + " (" + BaseModel.UserName + ")";
+        public string FullName => BaseModel.FullName;
 
         [ExportExtended("FullNameWithUserName")]
         public string FullNameWithUserName => BaseModel.FullName + " (" + BaseModel.UserName + ")";
