@@ -74,7 +74,7 @@ namespace DesktopClient.Agent.Mac.Windows.JobInteraction.Tables
 			// Hides the balance row when there is no balance, so the stack collapses to the name
 			// alone.
 			balanceTextField.Hidden = string.IsNullOrEmpty(account.Balance);
-			balanceTextField.StringValue = account.Balance;
+			balanceTextField.StringValue = account.Balance ?? string.Empty;
 
 			// Only enabled rows get a tooltip. A reused cell keeps whatever tooltip it had before.
 			if (nameTextField.Enabled)
