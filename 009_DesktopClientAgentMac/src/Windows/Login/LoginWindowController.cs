@@ -124,6 +124,12 @@ class LoginWindowController : WindowController<LoginViewModel>
     /// </summary>
     public override async void KeyDown(NSEvent theEvent)
     {
+        if (string.IsNullOrEmpty(theEvent.Characters))
+        {
+            base.KeyDown(theEvent);
+            return;
+        }
+
         var keyEventArgs = new KeyEventArgs(theEvent.Characters[0]);
 
         await Model.OnKeyDownAsync(keyEventArgs);
