@@ -219,7 +219,7 @@ class UserInteractionWindowController : WindowController<UserInteractionModel>, 
             var checkBox = NSButton.CreateCheckbox(item.Name,
                                                    () =>
                                                    {
-                                                       item.Selected = !item.Selected;
+                                                       item.Selected = !item.Selected.GetValueOrDefault();
                                                        checkBoxList.Value = checkBoxList.Items.Where(x => x.Selected.GetValueOrDefault()).Select(x => (object)x.Value).ToArray();
                                                    });
 
