@@ -69,12 +69,12 @@ internal class OperationItemController : DynamicSizeItemController<OperationView
         double widthOfContent = enumerable
             .Sum(view => view.Frame.Width);
 
-        // Example: widths 20 and 30 with spacing 8 give 50 - 8 = 42. Note that spacing is
-        // subtracted here, not added.
-        widthOfContent = widthOfContent -
-                         (MainStackView.Spacing * (enumerable.Count() - 1));
+        // One gap per fixed view, since the text column is in the stack too: e.g. widths 20 and 30
+        // with spacing 8 give 50 + 2 * 8 = 66.
+        widthOfContent = widthOfContent +
+                         (MainStackView.Spacing * enumerable.Count());
 
-        // The text column gets what remains of 290, e.g. 290 - 42 = 248.
+        // The text column gets what remains of 290, e.g. 290 - 66 = 224.
         var maxWidth = _defaultFrame.Width - widthOfContent;
         var sizeToFitWidth = new CGSize(maxWidth, _defaultFrame.Height);
         totalHeight += visibleButFirstRowSubviews
