@@ -403,10 +403,15 @@ internal class UserInfoViewController : NSPopoverViewController<StateViewModel>
     [Action("OpenServiceLogClicked:")]
     private void OpenServiceLogClicked(NSMenuItem sender)
     {
-        // Only files whose names contain "service" are considered; if none match, First() throws.
-        var fileInfo = new DirectoryInfo(_storageOptions.DataApplicationLogFolder).GetFiles("*service*")
+        // Only files whose names contain "service" are considered; if none match, nothing is opened.
+        var directory = new DirectoryInfo(_storageOptions.DataApplicationLogFolder);
+        if(!directory.Exists)
+            return;
+        var fileInfo = directory.GetFiles("*service*")
             .OrderByDescending(x => x.LastWriteTime)
-            .First();
+            .FirstOrDefault();
+        if(fileInfo is null)
+            return;
 
         NSWorkspace.SharedWorkspace.OpenUrl(new Uri(fileInfo.FullName));
     }
