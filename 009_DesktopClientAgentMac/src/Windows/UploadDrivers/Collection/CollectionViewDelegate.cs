@@ -21,7 +21,8 @@ class CollectionViewDelegate : NSCollectionViewDelegateFlowLayout
     // sets highlight
     public override void ItemsDeselected(NSCollectionView collectionView, NSSet indexPaths)
     {
-        ((PrinterDriverItemController)(collectionView.GetItem((NSIndexPath)indexPaths.First())!)).Active = false;
+        if (collectionView.GetItem((NSIndexPath)indexPaths.First()) is PrinterDriverItemController item)
+            item.Active = false;
     }
 
     // sets highlight
