@@ -14,7 +14,7 @@ public static class DefaultValueConverter
         if (origValue == null)
         {
             destValue = null;
-            return destType.IsClass || underlyingNullableType != null;
+            return destType.IsClass || destType.IsInterface || underlyingNullableType != null;
         }
 
         if (underlyingNullableType != null)
