@@ -60,6 +60,7 @@ public class CupsIppTests(CupsFixture cups) : IClassFixture<CupsFixture>
     [InlineData("ipp://[::1]/ipp/print", true)]
     [InlineData("socket://printer.example:9100", false)]
     [InlineData("file:///dev/null", false)]
+    [InlineData("hp:/usb/OfficeJet?serial=1", false)]
     public void DeviceUri_OnThisMachine_IsLocalhostPrinter(string deviceUri, bool localhost)
     {
         Assert.Equal(localhost, new Printer { DeviceUri = deviceUri }.IsLocalhostPrinter);

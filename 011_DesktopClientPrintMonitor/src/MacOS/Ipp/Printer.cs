@@ -23,7 +23,8 @@ internal class Printer
         {
             _deviceUri = value;
             var lower = value.ToLower();
-            ConnectionInterface = lower[..lower.IndexOf("://", StringComparison.Ordinal)];
+            var separatorIndex = lower.IndexOf("://", StringComparison.Ordinal);
+            ConnectionInterface = separatorIndex >= 0 ? lower[..separatorIndex] : lower;
             // Values that do not parse as absolute URIs are treated as not localhost.
             IsLocalhostPrinter = Uri.TryCreate(lower, UriKind.Absolute, out var uri) && NetUtils.IsLocalhostAddress(uri.Host);
         }
