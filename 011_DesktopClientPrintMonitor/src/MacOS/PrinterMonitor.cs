@@ -45,7 +45,14 @@ internal class PrinterMonitor
             // refresh.
             _notificationReceiver.NotificationReceived += async delegate (object _, List<RssPrinterNotification> _)
             {
-                await RefreshPrinterListAsync();
+                try
+                {
+                    await RefreshPrinterListAsync();
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError("Refreshing printer's list failed. | error={Message}", e.Message);
+                }
             };
             // The listener is started before the subscription is registered, so no early
             // notification finds the port closed.
