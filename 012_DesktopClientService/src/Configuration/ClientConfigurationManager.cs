@@ -171,7 +171,7 @@ internal class ClientConfigurationManager:IStartableService,IServerSyncParticipa
             {
                 // Waits for a server connection first so an offline client does not use up retries
                 // on connection errors.
-                await _serverConnectionMonitor.WaitForConnectedAsync(_cancellationTokenSource.Token);
+                await _serverConnectionMonitor.WaitForConnectedAsync(cancellationToken);
                 await GetConfigurationAsync(cancellationToken);
             }, ct);
     }
