@@ -74,6 +74,7 @@ namespace DesktopClient.Service.Configuration
         private readonly IDisposable? _settingsChanged;
         private readonly ILocalPublisher _ipcEvents;
         private readonly IClientConnectionStateProvider _clientConnectionStateProvider;
+        private readonly AsyncLock _updateLock = new AsyncLock();
         private bool _disposedValue;
 
         public AsyncLazyResetable<ServerConfig> ServerConfig { get; }
@@ -158,11 +159,14 @@ namespace DesktopClient.Service.Configuration
 
                 // Works on a JSON clone so listeners get an untouched old object to compare
                 // against the new one.
-                var newConfig = (await ServerConfig).CloneJson()!;
-                UpdateConfig(message, newConfig);
-                // Swaps the cached value and hands back the previous one for the change event.
-                var oldConfig = await ServerConfig.ExchangeAsync(newConfig);
-                await _ipcEvents.Publish(new ServerConfigChanged(oldConfig, newConfig));
+                using (await _updateLock.LockAsync())
+                {
+                    var newConfig = (await ServerConfig).CloneJson()!;
+                    UpdateConfig(message, newConfig);
+                    // Swaps the cached value and hands back the previous one for the change event.
+                    var oldConfig = await ServerConfig.ExchangeAsync(newConfig);
+                    await _ipcEvents.Publish(new ServerConfigChanged(oldConfig, newConfig));
+                }
             });
         }
 
