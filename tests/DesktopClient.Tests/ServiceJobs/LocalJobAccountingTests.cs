@@ -50,4 +50,20 @@ public class LocalJobAccountingTests
             Assert.Equal(25.0, (double)alice["accounts"]![0]!["limits"]!["price"]!);
         }
     }
+
+    [Fact]
+    public async Task LocalJobWithoutJobInfoIsStillReported()
+    {
+        await using var service = await ServiceFixture.StartAsync();
+        await service.StartServicesAsync([.. StandInControl.Connecting, typeof(LocalJobManager)]);
+
+        service.Container.Resolve<LocalJobManager>().EnqueueLocalJob(new LocalJob
+        {
+            Name = "Scan.pdf", Sender = "alice", UserName = "alice", UserId = 1, Computer = "WS", Size = 1000, PrinterName = "Office",
+            Source = LocalJobSource.Lpm, AccountReference = "credit-1",
+        });
+
+        await ServiceFixture.WaitUntilAsync(() => !Directory.EnumerateFiles(service.JobsFolder, "*.MDC.local.json").Any());
+        Assert.Equal("Scan.pdf", (string?)(await service.Server.StateAsync())["statistics"]!.Single()["jobs"]![0]!["name"]);
+    }
 }

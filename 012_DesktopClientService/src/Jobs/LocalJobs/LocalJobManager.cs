@@ -147,9 +147,10 @@ internal class LocalJobManager(
                     break;
 
                 case LocalJobState.Statistics:
-                    // The job is marked Finished even when accounting returns early for
-                    // cancellation, so a stop during payment can leave the session unfinished.
+                    // The job is marked Finished only when accounting was not cancelled, so a stop
+                    // during payment leaves the job to resume its session at the next start.
                     await AccountJobAsync(job, ct);
+                    ct.ThrowIfCancellationRequested();
                     job.State = LocalJobState.Finished;
                     _jobStorage.UpdateJobMetadata(job);
                     break;
@@ -222,6 +223,11 @@ internal class LocalJobManager(
         if (job.AccountReference.StartsWith("quota", StringComparison.InvariantCultureIgnoreCase))
         {
             return new Account(job.AccountReference, AccountType.Quota, null);
+        }
+
+        if (job.JobInfo is null)
+        {
+            return new Account(job.AccountReference, AccountType.UserPayment, null);
         }
 
         var amount = await CalculatePrice(job, job.JobInfo.ToPaymentCounters(), ct).ConfigureAwait(false);
@@ -375,6 +381,8 @@ internal class LocalJobManager(
                 default:
                     return;
             }
+
+            _jobStorage.UpdateJobMetadata(job);
 
             if (ct.IsCancellationRequested)
             {
