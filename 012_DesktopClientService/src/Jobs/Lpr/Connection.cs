@@ -167,7 +167,7 @@ internal class Connection
         }
 
         var buffer = new byte[sizeOfControlFile];
-        await _connectionStream.ReadAsync(buffer, ct).ConfigureAwait(false);
+        await _connectionStream.ReadExactlyAsync(buffer, ct).ConfigureAwait(false);
         var controlFile = Encoding.GetEncoding(0).GetString(buffer, 0, sizeOfControlFile);
         if (_connectionStream.ReadByte() != ACK)
         {
