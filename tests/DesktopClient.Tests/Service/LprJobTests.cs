@@ -48,6 +48,8 @@ public sealed class LprJobTests : IAsyncLifetime
     public async Task LprJobIsStoredAndQueuedToTheJobManager(string controlFile, string expectedName)
     {
         var data = Encoding.ASCII.GetBytes("%!PS\n" + Guid.NewGuid() + "\nshowpage\n");
+        // A client that stays silent after its receive-job command does not hold up the others.
+        using var idle = await LprClient.ConnectAsync(_port, "secure");
 
         using (var lpr = await LprClient.ConnectAsync(_port, "secure"))
         {
@@ -147,7 +149,8 @@ public sealed class LprJobTests : IAsyncLifetime
         private async Task ExpectAckAsync()
         {
             var ack = new byte[1];
-            Assert.Equal(1, await _stream.ReadAsync(ack));
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            Assert.Equal(1, await _stream.ReadAsync(ack, timeout.Token));
             Assert.Equal(0, ack[0]);
         }
 

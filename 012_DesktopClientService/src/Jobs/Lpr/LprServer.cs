@@ -144,16 +144,19 @@ internal class LprServer : IDisposable, IStartableService
                 break;
             }
 
-            try
+            _ = Task.Run(async () =>
             {
-                using var connectionStream = client.GetStream();
-                var connection = new Connection(connectionStream, _jobManagerProvider.JobManager, _logger);
-                await connection.ReceiveJobAsync(ct);
-            }
-            catch (Exception ex)
-            {
-                _logger.LogWarning("Receiving file failed. | Error={Message}", ex.Message);
-            }
+                try
+                {
+                    using var connectionStream = client.GetStream();
+                    var connection = new Connection(connectionStream, _jobManagerProvider.JobManager, _logger);
+                    await connection.ReceiveJobAsync(ct);
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogWarning("Receiving file failed. | Error={Message}", ex.Message);
+                }
+            });
         }
     }
 
