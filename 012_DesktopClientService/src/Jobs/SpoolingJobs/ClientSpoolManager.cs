@@ -94,11 +94,15 @@ class ClientSpoolManager : JobManager
     {
         // Only jobs in the releasable list are matched by server id. Deletions of other jobs are
         // ignored.
-        var job = _readyReleasingJobs.Find(x => x.ServerId == message.JobId);
-        if(job == null) return;
-        _logger.LogInformation("Job deleted on print server. Deleting local data. | Uuid={Uuid} | ServerId={ServerId}",
-            job.Uuid, job.ServerId);
-        _jobStorage.DeleteJob(job, false);
+        lock (_lock)
+        {
+            var job = _readyReleasingJobs.Find(x => x.ServerId == message.JobId);
+            if(job == null) return;
+            _logger.LogInformation("Job deleted on print server. Deleting local data. | Uuid={Uuid} | ServerId={ServerId}",
+                job.Uuid, job.ServerId);
+            _readyReleasingJobs.Remove(job);
+            _jobStorage.DeleteJob(job, false);
+        }
     }
 
     private void OnExpirationCheckerElapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -222,7 +226,7 @@ class ClientSpoolManager : JobManager
             _options.CurrentValue.MaxSizeOfJobsInMB, (ulong)jobsSize / 1024 / 1024, storageSize / 1024 / 1024);
 
         lock (_lock)
-            foreach (var job in _readyReleasingJobs.OrderBy(x => x.Created))
+            foreach (var job in _readyReleasingJobs.Where(x => x.State != JobState.Locked).OrderBy(x => x.Created))
             {
                 //Check size
                 storageSize -= (ulong)job.Size;
