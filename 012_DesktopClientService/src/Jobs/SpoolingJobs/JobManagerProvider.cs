@@ -57,14 +57,17 @@ internal sealed class JobManagerProvider : IDisposable, IStartableService, IJobR
                 _logger.LogInformation("Job Spooling mode changed. Recreating job manager... " +
                                        "| Mode={Mode}", options.Mode);
                 await _jobManager.StopAsync(CancellationToken.None).ConfigureAwait(false);
-                // Between stop and start, callers can reach a stopped manager or a null one, since
-                // the swap is not taken under _lock.
-                _jobManager = null!;
-                _jobManager = _jobManagerFactory[options.Mode];
-                await _jobManager.StartAsync(CancellationToken.None).ConfigureAwait(false);
+                // The swap is taken under _lock, so callers never read a null manager.
+                var newManager = _jobManagerFactory[options.Mode];
+                lock (_lock) {
+                    _jobManager = newManager;
+                }
+                await newManager.StartAsync(CancellationToken.None).ConfigureAwait(false);
                 // The mode is saved only after the new manager starts. If starting throws, the
                 // next change to the same mode is tried again.
                 _mode = options.Mode;
+            } catch (Exception ex) {
+                _logger.LogError(ex, "Failed to recreate job manager | Mode={Mode}", options.Mode);
             } finally {
                 _semaphore.Release();
             }
