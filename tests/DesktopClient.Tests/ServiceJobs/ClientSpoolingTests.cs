@@ -22,9 +22,10 @@ public class ClientSpoolingTests
         ServiceFixture.StartAsync(s => s.AddClientConfiguration().Configure<SpoolingJobsOptions>(o => (o.Mode, o.MaxSizeOfJobsInMB) = (JobSpoolingMode.StopBeforeSpooling, maxSizeOfJobsInMB)));
 
     [Theory]
-    [InlineData(true, CommandResult.Ok)]
-    [InlineData(false, CommandResult.ErrorRetry)]
-    public async Task ReleaseCommandSendsTheKeptJobToThePrinter(bool printerOnline, CommandResult expected)
+    [InlineData(true, false, CommandResult.Ok)]
+    [InlineData(false, false, CommandResult.ErrorRetry)]
+    [InlineData(true, true, CommandResult.Ok)]
+    public async Task ReleaseCommandSendsTheKeptJobToThePrinter(bool printerOnline, bool keepOnPrivateQueue, CommandResult expected)
     {
         using var printer = new TestPrinter();
         await using var service = await StartAsync();
@@ -46,15 +47,15 @@ public class ClientSpoolingTests
             ["type"] = WellKnownCommands.ReleaseClientSpoolingJob,
             ["params"] = new JObject
             {
-                ["job"] = new JObject { ["id"] = serverJob!["id"], ["uuid"] = received!.Uuid, ["keepForReprint"] = false },
+                ["job"] = new JObject { ["id"] = serverJob!["id"], ["uuid"] = received!.Uuid, ["keepForReprint"] = keepOnPrivateQueue },
                 ["printer"] = new JObject { ["ip"] = "127.0.0.1", ["port"] = printer.Port },
-                ["queue"] = new JObject { ["name"] = "SecurePrint", ["protocol"] = "RAW" },
+                ["queue"] = new JObject { ["name"] = "SecurePrint", ["protocol"] = "RAW", ["private"] = keepOnPrivateQueue },
             },
         });
 
         Assert.Equal(expected, Enum.Parse<CommandResult>((string)command["response"]!["data"]!["commandResult"]!));
         var kept = Directory.EnumerateFiles(service.JobsFolder, received.Uuid + ".prn").Any();
-        Assert.Equal((printerOnline, !printerOnline), (printer.Received.TryPeek(out var printed) && printed.Body.SequenceEqual(data), kept));
+        Assert.Equal((printerOnline, !printerOnline || keepOnPrivateQueue), (printer.Received.TryPeek(out var printed) && printed.Body.SequenceEqual(data), kept));
     }
 
     [Theory]

@@ -95,7 +95,7 @@ internal class ReleaseClientSpoolingJobCommand : ICommand
             // KeepForReprint, when set, decides on its own; when null, private queues keep the
             // data and others delete it. Example: null on a private queue gives false, so the job
             // is kept.
-            bool deleteJobData = !(jobData.Job.KeepForReprint ?? !jobData.Queue.Private);
+            bool deleteJobData = !(jobData.Job.KeepForReprint ?? jobData.Queue.Private);
             if (deleteJobData)
             {
                 _logger.LogInformation("Keep for reprint false, deleting local data. | Uuid={Uuid} | ServerId={JobId}", jobData.Job.Uuid, jobData.Job.Id);
@@ -103,9 +103,9 @@ internal class ReleaseClientSpoolingJobCommand : ICommand
             }
             else
             {
-                // Here the job is kept for reprint, so the private flag of the queue is passed on
-                // as the second argument instead of a constant.
-                clientSpoolManager.FinishReleasing(job, jobData.Queue.Private);
+                // Here the job is kept for reprint, so false is passed on as the second argument
+                // and the local data stays.
+                clientSpoolManager.FinishReleasing(job, deleteJobData);
             }
 
             var response = new CommandResponse(CommandResult.Ok);
