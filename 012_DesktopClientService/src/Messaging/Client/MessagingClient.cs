@@ -288,29 +288,33 @@ internal class SubscriptionInfo : IDisposable
 
     private void RemoveHandler(Action<object> messageHandler)
     {
+        bool lastHandler;
         lock(_lock)
         {
             _messageHandlers.Remove(messageHandler);
-            // Releasing the last handler disposes the subscription, which raises Disposed and
-            // makes the messaging client unsubscribe.
-            if(_messageHandlers.Count == 0)
-            {
-                Dispose();
-            }
+            lastHandler = _messageHandlers.Count == 0;
+        }
+        // Releasing the last handler disposes the subscription, which raises Disposed and
+        // makes the messaging client unsubscribe.
+        if(lastHandler)
+        {
+            Dispose();
         }
     }
 
     public void InvokeHandlers(object payload)
     {
+        List<Action<object>> handlers;
         lock(_lock)
         {
-            // Handlers run while holding the lock, so adding or releasing a handler waits until
-            // they all return.
-            _messageHandlers.ForEach(handler =>
-            {
-                handler.Invoke(payload);
-            });
+            // Handlers run on a copy taken under the lock, so adding or releasing a handler
+            // during invocation does not change this call.
+            handlers = _messageHandlers.ToList();
         }
+        handlers.ForEach(handler =>
+        {
+            handler.Invoke(payload);
+        });
     }
     protected virtual void Dispose(bool disposing)
     {
