@@ -278,7 +278,14 @@ namespace DesktopClient.Service.Messaging.Client
                     // yet, so the server sees a normal closure.
                     if (_socket != null && !_socket.CloseStatus.HasValue)
                     {
-                        await _socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+                        try
+                        {
+                            await _socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+                        }
+                        catch (Exception ex)
+                        {
+                            _logger.LogDebug("Closing WebSocket client failed. | Reference={Reference} | Error={Message}", Reference, ex.Message);
+                        }
                     }
                     break;
                 }
