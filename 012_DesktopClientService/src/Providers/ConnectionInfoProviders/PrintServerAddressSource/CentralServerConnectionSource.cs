@@ -353,16 +353,16 @@ internal sealed class CentralServerConnectionSource : IConnectionServerSource, I
     public async ValueTask DisposeAsync()
     {
         await DisposeAsyncCore();
-        // DisposeAsync only cancels the token. Calling Dispose(false) skips the managed cleanup,
-        // so subscriptions and the executor are released only through Dispose().
-        Dispose(disposing: false);
+        // DisposeAsync cancels the token first, then releases subscriptions and the executor
+        // through the same managed cleanup as Dispose().
+        Dispose(disposing: true);
         GC.SuppressFinalize(this);
     }
 
     /// <summary>
     /// Core of the dispose pattern. Cleans up managed resources.
     /// </summary>
-    /// <param name="disposing">True if called from Dispose(), false if called from DisposeAsync().</param>
+    /// <param name="disposing">True if called from Dispose() or DisposeAsync().</param>
     private void Dispose(bool disposing)
     {
         if (_disposed) return;
