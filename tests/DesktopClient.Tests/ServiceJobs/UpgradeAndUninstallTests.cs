@@ -51,6 +51,9 @@ public class UpgradeAndUninstallTests
             }.ToString());
         }
 
+        // An empty job file is dropped without holding up the others.
+        await File.WriteAllTextAsync(Path.Combine(oldJobs, "empty.spsjob"), "");
+
         // PlatformService's order.
         await service.StartServicesAsync([.. StandInControl.Connecting, typeof(JobManagerProvider), typeof(JobsUpgrader), typeof(LocalJobManager)]);
 

@@ -101,9 +101,12 @@ class JobsUpgrader : IStartableService
             this._cancellationTokenSource.Token.ThrowIfCancellationRequested();
         }
 
-        // Not reached after cancellation, so the old folders survive until every job has been
-        // processed.
-        this.RemoveOldDirectories();
+        // Not reached after cancellation, and skipped while a failed job is kept for a retry, so
+        // the old folders survive until every job has been processed.
+        if (!this.GetOldJobs().Any())
+        {
+            this.RemoveOldDirectories();
+        }
     }
 
     private void RemoveOldDirectories()
@@ -134,7 +137,7 @@ class JobsUpgrader : IStartableService
         try
         {
             var text = File.ReadAllText(jobFile);
-            job = JsonConvert.DeserializeObject<OldJob>(text);
+            job = JsonConvert.DeserializeObject<OldJob>(text) ?? throw new InvalidDataException("Job file contains no job.");
         }
         catch (Exception ex)
         {
@@ -291,7 +294,6 @@ class JobsUpgrader : IStartableService
         }
         catch (Exception ex)
         {
-            this.DeleteOldJobFiles(job);
             this._logger.LogError("Job upgrade failed. Job file couldn't be created. | Uuid={Uuid} | Error={Message}", job.LocalJobId, ex.Message);
             return;
         }
