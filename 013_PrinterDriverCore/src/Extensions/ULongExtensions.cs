@@ -19,7 +19,7 @@ internal static class ULongExtensions
 	public static ulong ToUlong(this System.Version version)
 	{
 		// System.Version reports unset Build and Revision as -1, which is encoded as 0.
-		var result = new Func<int, ushort, ulong>((value, shift) => value == -1 ? 0 : (ulong)(value & 0xFFF) << shift);
+		var result = new Func<int, ushort, ulong>((value, shift) => value == -1 ? 0 : (ulong)(value & 0xFFFF) << shift);
 
 		return
 			result(version.Major, 3 * 16) |
