@@ -147,8 +147,8 @@ namespace PrinterDriverCore.MacOs
             };
 
             var relativeFilesToCopy = Directory.EnumerateDirectories(driverFolderPath, "*", SearchOption.TopDirectoryOnly)
-                                               .Where(dir => !excludedPaths.Exists(excluded => excluded.StartsWith(dir)))
-                                               .SelectMany(dir => Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories));
+                                               .SelectMany(dir => Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories))
+                                               .Where(file => !excludedPaths.Exists(excluded => file.StartsWith(excluded + Path.DirectorySeparatorChar)));
 
             foreach (var driverFile in relativeFilesToCopy) {
                 // Despite the name this is the absolute destination, formed by dropping the store
