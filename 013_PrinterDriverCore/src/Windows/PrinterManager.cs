@@ -307,6 +307,7 @@ namespace PrinterDriverCore.Windows
 
                 bool isLpr = !string.IsNullOrEmpty(portInfo.Name) && portInfo.Name.StartsWith(PortPrefixName, StringComparison.OrdinalIgnoreCase);
                 bool isIpp = portInfo.PortType == PortType.Ipp
+                    && _options.IppServerUrl != null
                     && !string.IsNullOrEmpty(portInfo.Address)
                     && portInfo.Address.StartsWith(_options.IppServerUrl?.ToString(), StringComparison.OrdinalIgnoreCase);
 
