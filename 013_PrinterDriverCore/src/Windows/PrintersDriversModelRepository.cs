@@ -68,8 +68,8 @@ namespace PrinterDriverCore.Windows
                 _modelName2PrinterDriverInfoList.Clear();
                 foreach (var (infFile, content) in _infDirectory
                     .EnumerateFiles("*.inf", SearchOption.AllDirectories)
-                    .Select(x => (x, File.ReadAllText(x.FullName)))
-                    .Where(x => x.Item2.Contains(WellKnownInfClassGuid.PrinterGuid)))
+                    .Select(x => (x, TryReadInfFile(x)))
+                    .Where(x => x.Item2 != null && x.Item2.Contains(WellKnownInfClassGuid.PrinterGuid)))
                 {
                     PrinterInfModelParser parser;
                     try
@@ -94,6 +94,19 @@ namespace PrinterDriverCore.Windows
                         printerDriverInfoList.Add(new PrinterDriverInfo { SetupFile = infFile.FullName, Version = parser.DriverVersion, Model = model });
                     }
                 }
+            }
+        }
+
+        private string TryReadInfFile(FileInfo infFile)
+        {
+            try
+            {
+                return File.ReadAllText(infFile.FullName);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                _logger.LogError(e, "Reading inf file failed. | InfFile={InfFile} | Error={Message}", infFile.FullName, e.Message);
+                return null;
             }
         }
 
