@@ -20,6 +20,7 @@ internal class ConnectionInfoHealthCheck : IHealthCheck
         ITranslationProvider translationProvider)
     {
         _printServerConnectionInfoProvider = printServerConnectionInfoProvider;
+        _printServerAddressAvailable = _printServerConnectionInfoProvider.ConnectionInfo != null;
         _printServerConnectionInfoProvider.ConnectionInfoChanged += OnConnectionInfoChanged;
 
         _errorState = new HealthCheckInfo
