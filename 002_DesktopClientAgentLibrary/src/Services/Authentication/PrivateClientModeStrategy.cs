@@ -134,17 +134,24 @@ internal sealed class PrivateClientModeStrategy : AuthenticationStrategy, IDispo
     /// </summary>
     private async void OnOptionsChanged(AuthenticationOptions options)
     {
-        // Nothing to check when no one has signed in with a recorded method.
-        if (_privateProfileStorage.Value.UsedLoginMethod != null)
+        try
         {
-            var valid = await ValidateUserLoginMethodAsync(_privateProfileStorage.Value.UsedLoginMethod.Value,
-                    options.LoginMethods)
-                .ConfigureAwait(false);
-
-            if (valid == false)
+            // Nothing to check when no one has signed in with a recorded method.
+            if (_privateProfileStorage.Value.UsedLoginMethod != null)
             {
-                await LoginProvider.RequestUserToLoginAsync(true).ConfigureAwait(false);
+                var valid = await ValidateUserLoginMethodAsync(_privateProfileStorage.Value.UsedLoginMethod.Value,
+                        options.LoginMethods)
+                    .ConfigureAwait(false);
+
+                if (valid == false)
+                {
+                    await LoginProvider.RequestUserToLoginAsync(true).ConfigureAwait(false);
+                }
             }
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e, "Validation of the login method after an options change failed.");
         }
     }
 
