@@ -101,10 +101,17 @@ internal sealed class PpdModelsRepository : IPrinterDriversModelRepository, IDis
                              .Where(file => string.IsNullOrEmpty(directory.PathMustContain) || file.Contains(directory.PathMustContain))
                              .Select(file =>
                              {
-                                 // Files that fail to parse yield null and are filtered out on the
-                                 // next step, so one bad file never stops the load.
-                                 PpdModel.TryParse(file, out var m);
-                                 return m;
+                                 // Files that fail to parse or read yield null and are filtered out
+                                 // on the next step, so one bad file never stops the load.
+                                 try
+                                 {
+                                     PpdModel.TryParse(file, out var m);
+                                     return m;
+                                 }
+                                 catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                                 {
+                                     return null;
+                                 }
                              })
                              .Where(ppdModel => ppdModel != null))
                 {
