@@ -127,7 +127,7 @@ public class CupsIppTests(CupsFixture cups) : IClassFixture<CupsFixture>
     }
 
     /// <summary>
-    /// J7: a job submitted as applications and lp submit it (Create-Job, then Send-Document: first seen held)
+    /// A job submitted as applications and lp submit it (Create-Job, then Send-Document: first seen held)
     /// is held and asked about; refused, it is cancelled and not accounted.
     /// </summary>
     [Fact]

@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 namespace DesktopClient.Tests.Service;
 
 /// <summary>
-/// J1: a job sent over LPR (RFC 1179) reaches the JobManager that ServiceModule's jobs section joins.
+/// A job sent over LPR (RFC 1179) reaches the JobManager that ServiceModule's jobs section joins.
 /// </summary>
 public sealed class LprJobTests : IAsyncLifetime
 {

@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 namespace DesktopClient.Tests.ServiceJobs;
 
 /// <summary>
-/// J5: client spooling. A job is kept here, registered on the server, and released to a printer
+/// Client spooling. A job is kept here, registered on the server, and released to a printer
 /// when the server sends the release command over the WebSocket.
 /// </summary>
 public class ClientSpoolingTests

@@ -17,7 +17,7 @@ using Sellerex.Storage;
 namespace DesktopClient.Tests.ServiceJobs;
 
 /// <summary>
-/// J10: the client configuration for this host is fetched and merged into config.ini, whose reload
+/// The client configuration for this host is fetched and merged into config.ini, whose reload
 /// reaches the option listeners; the server kind is told by the central status route.
 /// </summary>
 public class ConfigurationSyncTests

@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 namespace DesktopClient.Tests.ServiceJobs;
 
 /// <summary>
-/// J6: with the server offline a job goes to a fallback printer: the queue's own printer when it
+/// With the server offline a job goes to a fallback printer: the queue's own printer when it
 /// has one, else the one the user picks; a policy rejection only tells the user.
 /// </summary>
 public class FallbackPrintingTests

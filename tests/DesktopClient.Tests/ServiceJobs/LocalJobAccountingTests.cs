@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 namespace DesktopClient.Tests.ServiceJobs;
 
 /// <summary>
-/// J8: LocalJobManager gives a local job its printer on the print server, then reports statistics
+/// LocalJobManager gives a local job its printer on the print server, then reports statistics
 /// and charges the account (accepted job) or registers the rejected job.
 /// </summary>
 public class LocalJobAccountingTests

@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 namespace DesktopClient.Tests.ServiceJobs;
 
 /// <summary>
-/// J11: the service's WebSocket client connects to the print server, says Hello and receives the
+/// The service's WebSocket client connects to the print server, says Hello and receives the
 /// messages of the topics it subscribed.
 /// </summary>
 public class MessagingTests

@@ -10,7 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace DesktopClient.Tests.ServiceJobs;
 
 /// <summary>
-/// J3/J4: server spooling. A received job is authorised by the agent, sent over IPPS to the queue's
+/// Server spooling. A received job is authorised by the agent, sent over IPPS to the queue's
 /// URL and deleted locally; refusal, unknown or offline queue and an offline server take their branch.
 /// </summary>
 public class ServerSpoolingTests

@@ -12,8 +12,8 @@ using Newtonsoft.Json.Linq;
 namespace DesktopClient.Tests.ServiceJobs;
 
 /// <summary>
-/// J13: jobs the old client left in the data folder are taken over: kept jobs stored for release, local jobs accounted once.
-/// J14: the uninstaller's "uinstallcleanup" run deletes the server jobs of ready client-spooled jobs.
+/// Jobs the old client left in the data folder are taken over: kept jobs stored for release, local jobs accounted once.
+/// The uninstaller's "uinstallcleanup" run deletes the server jobs of ready client-spooled jobs.
 /// </summary>
 public class UpgradeAndUninstallTests
 {

@@ -242,7 +242,7 @@ internal sealed partial class OAuth2DialogWindow : BaseWindow, IWindow, INotifyP
         {
             // "Remove scrollbar"
             _ = await sender.ExecuteScriptAsync("document.querySelector('main').style.overflow='hidden'");
-            _ = await sender.ExecuteScriptAsync("document.querySelector('main').style.zoom='80%'"); // See #1238
+            _ = await sender.ExecuteScriptAsync("document.querySelector('main').style.zoom='80%'");
         }
         else
         {
