@@ -31,7 +31,7 @@ public class IpcClient
         _serviceManager.Initialize();
 
         _client.Connected += OnClientConnected;
-        _client.Disconnected += OnClienDisconnected;
+        _client.Disconnected += OnClientDisconnected;
         _client.Connect();
     }
 
@@ -40,7 +40,7 @@ public class IpcClient
         ClientConnected?.Invoke(this, EventArgs.Empty);
     }
 
-    private void OnClienDisconnected(object? sender, EventArgs e)
+    private void OnClientDisconnected(object? sender, EventArgs e)
     {
         ClientDisconnected?.Invoke(this, EventArgs.Empty);
     }
@@ -52,7 +52,7 @@ public class IpcClient
     public void Stop()
     {
         _client.Connected -= OnClientConnected;
-        _client.Disconnected -= OnClienDisconnected; ;
+        _client.Disconnected -= OnClientDisconnected;
         _client.Disconnect();
     }
 }

@@ -40,7 +40,7 @@ public class SubscriberProxy<MessagingClientInterface> : ILocalSubscriberProxy, 
     private readonly AsyncSemaphore _lock = new AsyncSemaphore(1);
     
     // Used to queue events such that subscribers will receive messages in correct order
-    private readonly Dictionary<Subscription, Queue<Publish>> _processingSusbcriptionEvents = new();
+    private readonly Dictionary<Subscription, Queue<Publish>> _processingSubscriptionEvents = new();
     
     
     public SubscriberProxy(ILogger<SubscriberProxy<MessagingClientInterface>> logger, IClient client, JsonSerializerSettings jsonSerializerSettings)
@@ -101,7 +101,7 @@ public class SubscriberProxy<MessagingClientInterface> : ILocalSubscriberProxy, 
                 
             // If this subscription is already processing an event,
             // queue the event such that it will be handled after current
-            if (_processingSusbcriptionEvents.TryGetValue(subscription, out var queue))
+            if (_processingSubscriptionEvents.TryGetValue(subscription, out var queue))
             {
                 queue.Enqueue(publishMsg);
                 return;
@@ -109,7 +109,7 @@ public class SubscriberProxy<MessagingClientInterface> : ILocalSubscriberProxy, 
             
             // Create a queue with event to handle for the subscription 
             queue = new Queue<Publish>(new[] { publishMsg });
-            _processingSusbcriptionEvents.Add(subscription, queue);
+            _processingSubscriptionEvents.Add(subscription, queue);
             // One worker per subscription keeps its events in order; different subscriptions are
             // handled in parallel.
             Task.Run(() => RaiseEventsForSubscription(subscription, queue));
@@ -131,14 +131,14 @@ public class SubscriberProxy<MessagingClientInterface> : ILocalSubscriberProxy, 
                 if (!queue.TryDequeue(out publishMsg))
                 {
                     // No events left, clean up and stop handling
-                    _processingSusbcriptionEvents.Remove(subscription);
+                    _processingSubscriptionEvents.Remove(subscription);
                     break;
                 }
             }
             
             try
             {
-                ((Action<object>)subscription.Handler)?.Invoke(JsonConvert.DeserializeObject(publishMsg.Payload, subscription.Type, _jsonSerializerSettings));
+                subscription.Handler?.Invoke(JsonConvert.DeserializeObject(publishMsg.Payload, subscription.Type, _jsonSerializerSettings));
             }
             catch (Exception e)
             {

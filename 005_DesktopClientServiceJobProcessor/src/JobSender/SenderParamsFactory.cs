@@ -15,7 +15,7 @@ internal class SenderParamsFactory : ISenderParamsFactory
     public JobSenderParams Lpr(string file, string address, int port, string senderHostName, string queue,
         string userName, string jobName, AdminCredentials adminCredentials = null)
     {
-        JobSenderParams senderParams = CreateBasicParamsStruct(file, address, port, PrintingProtocol.LPR, adminCredentials);
+        JobSenderParams senderParams = CreateBasicParams(file, address, port, PrintingProtocol.LPR, adminCredentials);
 
         senderParams.AdditionalParams = new AdditionalParams(senderHostName, jobName, userName, queue, adminCredentials: adminCredentials);
 
@@ -25,7 +25,7 @@ internal class SenderParamsFactory : ISenderParamsFactory
     public JobSenderParams Lprs(string file, string address, int port, bool verifyPeer, string senderHostName,
         string queue, string userName, string jobName, AdminCredentials adminCredentials = null)
     {
-        JobSenderParams senderParams = CreateBasicParamsStruct(file, address, port, PrintingProtocol.LPR, adminCredentials);
+        JobSenderParams senderParams = CreateBasicParams(file, address, port, PrintingProtocol.LPR, adminCredentials);
 
         senderParams.AdditionalParams = new AdditionalParams(senderHostName, jobName, userName, queue, adminCredentials: adminCredentials);
         
@@ -35,12 +35,12 @@ internal class SenderParamsFactory : ISenderParamsFactory
     }
     
     public JobSenderParams Raw(string file, string address, int port, AdminCredentials adminCredentials = null)
-        => CreateBasicParamsStruct(file, address, port, PrintingProtocol.RAW, adminCredentials);
+        => CreateBasicParams(file, address, port, PrintingProtocol.RAW, adminCredentials);
 
     public JobSenderParams Ipp(string file, string address, int port, string ippAddress, string clientVersion,
         object[] ippOperationalAttributes, AdminCredentials adminCredentials = null)
     {
-        JobSenderParams senderParams = CreateBasicParamsStruct(file, address, port, PrintingProtocol.IPP, adminCredentials);
+        JobSenderParams senderParams = CreateBasicParams(file, address, port, PrintingProtocol.IPP, adminCredentials);
 
         senderParams.Config.ConnectionConfig.PrinterInfo.IppUrl = ippAddress;
 
@@ -54,7 +54,7 @@ internal class SenderParamsFactory : ISenderParamsFactory
     public JobSenderParams Ipps(string file, string address, int port, string ippAddress, bool verifyPeer,
         string username = null, string jobName = null, string clientVersion = null, ReleaseOptions releaseOptions = null,  object[] ippOperationalAttributes = null, AdminCredentials adminCredentials = null)
     {
-        JobSenderParams senderParams = CreateBasicParamsStruct(file, address, port, PrintingProtocol.IPPS, adminCredentials);
+        JobSenderParams senderParams = CreateBasicParams(file, address, port, PrintingProtocol.IPPS, adminCredentials);
 
         senderParams.Config.ConnectionConfig.TlsOptions = CreateTlsOptions(verifyPeer);
         
@@ -74,9 +74,9 @@ internal class SenderParamsFactory : ISenderParamsFactory
     }
 
     public JobSenderParams Mpp(string file, string address, int port, AdminCredentials adminCredentials = null)
-        => CreateBasicParamsStruct(file, address, port, PrintingProtocol.MPP, adminCredentials);
+        => CreateBasicParams(file, address, port, PrintingProtocol.MPP, adminCredentials);
 
-    private JobSenderParams CreateBasicParamsStruct(string file, string address, int port, PrintingProtocol protocol, AdminCredentials adminCredentials = null) =>
+    private JobSenderParams CreateBasicParams(string file, string address, int port, PrintingProtocol protocol, AdminCredentials adminCredentials = null) =>
         new()
         {
             JobFilePath = file,
@@ -118,7 +118,6 @@ internal class SenderParamsFactory : ISenderParamsFactory
         AdminCredentials adminCredentials = null
         )
     {
-        JobSenderParams senderParams = null;
         switch (printingProtocol)
         {
             case PrintingProtocol.RAW:
@@ -136,7 +135,7 @@ internal class SenderParamsFactory : ISenderParamsFactory
             case PrintingProtocol.LPRS:
                 return Lprs(file, printerAddress, port, false, computerName, printingQueue, sender, jobName, adminCredentials);
             default:
-                return senderParams;
+                return null;
         }
     }
 

@@ -98,11 +98,11 @@ internal class LocalMessagingClient : ILocalSubscriber, ILocalPublisher
         {
             if (_subscriptions.TryGetValue(type, out var subscriptions))
             {
-                subscriptions.Add((Action<object>)subscription.Handler);
+                subscriptions.Add(subscription.Handler);
             }
             else
             {
-                _subscriptions.Add(type, [(Action<object>)subscription.Handler]);
+                _subscriptions.Add(type, [subscription.Handler]);
             }
 
             if (!_clientName2Type2Subscriptions.TryGetValue(clientName, out var type2Subscriptions))
@@ -113,11 +113,11 @@ internal class LocalMessagingClient : ILocalSubscriber, ILocalPublisher
 
             if (type2Subscriptions.TryGetValue(type, out var clientSubscriptions))
             {
-                clientSubscriptions.Add((Action<object>)subscription.Handler);
+                clientSubscriptions.Add(subscription.Handler);
             }
             else
             {
-                type2Subscriptions.Add(type, [(Action<object>)subscription.Handler]);
+                type2Subscriptions.Add(type, [subscription.Handler]);
             }
         }
 
@@ -135,7 +135,7 @@ internal class LocalMessagingClient : ILocalSubscriber, ILocalPublisher
         lock (_lock)
         {
             _subscriptions[subscription.Type]
-                .Remove((Action<object>)subscription.Handler);
+                .Remove(subscription.Handler);
 
             if (_subscriptions[subscription.Type].Count == 0)
             {
@@ -149,7 +149,7 @@ internal class LocalMessagingClient : ILocalSubscriber, ILocalPublisher
                     continue;
                 }
 
-                clientSubscriptions.Remove((Action<object>)subscription.Handler);
+                clientSubscriptions.Remove(subscription.Handler);
 
                 if (clientSubscriptions.Count == 0)
                 {

@@ -7,20 +7,20 @@ namespace DesktopClient.Ipc.Server.NamedPipes;
 /// </summary>
 internal class Client : IClient
 {
-    private readonly NamedPipeServer _pipe;
+    private readonly NamedPipeServer _server;
 
     public event EventHandler? Disconnected;
 
     public Guid Guid { get; }
     public string UserName { get; }
 
-    public Client(Guid guid, NamedPipeServer pipe, string userName)
+    public Client(Guid guid, NamedPipeServer server, string userName)
     {
         Guid = guid;
-        _pipe = pipe;
+        _server = server;
         UserName = userName;
 
-        pipe.ClientDisconnected += (sender, e) =>
+        server.ClientDisconnected += (sender, e) =>
         {
             Disconnected?.Invoke(this, EventArgs.Empty);
         };
@@ -34,6 +34,6 @@ internal class Client : IClient
         Dictionary<string, object> metadata,
         CancellationToken cancellationToken = default)
     {
-        return _pipe.SendAsync(Guid, message, metadata, cancellationToken);
+        return _server.SendAsync(Guid, message, metadata, cancellationToken);
     }
 }

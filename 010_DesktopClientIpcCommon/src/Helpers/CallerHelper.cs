@@ -10,7 +10,7 @@ public static class CallerHelper
     /// Records a call without running it; proxy must derive from Proxy, or the casts below throw
     /// NullReferenceException.
     /// </summary>
-    public static CallRequest GetRequest<T>(Expression exp, T proxy, System.Type serviceIterfaceType)
+    public static CallRequest GetRequest<T>(Expression exp, T proxy, System.Type serviceInterfaceType)
     {
         if (exp is not LambdaExpression lambdaExp)
         {
@@ -29,7 +29,7 @@ public static class CallerHelper
 
         return new CallRequest()
         {
-            IServiceType = serviceIterfaceType.FullName!,
+            IServiceType = serviceInterfaceType.FullName!,
             MethodName = ((object?)proxy as Proxy)!.LastInvocation.Method.Name,
             Parameters = ((object?)proxy as Proxy)!.LastInvocation.Arguments,
             ParameterTypes = ((object?)proxy as Proxy)!.LastInvocation.Method.GetParameters().Select(p => p.ParameterType).ToArray(),

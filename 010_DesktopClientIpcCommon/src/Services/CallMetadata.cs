@@ -4,9 +4,9 @@ namespace DesktopClient.Ipc.Common.Services;
 
 public class CallMetadata : Dictionary<string, object>
 {
-    public CallMetadata(string reuqestId)
+    public CallMetadata(string requestId)
     {
-        Add("requestId", reuqestId);
+        Add("requestId", requestId);
         MetadataHelper.SetMessageType(this, MessageType.Request);
     }
 }

@@ -69,7 +69,7 @@ public class ServiceManager : IDisposable
         var pipe = await CreateAndConnectToPipe(request).ConfigureAwait(false);
         try
         {
-            if (request is not StringMessage incomingStrStreamMessage)
+            if (request is not StringMessage stringMessage)
             {
                 throw new InvalidOperationException();
             }
@@ -77,7 +77,7 @@ public class ServiceManager : IDisposable
             CallResponse callResponse;
             try
             {
-                callResponse = await GetResponseAsync(incomingStrStreamMessage);
+                callResponse = await GetResponseAsync(stringMessage);
                 _logger.LogTrace("Response received. | Response={@Response}", callResponse);
             }
             catch (Exception ex)
