@@ -56,7 +56,7 @@ internal class ServiceModule : Autofac.Module
         // OnActivating hooks the manager into ServerSyncCoordinator once, when the single instance
         // is first created.
         builder.RegisterType<ClientConfigurationManager>().AsSelf().AsImplementedInterfaces()
-               .SingleInstance().OnActivating(OnIUpdatableActivating);
+               .SingleInstance().OnActivating(OnServerSyncParticipantActivating);
 
         InitJobsSection(builder);
 
@@ -227,7 +227,7 @@ internal class ServiceModule : Autofac.Module
         // activated.
         builder.RegisterType<FallbackQueuesRepository>()
                .SingleInstance()
-               .OnActivating(OnIUpdatableActivating);
+               .OnActivating(OnServerSyncParticipantActivating);
         builder.RegisterType<FallbackPrintersSecureStorage>()
                .InstancePerLifetimeScope();
         builder.RegisterType<FallbackStrategyFactory>()
@@ -255,7 +255,7 @@ internal class ServiceModule : Autofac.Module
     /// Shared activation hook: adds the new instance to the single ServerSyncCoordinator so it
     /// takes part in server sync.
     /// </summary>
-    private static void OnIUpdatableActivating(IActivatingEventArgs<IServerSyncParticipant> activatingArgs)
+    private static void OnServerSyncParticipantActivating(IActivatingEventArgs<IServerSyncParticipant> activatingArgs)
     {
         activatingArgs.Context.Resolve<ServerSyncCoordinator>().Add(activatingArgs.Instance);
     }

@@ -44,7 +44,7 @@ namespace DesktopClient.Service.Configuration
         /// <summary>
         /// Printer provisioning mode value that means the server runs in compatibility mode.
         /// </summary>
-        private const int PrinterProvisioningCompatilibityMode = 1;
+        private const int PrinterProvisioningCompatibilityMode = 1;
         /// <summary>
         /// Only messages touching at least one of these keys cause a config update; a key handled
         /// in UpdateConfig but missing here is ignored unless other monitored keys arrive in the
@@ -80,13 +80,13 @@ namespace DesktopClient.Service.Configuration
         public AsyncLazyResetable<ServerConfig> ServerConfig { get; }
 
         public ServerConfigurationProvider(
-            ILogger<ServerConfigurationProvider> serverConfigProvider,
+            ILogger<ServerConfigurationProvider> logger,
             RestClientApiV3PrintServer restClientApiV3PrintServer,
             IPrintServerMessagingClient printServerMessagingClient,
             ILocalPublisher ipcEvents,
             IClientConnectionStateProvider clientConnectionStateProvider)
         {
-            _logger = serverConfigProvider;
+            _logger = logger;
             _restClientApiV3PrintServer = restClientApiV3PrintServer;
             // Subscribed in the constructor so pushes are seen from the start; the handle is
             // disposed in Dispose.
@@ -241,9 +241,9 @@ namespace DesktopClient.Service.Configuration
                         config.Personalization = new Personalization(stringValue);
                         break;
                     case ServerConfigKeys.SetupPrinterProvisioningMode:
-                        // Any mode other than PrinterProvisioningCompatilibityMode maps to false,
+                        // Any mode other than PrinterProvisioningCompatibilityMode maps to false,
                         // e.g. "1" gives true, "0" or "2" give false.
-                        var newValue = Convert.ToInt16(stringValue) == PrinterProvisioningCompatilibityMode;
+                        var newValue = Convert.ToInt16(stringValue) == PrinterProvisioningCompatibilityMode;
                         changedValues["PrinterProvisioningMode"] = new KeyValuePair<object, object>(config.PrinterProvisioning.CompatibilityMode, newValue);
                         config.PrinterProvisioning = new PrinterProvisioning(newValue);
                         break;

@@ -17,13 +17,13 @@ internal class BasicConfigurationProvider
 	private readonly IPrintServerConnectionInfoProvider _printServerConnectionInfoProvider;
 	private readonly IHostnameProvider _hostnameProvider;
 	private readonly IClientConnectionStateProvider _connectionStateProvider;
-	private readonly ServerConnectionProvider _serverConnectionInfo;
+	private readonly ServerConnectionProvider _serverConnectionProvider;
 
 	public BasicConfigurationProvider(
 		IOptions<AppOptions> appOptions,
 		ClientConfigurationManager configurationManager,
 		IPrintServerConnectionInfoProvider printServerConnectionInfoProvider,
-		ServerConnectionProvider serverConnectionInfo,
+		ServerConnectionProvider serverConnectionProvider,
 		IHostnameProvider hostnameProvider,
 		IClientConnectionStateProvider connectionStateProvider)
 	{
@@ -32,7 +32,7 @@ internal class BasicConfigurationProvider
 		_printServerConnectionInfoProvider = printServerConnectionInfoProvider;
 		_hostnameProvider = hostnameProvider;
 		_connectionStateProvider = connectionStateProvider;
-		_serverConnectionInfo = serverConnectionInfo;
+		_serverConnectionProvider = serverConnectionProvider;
 	}
 
 	public async Task<BasicConfigurationInfo> GetBasicConfigurationInfoAsync()
@@ -43,7 +43,7 @@ internal class BasicConfigurationProvider
 			// Waits at most 100 ms for server connection info so the call stays fast; a timeout or
 			// any other failure leaves the value null.
 			using var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(100));
-			serverConnectionInfo = await _serverConnectionInfo.WaitForServerConnectionInfoAsync(cts.Token);
+			serverConnectionInfo = await _serverConnectionProvider.WaitForServerConnectionInfoAsync(cts.Token);
 		}
 		catch { }
 

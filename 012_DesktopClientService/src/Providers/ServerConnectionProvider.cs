@@ -82,8 +82,8 @@ internal class ServerConnectionProvider : IStartableService, IDisposable
         {
             // Listeners are told only after detection succeeds; failures are logged and no event
             // is raised.
-            var connectionInfoChanged = await WaitForServerConnectionInfoAsync(_cancellationTokenSource.Token);
-            ServerConnectionInfoChanged?.Invoke(this, connectionInfoChanged);
+            var serverConnectionInfo = await WaitForServerConnectionInfoAsync(_cancellationTokenSource.Token);
+            ServerConnectionInfoChanged?.Invoke(this, serverConnectionInfo);
         }
         catch (Exception ex)
         {
@@ -172,8 +172,8 @@ internal class ServerConnectionProvider : IStartableService, IDisposable
     {
         try
         {
-            var connectionInfo = _connectionOptions.CurrentValue;
-            _storageProvider[SectionName, ServerAddressKeyName] = FormatAddress(connectionInfo);
+            var connectionOptions = _connectionOptions.CurrentValue;
+            _storageProvider[SectionName, ServerAddressKeyName] = FormatAddress(connectionOptions);
             _storageProvider[SectionName, ServerSourceKeyName] = serverType.ToString();
         }
         catch (Exception e)
@@ -188,7 +188,7 @@ internal class ServerConnectionProvider : IStartableService, IDisposable
         // Assigned only to satisfy the out parameter; callers use it just when the method returns
         // true.
         serverType = PrintServerSourceType.CentralServer;
-        var connectionInfo = _connectionOptions.CurrentValue;
+        var connectionOptions = _connectionOptions.CurrentValue;
         string address;
         string serverSource;
         try
@@ -203,16 +203,16 @@ internal class ServerConnectionProvider : IStartableService, IDisposable
             return false;
         }
         
-        if (address != FormatAddress(connectionInfo)) return false;
+        if (address != FormatAddress(connectionOptions)) return false;
         
         // An unrecognised stored value returns false, so detection runs again.
         return Enum.TryParse(serverSource, out serverType);
     }
 
-    private static string FormatAddress(ConnectionOptions connectionInfo)
+    private static string FormatAddress(ConnectionOptions connectionOptions)
     {
         // Example: address "host" and port 631 give "host:631".
-        return $"{connectionInfo.ServerAddress}:{connectionInfo.ServerPort}";
+        return $"{connectionOptions.ServerAddress}:{connectionOptions.ServerPort}";
     }
 
     protected virtual void Dispose(bool disposing)

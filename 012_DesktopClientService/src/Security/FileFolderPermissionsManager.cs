@@ -73,8 +73,8 @@ namespace DesktopClient.Service.Security
 
 		public static bool RunningAsAdmin()
 		{
-			WindowsPrincipal pricipal = new(WindowsIdentity.GetCurrent());
-			return pricipal.IsInRole(WindowsBuiltInRole.Administrator);
+			WindowsPrincipal principal = new(WindowsIdentity.GetCurrent());
+			return principal.IsInRole(WindowsBuiltInRole.Administrator);
 		}
 
 

@@ -84,8 +84,7 @@ internal static class OptionsConfiguration
         IOptions<JobProcessorStartOptions> jobProcessorStartOptions)
     {
         printerDriverOptions.DriverStorageFolder = Path.Combine(storageOptions.Value.DataApplicationFolder, "DriverStore");
-        // The cast truncates the LPR port to int.
-        printerDriverOptions.DefaultQueuePort = (int)lprOptions.Value.Port;
+        printerDriverOptions.DefaultQueuePort = lprOptions.Value.Port;
         printerDriverOptions.IppServerUrl = jobProcessorStartOptions.Value.IppServerUrl;
     }
 

@@ -45,7 +45,7 @@ internal class PlatformService : IPlatformService
         JobsUpgrader jobsUpgrader,
 
         IPrinterDriverCore printerDriverCore,
-        ClientConfigurationManager clientConfigurationProvider,
+        ClientConfigurationManager clientConfigurationManager,
 
         ILocalPublisher ipcEvents,
         ServerConnectionProvider serverConnectionProvider,
@@ -69,7 +69,7 @@ internal class PlatformService : IPlatformService
             {serverSyncCoordinator, HostedServiceState.Connecting},
             {webSocketClientsManager, HostedServiceState.Connecting},
 
-            {clientConfigurationProvider, HostedServiceState.Initializing},
+            {clientConfigurationManager, HostedServiceState.Initializing},
             {commandClient, HostedServiceState.Starting},
             {jobManagerProvider, HostedServiceState.Starting},
             {jobsUpgrader, HostedServiceState.Starting},

@@ -87,7 +87,7 @@ internal abstract class BaseFallbackStrategy
     {
         // Throws InvalidOperationException if no device spool entry matches the requested queue
         // type.
-        var queueConfig = printer.Fallback!.DeviceSpool!.First(deviceSpool => (int)deviceSpool.QueueType == (pullPrint ? (int)QueueType.PullPrint : (int)QueueType.JobSpooler));
+        var queueConfig = printer.Fallback!.DeviceSpool!.First(deviceSpool => deviceSpool.QueueType == (pullPrint ? QueueType.PullPrint : QueueType.JobSpooler));
         return new DevicePort(queueConfig.Protocol, queueConfig.Port, queueConfig.QueueName);
     }
 
@@ -121,16 +121,14 @@ internal abstract class BaseFallbackStrategy
 
         var dataToInject = JsonConvert.DeserializeObject<DataToInject>(injectDataString);
 
-        var dataToInjectConverted = new DataToInject
+        return new DataToInject
         {
             IppAttributes = dataToInject.IppAttributes,
             PjlCmds =
             [
-                PjlActionInsert.Create(((object[])dataToInject.PjlCmds).Select(cmd => (string)cmd))
+                PjlActionInsert.Create(dataToInject.PjlCmds.Select(cmd => (string)cmd))
             ]
         };
-
-        return dataToInjectConverted;
     }
 
     private static string? EscapeJsonValue(string? value)

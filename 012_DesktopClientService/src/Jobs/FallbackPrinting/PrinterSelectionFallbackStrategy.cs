@@ -78,15 +78,15 @@ internal class PrinterSelectionFallbackStrategy:BaseFallbackStrategy
             // printer.
             var pullPrint = result.Result == Shared.Models.Services.LocalJob.GetFallbackPrinterResult.PullPrint;
             Logger.LogDebug("A user selected a fallback printer. | Uuid={Uuid} | Sender={Sender} | PrinterAddress={PrinterAddress} | PullPrint={PullPrint}",job.Uuid, job.Sender, result.Printer.IpAddress, pullPrint);
-            var ri = CreateReleaseInfo(job, result.Printer, pullPrint);
-            if (await SendJobToPrinterAsync(job, ri).ConfigureAwait(false))
+            var releaseInfo = CreateReleaseInfo(job, result.Printer, pullPrint);
+            if (await SendJobToPrinterAsync(job, releaseInfo).ConfigureAwait(false))
             {
                 return SelectPrinterAndSendJobResult.Success;
             }
 
             // After a failed send the user is asked whether to try again; a true answer shows the
             // printer prompt again, anything else discards the job.
-            if (await SendRetryNotification(job, ri).ConfigureAwait(false))
+            if (await SendRetryNotification(job, releaseInfo).ConfigureAwait(false))
             {
                 return SelectPrinterAndSendJobResult.Retry;
             }

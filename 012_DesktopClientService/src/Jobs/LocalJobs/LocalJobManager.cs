@@ -24,7 +24,7 @@ namespace DesktopClient.Service.Jobs.LocalJobs;
 
 internal class LocalJobManager(
     ILogger<LocalJobManager> logger,
-    CacheManager printerManager,
+    CacheManager cacheManager,
     JobStorage jobStorage,
     RestClientApiV3PrintServer restApiV3,
     IHostnameProvider hostnameProvider,
@@ -36,7 +36,7 @@ internal class LocalJobManager(
     private readonly JobStorage _jobStorage = jobStorage;
 
     private readonly RestClientApiV3PrintServer _restApiV3PrintServer = restApiV3;
-    private readonly CacheManager _cacheManager = printerManager;
+    private readonly CacheManager _cacheManager = cacheManager;
     private readonly IHostnameProvider _hostnameProvider = hostnameProvider;
     private readonly IServerConnectionMonitor _serverConnectionMonitor = serverConnectionMonitor;
 
@@ -129,7 +129,7 @@ internal class LocalJobManager(
                 // restart resumes after the assignment.
                 case LocalJobState.Created:
                 case LocalJobState.Unknown:
-                    await AssingPrinterIdAsync(job, ct).ConfigureAwait(false);
+                    await AssignPrinterIdAsync(job, ct).ConfigureAwait(false);
                     _jobStorage.UpdateJobMetadata(job);
                     break;
 
@@ -216,8 +216,8 @@ internal class LocalJobManager(
         // centre 12; a non-numeric suffix throws and the job is retried.
         if (job.AccountReference.StartsWith("costCenter.", StringComparison.InvariantCultureIgnoreCase))
         {
-            var costCenterName = job.AccountReference["costCenter.".Length..];
-            return new Account(job.AccountReference, AccountType.CostCenter, int.Parse(costCenterName));
+            var costCenterId = job.AccountReference["costCenter.".Length..];
+            return new Account(job.AccountReference, AccountType.CostCenter, int.Parse(costCenterId));
         }
 
         if (job.AccountReference.StartsWith("quota", StringComparison.InvariantCultureIgnoreCase))
@@ -234,7 +234,7 @@ internal class LocalJobManager(
         return new Account(job.AccountReference, AccountType.UserPayment, null,amount);
     }
 
-    private async Task AssingPrinterIdAsync(LocalJob job, CancellationToken ct)
+    private async Task AssignPrinterIdAsync(LocalJob job, CancellationToken ct)
     {
         if (job.PrinterId is null)
         {
@@ -246,7 +246,7 @@ internal class LocalJobManager(
                 return;
             }
 
-            job.Printer = await AssingLpmPrinterAsync(job, ct).ConfigureAwait(false);
+            job.Printer = await AssignLpmPrinterAsync(job, ct).ConfigureAwait(false);
         }
 
         // A job with no rejection reason, or Ok, counts as accepted and goes on to
@@ -256,7 +256,7 @@ internal class LocalJobManager(
             : LocalJobState.AssingPrinter;
     }
 
-    private async Task<Printer> AssingLpmPrinterAsync(LocalJob job, CancellationToken ct)
+    private async Task<Printer> AssignLpmPrinterAsync(LocalJob job, CancellationToken ct)
     {
         // Local printers are identified on the server by name and host, so "Office@PC01" keeps
         // printers with the same name on different computers apart.

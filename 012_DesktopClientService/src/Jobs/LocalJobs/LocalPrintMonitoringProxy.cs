@@ -212,17 +212,17 @@ internal sealed class LocalPrintMonitoringProxy : IDisposable, IStartableService
     }
 
     /// <summary>
-    /// Copy missing properties from <paramref name="job2"/> to <paramref name="job1"/>
+    /// Copy missing properties from <paramref name="source"/> to <paramref name="target"/>
     /// </summary>
-    /// <param name="job1"></param>
-    /// <param name="job2"></param>
-    private static void UpdateJobProperties(LocalJob job1, LocalJob job2)
+    /// <param name="target"></param>
+    /// <param name="source"></param>
+    private static void UpdateJobProperties(LocalJob target, LocalJob source)
     {
-        job1.UserName ??= job2.UserName;
-        job1.PrinterName ??= job2.PrinterName;
-        job1.Name ??= job2.Name;
+        target.UserName ??= source.UserName;
+        target.PrinterName ??= source.PrinterName;
+        target.Name ??= source.Name;
         // DateTime.MinValue is treated as an unset creation time.
-        job1.Created = job1.Created == DateTime.MinValue ? job2.Created : job1.Created;
+        target.Created = target.Created == DateTime.MinValue ? source.Created : target.Created;
     }
 
     private void AccountJob(ILocalPrintMonitoringJob job)
@@ -265,7 +265,7 @@ internal sealed class LocalPrintMonitoringProxy : IDisposable, IStartableService
 
     private Logger InitLogger(IConfiguration configuration, string logFile)
     {
-        var logger = new LoggerConfiguration()
+        return new LoggerConfiguration()
             .ReadFrom.Configuration(configuration)
             .WriteTo.Console(outputTemplate: "[{Timestamp:HH:mm:ss.fff} {Level} {ThreadId}] {Message:lj}{NewLine}{Exception}")
             .WriteTo.File(
@@ -279,8 +279,6 @@ internal sealed class LocalPrintMonitoringProxy : IDisposable, IStartableService
             .Enrich.FromLogContext()
             .Enrich.WithThreadId()
             .CreateLogger();
-
-        return logger;
     }
 
     public Task StartAsync(CancellationToken ct)
@@ -307,7 +305,7 @@ internal sealed class LocalPrintMonitoringProxy : IDisposable, IStartableService
 
     private static LocalJob ConvertLpmJobToLocal(ILocalPrintMonitoringJob job)
     {
-        LocalJob localJob = new()
+        return new LocalJob
         {
             Name = job.Name,
             Sender = job.UserName,
@@ -318,8 +316,6 @@ internal sealed class LocalPrintMonitoringProxy : IDisposable, IStartableService
             PrinterName = job.PrinterName,
             Source = LocalJobSource.SpoolFileWin
         };
-
-        return localJob;
     }
 
     public void Dispose()

@@ -71,15 +71,15 @@ internal class Connection
 
             switch (command.Value.CommandCode)
             {
-                case CommandCode.PrintWaitingJobs:
+                case CommandCode.AbortJob:
                     AbortJob();
                     break;
 
-                case CommandCode.ReceivePrintJob:
+                case CommandCode.ControlFile:
                     await ReceiveControlFileAsync(command.Value, ct);
                     break;
 
-                case CommandCode.QueueStateRequestShort:
+                case CommandCode.DataFile:
                     await ReceiveDataFileAsync(command.Value, ct);
                     break;
 

@@ -121,7 +121,7 @@ internal class LprServer : IDisposable, IStartableService
             }
             catch (SocketException ex)
             {
-                if (ex.ErrorCode == 995)
+                if (ex.ErrorCode == (int)SocketError.OperationAborted)
                 {
                     _logger.LogWarning("LPR server is being stopped, listener has been closed");
                     break;

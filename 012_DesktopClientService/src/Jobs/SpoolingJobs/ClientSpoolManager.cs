@@ -223,7 +223,7 @@ class ClientSpoolManager : JobManager
 
         _logger.LogWarning(
             "Job storage folder is over limit. Going to remove some jobs. | Limit={Limit} MB | FolderSize={FolderSize} MB | NeededTotal={TotalSize} MB",
-            _options.CurrentValue.MaxSizeOfJobsInMB, (ulong)jobsSize / 1024 / 1024, storageSize / 1024 / 1024);
+            _options.CurrentValue.MaxSizeOfJobsInMB, jobsSize / 1024 / 1024, storageSize / 1024 / 1024);
 
         lock (_lock)
             foreach (var job in _readyReleasingJobs.Where(x => x.State != JobState.Locked).OrderBy(x => x.Created))

@@ -26,7 +26,7 @@ internal class CommandClient : IStartableService
     private readonly object _lock = new();
     private readonly List<Command> _processingCommandList = new();
     private readonly Queue<CommandResponse> _pendingResults = new();
-    private bool _sendingResultsThread;
+    private bool _isSendingResults;
     private bool _stopping;
 
     public CommandClient(ILogger<CommandClient> logger, IPrintServerWebSocketClient client, IHostnameProvider hostnameProvider, IOptions<AppOptions> appOptions, IEnumerable<ICommand> commandExecutors, IEnumerable<IHelloAdditionalDataProvider> helloAdditionalDataProviders)
@@ -110,7 +110,7 @@ internal class CommandClient : IStartableService
     {
         lock (_lock)
         {
-            if (_processingCommandList.Count == 0 && !_sendingResultsThread)
+            if (_processingCommandList.Count == 0 && !_isSendingResults)
             {
                 return;
             }
@@ -129,7 +129,7 @@ internal class CommandClient : IStartableService
 
             lock (_lock)
             {
-                if (_processingCommandList.Count == 0 && !_sendingResultsThread)
+                if (_processingCommandList.Count == 0 && !_isSendingResults)
                 {
                     return;
                 }
@@ -241,12 +241,12 @@ internal class CommandClient : IStartableService
     {
         lock (_lock)
         {
-            if (_sendingResultsThread)
+            if (_isSendingResults)
             {
                 return;
             }
 
-            _sendingResultsThread = true;
+            _isSendingResults = true;
         }
 
         while (true)
@@ -258,7 +258,7 @@ internal class CommandClient : IStartableService
                 // after the next connection.
                 if (!_client.IsConnected || !_pendingResults.TryDequeue(out result))
                 {
-                    _sendingResultsThread = false;
+                    _isSendingResults = false;
                     break;
                 }
             }

@@ -10,7 +10,7 @@ internal class MessagingClient : IPrintServerMessagingClient, ICentralServerMess
 {
     private readonly object _lock = new();
     private readonly List<SubscriptionInfo> _subscriptions = new();
-    private readonly List<SubscriptionInfo> _pendingSubcriptions = new();
+    private readonly List<SubscriptionInfo> _pendingSubscriptions = new();
     private readonly ILogger _logger;
     private readonly IClient _client;
     private readonly JsonSerializerSettings _jsonSerializerSettings;
@@ -100,7 +100,7 @@ internal class MessagingClient : IPrintServerMessagingClient, ICentralServerMess
             {
                 // The existing RequestId is kept. After reconnect it is sent again and still
                 // matches its new result.
-                _pendingSubcriptions.Add(subscription);
+                _pendingSubscriptions.Add(subscription);
             }
             _subscriptions.Clear();
         }
@@ -129,7 +129,7 @@ internal class MessagingClient : IPrintServerMessagingClient, ICentralServerMess
             // server-assigned SubscriptionId reaches this subscription.
             subscription.Subscribe.RequestId = Guid.NewGuid().ToString(); //Unique key for match sbscribe with Result
             disposeHandler = subscription.AddHandler(handler);
-            _pendingSubcriptions.Add(subscription);
+            _pendingSubscriptions.Add(subscription);
         }
         subscription.Disposed += OnDisposingSubscription;
         Task.Run(SubscribePendingSubscriptions);
@@ -144,7 +144,7 @@ internal class MessagingClient : IPrintServerMessagingClient, ICentralServerMess
         {
             return true;
         }
-        subscription = _pendingSubcriptions.Find(o => CalcSubscribeHash(o.Subscribe) == eventHashCode);
+        subscription = _pendingSubscriptions.Find(o => CalcSubscribeHash(o.Subscribe) == eventHashCode);
         return subscription is not null ? true : false;
     }
 
@@ -171,7 +171,7 @@ internal class MessagingClient : IPrintServerMessagingClient, ICentralServerMess
             SubscriptionInfo? subscriptionInfo;
             lock(_lock)
             {
-                subscriptionInfo = _pendingSubcriptions.FirstOrDefault();
+                subscriptionInfo = _pendingSubscriptions.FirstOrDefault();
                 if(!_client.IsConnected || subscriptionInfo is null)
                 {
                     _processingPendingSubscription = false;
@@ -180,7 +180,7 @@ internal class MessagingClient : IPrintServerMessagingClient, ICentralServerMess
                 // The subscription moves to the active list before it is sent, because
                 // OnResultReceived searches only that list. A result that arrives while SendAsync
                 // is still running can then match on RequestId.
-                _pendingSubcriptions.RemoveAt(0);
+                _pendingSubscriptions.RemoveAt(0);
                 _subscriptions.Add(subscriptionInfo);
             }
 
@@ -203,7 +203,7 @@ internal class MessagingClient : IPrintServerMessagingClient, ICentralServerMess
                 {
                     // A failed send puts the subscription back at the end of the pending queue.
                     // The loop keeps going while the client is connected.
-                    _pendingSubcriptions.Add(subscriptionInfo);
+                    _pendingSubscriptions.Add(subscriptionInfo);
                     _subscriptions.Remove(subscriptionInfo);
                 }
             }
@@ -217,7 +217,7 @@ internal class MessagingClient : IPrintServerMessagingClient, ICentralServerMess
             // Removing the subscription from both lists first keeps a later reconnect from
             // subscribing it again.
             _subscriptions.Remove(subscriptionInfo);
-            _pendingSubcriptions.Remove(subscriptionInfo);
+            _pendingSubscriptions.Remove(subscriptionInfo);
         }
         subscriptionInfo.Disposed -= OnDisposingSubscription;
         Task.Run(async () => await Unsubscribe(subscriptionInfo));

@@ -417,7 +417,7 @@ namespace DesktopClient.Service.Messaging.Client
             }
         }
 
-        private async Task<(WebSocketMessageType message, string payload)> ReadMessage(CancellationToken ct)
+        private async Task<(WebSocketMessageType messageType, string payload)> ReadMessage(CancellationToken ct)
         {
             // Frames arrive in chunks of up to 4096 bytes and are gathered until EndOfMessage, so
             // larger messages are put back together whole.

@@ -19,7 +19,7 @@ internal class PrintServerConnectionInfoProvider : IPrintServerConnectionInfoPro
 {
     private readonly ILogger _logger;
     private readonly IIndex<PrintServerSourceType, IConnectionServerSource> _connectionSourceInfoFactory;
-    private IConnectionServerSource _printerServerConnectionInfoProvider;
+    private IConnectionServerSource _connectionServerSource;
     private readonly ILocalPublisher _ipcEvents;
     private bool _disposedValue;
     private readonly ServerConnectionProvider _serverSourceTypeProvider;
@@ -31,7 +31,7 @@ internal class PrintServerConnectionInfoProvider : IPrintServerConnectionInfoPro
         {
             lock (_lock)
             {
-                return _printerServerConnectionInfoProvider?.ConnectionInfo;
+                return _connectionServerSource?.ConnectionInfo;
             }
         }
     }
@@ -72,9 +72,9 @@ internal class PrintServerConnectionInfoProvider : IPrintServerConnectionInfoPro
     private async Task CreatePrintServerConnectionInfoProviderAsync(ServerConnectionInfo serverConnectionInfo)
     {
         // Create printer server info provider.
-        _printerServerConnectionInfoProvider = _connectionSourceInfoFactory[serverConnectionInfo.ServerSourceType];
-        _printerServerConnectionInfoProvider.ConnectionInfoChanged += OnPrinterServerAddressChanged;
-        if (_printerServerConnectionInfoProvider is CentralServerConnectionSource centralProvider)
+        _connectionServerSource = _connectionSourceInfoFactory[serverConnectionInfo.ServerSourceType];
+        _connectionServerSource.ConnectionInfoChanged += OnPrinterServerAddressChanged;
+        if (_connectionServerSource is CentralServerConnectionSource centralProvider)
         {
             await centralProvider.InitializeAsync().ConfigureAwait(false);
         }
@@ -93,13 +93,13 @@ internal class PrintServerConnectionInfoProvider : IPrintServerConnectionInfoPro
                 serverConnectionInfo.ServerSourceType);
 
             // Swap provider
-            _printerServerConnectionInfoProvider.ConnectionInfoChanged -= OnPrinterServerAddressChanged;
-            _printerServerConnectionInfoProvider.Dispose();
+            _connectionServerSource.ConnectionInfoChanged -= OnPrinterServerAddressChanged;
+            _connectionServerSource.Dispose();
             await CreatePrintServerConnectionInfoProviderAsync(serverConnectionInfo).ConfigureAwait(false);
 
             // Listeners get the new address straight away, because swapping the source does not
             // raise an event by itself.
-            RaisePrintServerConnectionInfoChanged(_printerServerConnectionInfoProvider.ConnectionInfo);
+            RaisePrintServerConnectionInfoChanged(_connectionServerSource.ConnectionInfo);
         }
         catch (Exception e)
         {
@@ -135,9 +135,9 @@ internal class PrintServerConnectionInfoProvider : IPrintServerConnectionInfoPro
                 // Detaches from both event sources so this instance stops reacting once disposed.
                 _serverSourceTypeProvider.ServerConnectionInfoChanged -= OnServerConnectionInfoChanged;
 
-                if (_printerServerConnectionInfoProvider != null)
+                if (_connectionServerSource != null)
                 {
-                    _printerServerConnectionInfoProvider.ConnectionInfoChanged -= OnPrinterServerAddressChanged;
+                    _connectionServerSource.ConnectionInfoChanged -= OnPrinterServerAddressChanged;
                 }
             }
 

@@ -113,16 +113,16 @@ class JobsUpgrader : IStartableService
     {
         try
         {
-            var clfFolder = new DirectoryInfo(Path.Combine(this._oldJobsFolder, "cfl"));
-            var dflfFolder = new DirectoryInfo(Path.Combine(this._oldJobsFolder, "dfl"));
+            var cflFolder = new DirectoryInfo(Path.Combine(this._oldJobsFolder, "cfl"));
+            var dflFolder = new DirectoryInfo(Path.Combine(this._oldJobsFolder, "dfl"));
 
-            if (clfFolder.Exists)
+            if (cflFolder.Exists)
             {
-                clfFolder.Delete(recursive: true);
+                cflFolder.Delete(recursive: true);
             }
-            if (dflfFolder.Exists)
+            if (dflFolder.Exists)
             {
-                dflfFolder.Delete(recursive: true);
+                dflFolder.Delete(recursive: true);
             }
         }
         catch (Exception ex)
@@ -191,13 +191,11 @@ class JobsUpgrader : IStartableService
             return;
         }
 
-        // The control file's first value is used as the control identifier here, but as the
-        // computer name in UpgradeClientSpoolJob.
-        Jobs.Lpr.ControlDataFile.Parse(File.ReadAllText(controlFile), out var controlIdentifier, out var username, out var job_name, out _);
+        Jobs.Lpr.ControlDataFile.Parse(File.ReadAllText(controlFile), out var computer, out var username, out var job_name, out _);
         var parameters = new ReceiveJobParams(
             dataFile,
             job_name,
-            controlIdentifier,
+            computer,
             job.StoredCommand.Queue,
             username,
             new FileInfo(dataFile).Length,
@@ -338,15 +336,15 @@ class JobsUpgrader : IStartableService
     {
         controlFile = string.Empty;
         dataFile = string.Empty;
-        if (job.StoredCommand.CommandCode != 2)
+        if (job.StoredCommand.CommandCode != (int)CommandCode.ReceivePrintJob)
         {
             this._logger.LogError("Job upgrade failed. Unexcpected command code. | Uuid={Uuid} | CommandCode={CommandCode}", job.LocalJobId, job.StoredCommand.CommandCode);
             return false;
         }
 
         // Only the first matching subcommand of each code is used.
-        var control = job.StoredCommand.SubCommands.FirstOrDefault(x => x.CommandCode == 2);
-        var data = job.StoredCommand.SubCommands.FirstOrDefault(x => x.CommandCode == 3);
+        var control = job.StoredCommand.SubCommands.FirstOrDefault(x => x.CommandCode == (int)CommandCode.ControlFile);
+        var data = job.StoredCommand.SubCommands.FirstOrDefault(x => x.CommandCode == (int)CommandCode.DataFile);
 
         if (control == null || data == null)
         {

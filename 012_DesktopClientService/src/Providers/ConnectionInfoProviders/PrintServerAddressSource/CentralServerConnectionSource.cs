@@ -28,7 +28,7 @@ namespace DesktopClient.Service.Providers.ConnectionInfoProviders.PrintServerAdd
 internal sealed class CentralServerConnectionSource : IConnectionServerSource, IDisposable, IAsyncDisposable
 {
     private readonly ILogger _logger;
-    private readonly RestClientApiV2Central _restClientApiV3Central;
+    private readonly RestClientApiV2Central _restClientApiV2Central;
     private readonly ICentralServerMessagingClient _centralMessagingClient;
     private readonly IStorage _storage;
     private readonly IpAddressProvider _ipAddressProvider;
@@ -68,7 +68,7 @@ internal sealed class CentralServerConnectionSource : IConnectionServerSource, I
     private IDisposable? _siteChangedSubscription;
 
     public CentralServerConnectionSource(ILogger<CentralServerConnectionSource> logger,
-        RestClientApiV2Central restClientApiV3Central,
+        RestClientApiV2Central restClientApiV2Central,
         ICentralServerMessagingClient centralMessagingClient,
         IStorage storage,
         IpAddressProvider ipAddressProvider,
@@ -76,7 +76,7 @@ internal sealed class CentralServerConnectionSource : IConnectionServerSource, I
         RandomDelayedExecutorFactory randomDelayedExecutorFactory)
     {
         _logger = logger;
-        _restClientApiV3Central = restClientApiV3Central;
+        _restClientApiV2Central = restClientApiV2Central;
         _centralMessagingClient = centralMessagingClient;
         _storage = storage;
         _ipAddressProvider = ipAddressProvider;
@@ -144,8 +144,8 @@ internal sealed class CentralServerConnectionSource : IConnectionServerSource, I
     {
         // A success with an unchanged address raises no event. Listeners hear only about real
         // changes, including the change to null when the site is removed.
-        var (success, test, newConnectionInfo) = await this.UpdateConnectionInfoFromCentralAsync(ct);
-        if (success && test)
+        var (success, changed, newConnectionInfo) = await this.UpdateConnectionInfoFromCentralAsync(ct);
+        if (success && changed)
         {
             _logger.LogInformation("Connection info changed, invoking event. | ConnectionInfo={Address}", newConnectionInfo);
             // The address can be null here when the site was removed, so handlers must accept a
@@ -155,7 +155,7 @@ internal sealed class CentralServerConnectionSource : IConnectionServerSource, I
         return success;
     }
 
-    private async Task<(bool success, bool test, ConnectionInfo? newConnectionInfo)> UpdateConnectionInfoFromCentralAsync(CancellationToken ct)
+    private async Task<(bool success, bool changed, ConnectionInfo? newConnectionInfo)> UpdateConnectionInfoFromCentralAsync(CancellationToken ct)
     {
         ConnectionInfo? oldConnectionInfo = null;
         // The field is read and written under the lock, but the fetch runs outside it. A
@@ -164,25 +164,25 @@ internal sealed class CentralServerConnectionSource : IConnectionServerSource, I
         {
             oldConnectionInfo = _connectionInfo;
         }
-        var (success, test, newConnectioInfo) = await this.UpdateConnectionInfoFromCentralAsync(
+        var (success, changed, newConnectionInfo) = await this.UpdateConnectionInfoFromCentralAsync(
             oldConnectionInfo,
             ct);
         lock (_lock)
         {
-            _connectionInfo = newConnectioInfo;
+            _connectionInfo = newConnectionInfo;
         }
-        return (success, test, newConnectioInfo);
+        return (success, changed, newConnectionInfo);
     }
 
-    private async Task<(bool sucess, bool test, ConnectionInfo? newConnectionInfo)> UpdateConnectionInfoFromCentralAsync(ConnectionInfo? oldConnectionIńfo, CancellationToken ct = new())
+    private async Task<(bool success, bool changed, ConnectionInfo? newConnectionInfo)> UpdateConnectionInfoFromCentralAsync(ConnectionInfo? oldConnectionInfo, CancellationToken ct = new())
     {
         _logger.LogDebug("Attempting to update connection info from central server...");
         try
         {
             // Only the first site returned is used. Any further sites are ignored.
-            var site = (await _restClientApiV3Central.GetSitesAsync(ct))?.Sites.FirstOrDefault();
-            ConnectionInfo? connectionInfo = oldConnectionIńfo;
-            bool test;
+            var site = (await _restClientApiV2Central.GetSitesAsync(ct))?.Sites.FirstOrDefault();
+            ConnectionInfo? connectionInfo = oldConnectionInfo;
+            bool changed;
             if (site is not null)
             {
                 var parsed = TryParseSiteAddress(site.Address, out connectionInfo, site.Name);
@@ -191,14 +191,14 @@ internal sealed class CentralServerConnectionSource : IConnectionServerSource, I
                     _logger.LogWarning("Failed to parse site address from central server. | ConnectionInfo={Address}", site.Address);
                     // An unparsable address still counts as success with no change, so the old
                     // address is kept and the cache is not consulted.
-                    return (true, false, oldConnectionIńfo);
+                    return (true, false, oldConnectionInfo);
                 }
                 // This relies on ConnectionInfo value equality. Under reference equality every
                 // fetch would count as a change and rewrite the cache.
-                test = connectionInfo!.Equals(oldConnectionIńfo) == false;
-                if (test == true)
+                changed = connectionInfo!.Equals(oldConnectionInfo) == false;
+                if (changed == true)
                 {
-                    _logger.LogInformation("Updating connection info from central server. | Old={OldInfo} | New={NewInfo}", oldConnectionIńfo, connectionInfo);
+                    _logger.LogInformation("Updating connection info from central server. | Old={OldInfo} | New={NewInfo}", oldConnectionInfo, connectionInfo);
                     _siteUuid = site.Uuid;
                     this.CacheServerInfo(connectionInfo);
                 }
@@ -207,22 +207,22 @@ internal sealed class CentralServerConnectionSource : IConnectionServerSource, I
             {
                 _logger.LogWarning("No site configuration found on central server for this client.");
                 // Losing the site counts as a change only if an address was known before.
-                test = oldConnectionIńfo is { };
+                changed = oldConnectionInfo is { };
                 connectionInfo = null; 
                 _siteUuid = null;
                 this.CacheServerInfo(null);
             }
-            return (true, test, connectionInfo);
+            return (true, changed, connectionInfo);
         }
         catch (HttpRequestException hEx)
         {
             _logger.LogWarning("Error while requesting site settings from central server. | Error={Message}", hEx.Message);
-            return (false, false, oldConnectionIńfo);
+            return (false, false, oldConnectionInfo);
         }
         catch (Exception ex)
         {
             _logger.LogWarning(ex, "Error while requesting site settings from central server.");
-            return (false, false, oldConnectionIńfo);
+            return (false, false, oldConnectionInfo);
         }
     }
 

@@ -27,8 +27,7 @@ internal class FixedConnectionInfo : IConnectionServerSource
 
     public FixedConnectionInfo(ConnectionOptions serverConnectionOptions)
     {
-        var options = serverConnectionOptions;
-        ConnectionInfo = new ConnectionInfo(options.ServerAddress, options.ServerPort);
+        ConnectionInfo = new ConnectionInfo(serverConnectionOptions.ServerAddress, serverConnectionOptions.ServerPort);
     }
 
     /// <inheritdoc/>
