@@ -36,7 +36,7 @@ namespace DesktopClient.Agent.Library.Jobs
     {
         private readonly ILogger _logger;
         private readonly AccountConvertor _accountConvertor;
-        private readonly ServerConfigService _cacheManager;
+        private readonly ServerConfigService _serverConfigService;
         private readonly ConnectionService _connectionService;
         private readonly UserSessionManager _userSessionManager;
 
@@ -46,13 +46,13 @@ namespace DesktopClient.Agent.Library.Jobs
             ConnectionService connectionService,
             UserSessionManager userSessionManager,
             AccountConvertor accountConvertor,
-            ServerConfigService cacheManager)
+            ServerConfigService serverConfigService)
         {
             _logger = logger;
             _accountConvertor = accountConvertor;
             _connectionService = connectionService;
             _userSessionManager = userSessionManager;
-            _cacheManager = cacheManager;
+            _serverConfigService = serverConfigService;
         }
 
 #pragma warning disable CA1031 // Do not catch general exception types
@@ -117,7 +117,7 @@ namespace DesktopClient.Agent.Library.Jobs
                 return result;
             }
 
-            var config = _cacheManager.ServerConfig;
+            var config = _serverConfigService.ServerConfig;
 
             // Must come before the account conversion, since converting an account takes the job
             // and so can depend on the newly set price.

@@ -42,7 +42,7 @@ public class ServiceClientStateProvider : IDisposable
         _serviceStateChanged = ipcEvents.Subscribe<DesktopClientServiceStateChangedEventArgs>(OnPlatformStateChanged);
     }
 
-    public Task InitializeAsync() => GetStateServiceState();
+    public Task InitializeAsync() => RefreshPlatformStateAsync();
 
     private void OnPlatformStateChanged(DesktopClientServiceStateChangedEventArgs state)
     {
@@ -51,19 +51,18 @@ public class ServiceClientStateProvider : IDisposable
     }
 
     /// <summary>
-    /// Async void is safe only because GetStateServiceState catches every exception.
+    /// Async void is safe only because RefreshPlatformStateAsync catches every exception.
     /// </summary>
     private async void OnIpcClientConnected(object sender, EventArgs e)
     {
-        await GetStateServiceState();
+        await RefreshPlatformStateAsync();
     }
 
-    private async Task GetStateServiceState()
+    private async Task RefreshPlatformStateAsync()
     {
         try
         {
-            var result = await _platformServiceCallerProxy.CallAsync(x => x.GetState());
-            PlatformState = result;
+            PlatformState = await _platformServiceCallerProxy.CallAsync(x => x.GetState());
             // Raised even when the state has not changed, so listeners can receive duplicate
             // values.
             ServiceClientStateChanged?.Invoke(this, PlatformState);

@@ -23,19 +23,19 @@ internal class JobAuthenticationService : IJobAuthenticateService
     private readonly UserSessionManager _userSessionManager;
     private readonly OperationsFactory _operationsFactory;
     private readonly ConnectionService _connectionService;
-    private readonly ServerConfigService _cacheManager;
+    private readonly ServerConfigService _serverConfigService;
 
     public JobAuthenticationService(ILogger<JobAuthenticationService> logger,
                                     UserSessionManager userSessionManager,
                                     ConnectionService connectionService,
                                     OperationsFactory operationsFactory,
-                                    ServerConfigService cacheManager)
+                                    ServerConfigService serverConfigService)
     {
         _logger = logger;
         _userSessionManager = userSessionManager;
         _operationsFactory = operationsFactory;
         _connectionService = connectionService;
-        _cacheManager = cacheManager;
+        _serverConfigService = serverConfigService;
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ internal class JobAuthenticationService : IJobAuthenticateService
         // The token is fetched even when the config does not require it; it is attached only when
         // IPP authentication is required.
         var accessToken = await _userSessionManager.UserSession!.GetUserTokenAsync().ConfigureAwait(false);
-        var config = _cacheManager.ServerConfig;
+        var config = _serverConfigService.ServerConfig;
 
         var result = new AuthorizationResult
         {

@@ -31,7 +31,7 @@ public class PrivateUserSession : UserSession
 	public PrivateUserSession(ILogger<PrivateUserSession> logger,
 							User user,
 							RestClientApiV3PrintServer restClientApiV3PrintServer,
-							IUserJobsRepository jobService,
+							IUserJobsRepository jobsRepository,
 							IUserQueuesRepository userQueueRepository,
 							IUserAccountsRepository userAccountRepository,
 							IUserProjectsRepository projectsRepository,
@@ -42,7 +42,7 @@ public class PrivateUserSession : UserSession
 							UserProfileStorage profileStorage,
 							IPrinterDriverConfigurator printerDriverConfigurator,
 							LoginMethods loggedBy)
-		: base(logger, user, tokenManager, restClientApiV3PrintServer, jobService, userQueueRepository,
+		: base(logger, user, tokenManager, restClientApiV3PrintServer, jobsRepository, userQueueRepository,
 			   userAccountRepository, projectsRepository, userPrintersRepository, profileStorage, options, loggedBy)
 	{
 		PrinterDriverConfigUpdateListener = printerDriverConfigUpdateListener;

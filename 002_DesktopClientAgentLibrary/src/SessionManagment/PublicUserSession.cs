@@ -22,7 +22,7 @@ public class PublicUserSession : UserSession
 	public PublicUserSession(ILogger<PublicUserSession> logger,
 							 User user,
 							 RestClientApiV3PrintServer restClientApiV3PrintServer,
-							 IUserJobsRepository jobService,
+							 IUserJobsRepository jobsRepository,
 							 IUserQueuesRepository userQueueRepository,
 							 IUserAccountsRepository userAccountRepository,
 							 IUserProjectsRepository projectsRepository,
@@ -32,7 +32,7 @@ public class PublicUserSession : UserSession
 							 ITokenManager<RestClientApiV3PrintServer> tokenManager,
 							 UserProfileStorage profileStorage,
 							 LoginMethods loggedBy)
-		: base(logger, user, tokenManager, restClientApiV3PrintServer, jobService, userQueueRepository,
+		: base(logger, user, tokenManager, restClientApiV3PrintServer, jobsRepository, userQueueRepository,
 			   userAccountRepository, projectsRepository, userPrintersRepository, profileStorage, options, loggedBy)
 	{
 		_autoLogouter = autoLogouter;

@@ -52,7 +52,7 @@ public abstract class UserSession : IDisposable
         User user,
         ITokenManager tokenManager,
         RestClientApiV3PrintServer restApiPrintServer,
-        IUserJobsRepository jobService,
+        IUserJobsRepository jobsRepository,
         IUserQueuesRepository userQueueRepository,
         IUserAccountsRepository userAccountRepository,
         IUserProjectsRepository projectsRepository,
@@ -68,7 +68,7 @@ public abstract class UserSession : IDisposable
         _restApiPrintServer = restApiPrintServer;
         _options = options.Value;
 
-        JobRepository = jobService;
+        JobRepository = jobsRepository;
         QueueRepository = userQueueRepository;
         AccountsRepository = userAccountRepository;
         ProjectsRepository = projectsRepository;
@@ -115,7 +115,7 @@ public abstract class UserSession : IDisposable
     /// Failures are logged and swallowed so they do not propagate to the caller. These updates take
     /// no cancellation token.
     /// </summary>
-    private async Task OnJobsRefreshing(object sender, EventArgs jobs)//Updates the accounts and the projects
+    private async Task OnJobsRefreshing(object sender, EventArgs e)//Updates the accounts and the projects
     {
         try
         {

@@ -20,7 +20,7 @@ namespace DesktopClient.Agent.Library.ViewModels;
 public class AccountFormatter
 {
     private readonly UserSessionManager _userSessionManager;
-    private readonly ServerConfigService _cacheService;
+    private readonly ServerConfigService _serverConfigService;
     private readonly string _totalLimit;
     private readonly string _monoLimit;
     private readonly string _colorLimit;
@@ -49,10 +49,10 @@ public class AccountFormatter
     private readonly string _lastXDaysCostQuotaDescription;
     private readonly string _lastXDaysPagesQuotaDescription;
 
-    public AccountFormatter(UserSessionManager userSessionManager, ServerConfigService configurationProvider, ITranslationProvider translationProvider)
+    public AccountFormatter(UserSessionManager userSessionManager, ServerConfigService serverConfigService, ITranslationProvider translationProvider)
     {
         _userSessionManager = userSessionManager;
-        _cacheService = configurationProvider;
+        _serverConfigService = serverConfigService;
 
         _totalLimit = translationProvider.GetTranslation("Accounts.Quota.TotalLimit");
         _monoLimit = translationProvider.GetTranslation("Accounts.Quota.MonoLimit");
@@ -99,8 +99,7 @@ public class AccountFormatter
             return $"({_creditSpent})";
         }
 
-        var value = account.Limits.Price.GetValueOrDefault();
-        return FormatMoney(value);
+        return FormatMoney(account.Limits.Price.GetValueOrDefault());
     }
 
     public string GetCreditName(Account account)
@@ -140,32 +139,32 @@ public class AccountFormatter
             return string.Empty;
         }
 
-        var stringBuilder = new List<string>();
+        var limitParts = new List<string>();
 
         // Limits is non-null here because IsQuotaUnlimited returns true for null Limits.
         if (account.Limits.Total is not null)
         {
-            stringBuilder.Add($"{account.Limits.Total} {_totalLimit}");
+            limitParts.Add($"{account.Limits.Total} {_totalLimit}");
         }
 
         if (account.Limits.Color.HasValue)
         {
-            stringBuilder.Add($"{account.Limits.Color} {_colorLimit}");
+            limitParts.Add($"{account.Limits.Color} {_colorLimit}");
         }
 
         if (account.Limits.Mono.HasValue)
         {
-            stringBuilder.Add($"{account.Limits.Mono} {_monoLimit}");
+            limitParts.Add($"{account.Limits.Mono} {_monoLimit}");
         }
 
         if (account.Limits.Scan.HasValue)
         {
-            stringBuilder.Add($"{account.Limits.Scan} {_scanLimit}");
+            limitParts.Add($"{account.Limits.Scan} {_scanLimit}");
         }
 
         if (account.Limits.Price.HasValue)
         {
-            var serverConfig = _cacheService.ServerConfig;
+            var serverConfig = _serverConfigService.ServerConfig;
             // Unlike FormatMoney, this uses the thread's current culture and always puts the
             // symbol after the number. With the default precision 2, 1234.5 becomes "1,234.50"
             // under an English culture.
@@ -177,10 +176,10 @@ public class AccountFormatter
                 formattedPrice += $" {currencySymbol}";
             }
 
-            stringBuilder.Add(formattedPrice);
+            limitParts.Add(formattedPrice);
         }
 
-        return $"({string.Join(" / ", stringBuilder)})";
+        return $"({string.Join(" / ", limitParts)})";
     }
 
     /// <summary>
@@ -208,8 +207,7 @@ public class AccountFormatter
     {
         if (quota.Counter == 4)
         {
-            double value = quota.CounterLimit + quota.TotalBoost - quota.CounterValue;
-            return FormatMoney(value);
+            return FormatMoney(quota.CounterLimit + quota.TotalBoost - quota.CounterValue);
         }
 
         return (quota.CounterLimit + quota.TotalBoost - quota.CounterValue).ToString(CultureInfo.InvariantCulture);
@@ -416,7 +414,7 @@ public class AccountFormatter
     {
         // Do not allow undefined culture info
         string culture = _userSessionManager.UserSession?.User.Lang ?? "en";
-        var serverConfig = _cacheService.ServerConfig;
+        var serverConfig = _serverConfigService.ServerConfig;
         int currencyPrecision = serverConfig?.Locale.CurrencyPrecision ?? 2;
         var currencySymbol = serverConfig?.Locale.Currency;
         var formattedString = value.ToString($"N{currencyPrecision}");

@@ -28,7 +28,7 @@ public class LoginViewModel : BaseLoginViewModel
 
     private readonly CardReader _cardReader;
 
-    private readonly LoginWindowOptions _authenticationOptions;
+    private readonly LoginWindowOptions _loginWindowOptions;
     private readonly LoginUserErrorProvider _loginUserErrorProvider;
 
     private readonly SignInWithSystemBrowserProvider _loginWithSystemBrowserProvider;
@@ -61,14 +61,14 @@ public class LoginViewModel : BaseLoginViewModel
         }
     }
 
-    public string SignInButtonIcon => $"\\Assets\\{_themeProvider.GetTheme()}\\AppIcons\\{_authenticationOptions.AppOptions.Brand}\\SignInIcon.svg";
-    public string IdCardIcon => $"\\Assets\\{_themeProvider.GetTheme()}\\AppIcons\\{_authenticationOptions.AppOptions.Brand}\\IdCard.svg";
+    public string SignInButtonIcon => $"\\Assets\\{_themeProvider.GetTheme()}\\AppIcons\\{_loginWindowOptions.AppOptions.Brand}\\SignInIcon.svg";
+    public string IdCardIcon => $"\\Assets\\{_themeProvider.GetTheme()}\\AppIcons\\{_loginWindowOptions.AppOptions.Brand}\\IdCard.svg";
 
-    public bool OAuth2Enabled => _authenticationOptions.AuthenticationOptions.LoginMethods.HasFlag(LoginMethods.OAuth2);
+    public bool OAuth2Enabled => _loginWindowOptions.AuthenticationOptions.LoginMethods.HasFlag(LoginMethods.OAuth2);
 
     public LoginViewModel(IAuthenticationProvider authenticationProvider, IOptionsSnapshot<LoginWindowOptions> options, IOptionsSnapshot<GeneralOptions> generalOptions, IWindowsFactory windowsFactory, SignInWithSystemBrowserProvider loginWithSystemBrowserProvider, UserSessionManager userSessionManager, ThemeProvider themeProvider, LoginUserErrorProvider loginUserErrorProvider, LoginContextBase loginContext, IUiThreadProvider uiThreadProvider) : base(generalOptions.Value, options.Value.PublicClientOptions, userSessionManager, authenticationProvider, loginContext, uiThreadProvider)
     {
-        _authenticationOptions = options.Value;
+        _loginWindowOptions = options.Value;
         _windowsFactory = windowsFactory;
         _themeProvider = themeProvider;
 
@@ -89,7 +89,7 @@ public class LoginViewModel : BaseLoginViewModel
 
     private async Task ShowOAuth2DialogAsync()
     {
-        if (_authenticationOptions.AuthenticationOptions.Browser == BrowserType.System)
+        if (_loginWindowOptions.AuthenticationOptions.Browser == BrowserType.System)
         {
             // The context passes to the browser provider and is cleared, so this window's unload
             // handler does not set its finish event on close.

@@ -41,7 +41,7 @@ public class OAuth2ViewModel : BaseLoginViewModel
         set => SetValue(ref _isLoading, value);
     }
 
-    public OAuth2ViewModel(IOptionsSnapshot<GeneralOptions> generalOptions, IOptionsSnapshot<LoginWindowOptions> authenticationOptions, UserSessionManager userSessionManager, IAuthenticationProvider authenticationProvider, AuthUrlProvider authUrlProvider, IUiThreadProvider uiThreadProvider, LoginUserErrorProvider loginUserErrorProvider, LoginContextBase loginContext) : base(generalOptions.Value, authenticationOptions.Value.PublicClientOptions, userSessionManager, authenticationProvider, loginContext, uiThreadProvider)
+    public OAuth2ViewModel(IOptionsSnapshot<GeneralOptions> generalOptions, IOptionsSnapshot<LoginWindowOptions> loginWindowOptions, UserSessionManager userSessionManager, IAuthenticationProvider authenticationProvider, AuthUrlProvider authUrlProvider, IUiThreadProvider uiThreadProvider, LoginUserErrorProvider loginUserErrorProvider, LoginContextBase loginContext) : base(generalOptions.Value, loginWindowOptions.Value.PublicClientOptions, userSessionManager, authenticationProvider, loginContext, uiThreadProvider)
     {
         _authUrlProvider = authUrlProvider;
         _loginUserErrorProvider = loginUserErrorProvider;

@@ -39,10 +39,10 @@ public class PrinterDriverViewModel : NotifyPropertyModel, IListItemView
         {
             // On macOS the configuration must be the Mac type, or the cast throws
             // InvalidCastException.
-            var macPrinterInfo = (PrinterDriverCore.MacOs.PrinterConfigurationMac)printerInfo.PrinterConfiguration;
+            var macPrinterConfiguration = (PrinterDriverCore.MacOs.PrinterConfigurationMac)printerInfo.PrinterConfiguration;
             // Materialised once, so every enumeration returns the same preset objects and their
             // Selected flags.
-            presets = macPrinterInfo.Presets.Select(p => new PresetViewModel(p)).ToList();
+            presets = macPrinterConfiguration.Presets.Select(p => new PresetViewModel(p)).ToList();
         }
 
         // Name and ConfigurationName fall back to the raw printer name when there is no friendly

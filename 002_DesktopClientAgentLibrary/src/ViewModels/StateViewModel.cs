@@ -35,7 +35,7 @@ namespace DesktopClient.Agent.Library.ViewModels
 
         public ObservableCollection<BalanceViewModel> QuotaBalances { get; set; } = new ObservableCollection<BalanceViewModel>();
 
-        private bool _isLoading;
+        private bool _updatingAccountsBalances;
 
         private CustomLink _customLink;
 
@@ -97,8 +97,8 @@ namespace DesktopClient.Agent.Library.ViewModels
         /// </summary>
         public bool UpdatingAccountsBalances
         {
-            get => _isLoading;
-            set => SetValue(ref _isLoading, value,
+            get => _updatingAccountsBalances;
+            set => SetValue(ref _updatingAccountsBalances, value,
                 nameof(UpdatingAccountsBalances), nameof(IsLogoutEnabled), nameof(AreQuotasAccountsVisible),
                 nameof(AreCreditAccountsVisible));
         }
@@ -252,7 +252,7 @@ namespace DesktopClient.Agent.Library.ViewModels
 
             _connectionService.StateChanged += OnConnectionServiceChanged;
             _userSessionManager.StateChanged += OnUserSessionStateChanged;
-            _serverConfigService.ServerConfigChanged += OnServerConfigChagned;
+            _serverConfigService.ServerConfigChanged += OnServerConfigChanged;
             logoProvider.LogoChanged += OnLogoChanged;
             preConnectionValidationService.ValidationStateChanged += OnPreCheckStateChanged;
 
@@ -390,7 +390,7 @@ namespace DesktopClient.Agent.Library.ViewModels
             await _uiThreadProvider.InvokeAsync(OnAllPropertyChangingChanged);
         }
 
-        private async void OnServerConfigChagned(object sender, ServerConfigChanged e)
+        private async void OnServerConfigChanged(object sender, ServerConfigChanged e)
         {
             if (e.PersonalizationChanged)
             {
@@ -463,13 +463,13 @@ namespace DesktopClient.Agent.Library.ViewModels
 
                 UpdatingAccountsBalances = true;
                 _refreshBalancesTask =
-                    Task.Run(() => CreateRefreshBalanceTask(userSession));
+                    Task.Run(() => RefreshBalancesCoreAsync(userSession));
             }
 
             return _refreshBalancesTask;
         }
 
-        private async Task CreateRefreshBalanceTask(UserSession userSession)
+        private async Task RefreshBalancesCoreAsync(UserSession userSession)
         {
             try
             {

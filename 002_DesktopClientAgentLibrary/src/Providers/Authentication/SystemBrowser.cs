@@ -14,7 +14,7 @@ using DesktopClient.Shared.Providers;
 
 public class SystemBrowser : IBrowser
 {
-    private readonly ITranslationProvider _tranlationProvider;
+    private readonly ITranslationProvider _translationProvider;
     private IHost? _host;
     public int? Port { get; private set; }
     public string? RedirectUri { get; private set; }
@@ -26,7 +26,7 @@ public class SystemBrowser : IBrowser
 <head>
     <meta charset="utf-8" />
     <meta http-equiv="X-UA-Compatible" content="IE=edge">
-    <title>{{_tranlationProvider.GetTranslation("SystemBrowser.SuccessResponse.Title")}}</title>
+    <title>{{_translationProvider.GetTranslation("SystemBrowser.SuccessResponse.Title")}}</title>
     <meta name="viewport" content="width=device-width, initial-scale=1">
     <style> 
         body { font-family: -apple-system, BlinkMacSystemFont, 'Segoe UI', Roboto, Helvetica, Arial, sans-serif, 'Apple Color Emoji', 'Segoe UI Emoji', 'Segoe UI Symbol'; display: flex; justify-content: center; align-items: center; height: 100vh; margin: 0; background-color: #f0f2f5; color: #333; }
@@ -41,14 +41,14 @@ public class SystemBrowser : IBrowser
         <svg class="icon" xmlns="http://www.w3.org/2000/svg" fill="none" viewBox="0 0 24 24" stroke="currentColor">
             <path stroke-linecap="round" stroke-linejoin="round" stroke-width="2" d="M9 12l2 2 4-4m6 2a9 9 0 11-18 0 9 9 0 0118 0z" />
         </svg>
-        <h1>{{_tranlationProvider.GetTranslation("SystemBrowser.SuccessResponse.Title")}}</h1>
-        <p>{{_tranlationProvider.GetTranslation("SystemBrowser.SuccessResponse.Detail")}}</p>
+        <h1>{{_translationProvider.GetTranslation("SystemBrowser.SuccessResponse.Title")}}</h1>
+        <p>{{_translationProvider.GetTranslation("SystemBrowser.SuccessResponse.Detail")}}</p>
     </div>
 </body>
 </html>
 """;
 
-    private string GetErrorPage(string errorDescription) => AuthenticationErrorPage.Create(_tranlationProvider, errorDescription);
+    private string GetErrorPage(string errorDescription) => AuthenticationErrorPage.Create(_translationProvider, errorDescription);
     
     /// <summary>
     /// Completed by the first redirect or by cancellation. Later results are dropped because
@@ -59,7 +59,7 @@ public class SystemBrowser : IBrowser
     public SystemBrowser(ITranslationProvider translationProvider)
     {
         Port = GetRandomUnusedPort();
-        _tranlationProvider = translationProvider;
+        _translationProvider = translationProvider;
     }
 
     public async Task StartAsync()

@@ -16,7 +16,7 @@ namespace DesktopClient.Agent.Library.Providers.Fallback
         public event EventHandler<KeyValuePair<int, bool>>? PrinterAvailabilityChecked;
 
         private readonly IEnumerable<Printer> _printers;
-        private readonly CancellationTokenSource _cancellationTokenSrouce = new();
+        private readonly CancellationTokenSource _cancellationTokenSource = new();
         private bool disposedValue;
 
         private readonly TimeSpan _interval;
@@ -38,11 +38,11 @@ namespace DesktopClient.Agent.Library.Providers.Fallback
         {
             try
             {
-                while (!_cancellationTokenSrouce.IsCancellationRequested)
+                while (!_cancellationTokenSource.IsCancellationRequested)
                 {
                     // Printers are checked in parallel, so handlers can run at the same time on
                     // thread-pool threads rather than the UI thread.
-                    await Parallel.ForEachAsync(_printers, _cancellationTokenSrouce.Token, async (printer, ct) =>
+                    await Parallel.ForEachAsync(_printers, _cancellationTokenSource.Token, async (printer, ct) =>
                     {
                         // Copying the handler first means an unsubscribe between the null check
                         // and the call cannot cause a null call.
@@ -58,7 +58,7 @@ namespace DesktopClient.Agent.Library.Providers.Fallback
 
                     // The interval starts after the whole round ends, so rounds are spaced by the
                     // slowest check plus the interval.
-                    await Task.Delay(_interval, _cancellationTokenSrouce.Token);
+                    await Task.Delay(_interval, _cancellationTokenSource.Token);
                 }
             }
             catch (OperationCanceledException)
@@ -75,8 +75,8 @@ namespace DesktopClient.Agent.Library.Providers.Fallback
                 {
                     // Cancel comes before Dispose so the running loop and delay stop through
                     // OperationCanceledException.
-                    _cancellationTokenSrouce.Cancel();
-                    _cancellationTokenSrouce.Dispose();
+                    _cancellationTokenSource.Cancel();
+                    _cancellationTokenSource.Dispose();
                 }
 
                 disposedValue = true;

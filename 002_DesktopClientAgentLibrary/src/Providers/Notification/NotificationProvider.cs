@@ -82,7 +82,7 @@ public abstract class NotificationProvider: IDisposable
     /// </summary>
     public async Task<bool> ShowInteractiveNotification(DesktopClient.Shared.Models.Notification notification)
     {
-        var task = new AsyncManualResetEvent();
+        var windowClosedEvent = new AsyncManualResetEvent();
 
         bool result = false;
 
@@ -91,14 +91,14 @@ public abstract class NotificationProvider: IDisposable
             // A null result, such as a window closed without a choice, counts as false.
             result = notificationResult ?? false;
             OnWindowClosed(sender, result);
-            task.Set();
+            windowClosedEvent.Set();
         };
 
         ShowNotification(notification, eventHandler);
 
         // Completes only once the subclass invokes the handler. If it never does, this never
         // returns.
-        await task.WaitAsync();
+        await windowClosedEvent.WaitAsync();
 
         return result;
     }

@@ -16,7 +16,7 @@ public class JobInteractionProvider : IUserInteractionMonitor
     private readonly UserSessionManager _userSessionManager;
     private readonly JobInteractionViewModelFactory _jobInteractionViewModelFactory;
     private readonly IUiThreadProvider _uiThreadProvider;
-    private readonly QuestionProvider _questionManager;
+    private readonly QuestionProvider _questionProvider;
     private readonly IWindowsFactory _windowsFactory;
     private bool _userInteractionActive;
     private readonly object _lock = new();
@@ -41,12 +41,12 @@ public class JobInteractionProvider : IUserInteractionMonitor
     }
 
     public JobInteractionProvider(UserSessionManager userSessionManager, JobInteractionViewModelFactory jobInteractionViewModelFactory,
-        IUiThreadProvider uiThreadProvider, QuestionProvider questionManager, IWindowsFactory windowsFactory)
+        IUiThreadProvider uiThreadProvider, QuestionProvider questionProvider, IWindowsFactory windowsFactory)
     {
         _userSessionManager = userSessionManager;
         _jobInteractionViewModelFactory = jobInteractionViewModelFactory;
         _uiThreadProvider = uiThreadProvider;
-        _questionManager = questionManager;
+        _questionProvider = questionProvider;
         _windowsFactory = windowsFactory;
     }
 
@@ -233,7 +233,7 @@ public class JobInteractionProvider : IUserInteractionMonitor
 
     private async Task ProcessScriptCollection(JobScriptInteractionCollection scriptCollection)
     {
-        await _questionManager.ProcessScriptCollection(_userSessionManager.UserSession, scriptCollection);
+        await _questionProvider.ProcessScriptCollection(_userSessionManager.UserSession, scriptCollection);
         lock (_lock)
         {
             CheckRemainingJobs();

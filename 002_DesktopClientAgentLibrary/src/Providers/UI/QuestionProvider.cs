@@ -98,20 +98,20 @@ public class QuestionProvider
 
     private async Task<QuestionResult> ShowQuestion(Job job, Question question)
     {
-        var task = new AsyncManualResetEvent();
+        var windowClosedEvent = new AsyncManualResetEvent();
 
         var window = await _windowsFactory.CreateUserScriptInteractionWindow(job, question);
         // Subscribed before Show so that a window closing quickly still releases the wait.
         window.WindowClosed += (sender, eventArgs) =>
         {
-            task.Set();
+            windowClosedEvent.Set();
         };
 
         await _uiThreadProvider.InvokeAsync(window.Show);
 
         // Completes only when WindowClosed fires. A window that never raises it leaves this
         // waiting forever.
-        await task.WaitAsync();
+        await windowClosedEvent.WaitAsync();
 
         return window.QuestionResult;
     }

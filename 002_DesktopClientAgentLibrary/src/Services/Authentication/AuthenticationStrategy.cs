@@ -197,14 +197,14 @@ namespace DesktopClient.Agent.Library.Services.Authentication
         /// </summary>
         public virtual async Task LogoutAsync()
         {
-            var accessToken = UserSession;
-            if (accessToken is null)
+            var userSession = UserSession;
+            if (userSession is null)
             {
                 return;
             }
 
-            var username = accessToken.User.Username;
-            accessToken.Dispose();
+            var username = userSession.User.Username;
+            userSession.Dispose();
             UserSession = null;
 
             // Tokens are invalidated after the session is cleared, and the logout event is raised

@@ -261,9 +261,9 @@ internal sealed class PrivateClientModeStrategy : AuthenticationStrategy, IDispo
     /// user is signed out and the profile is cleared.
     /// </summary>
     private async Task<bool> ValidateUserLoginMethodAsync(LoginMethods usedLoginMethod,
-        LoginMethods allowedUsedLoginMethods)
+        LoginMethods allowedLoginMethods)
     {
-        if (allowedUsedLoginMethods.HasFlag(usedLoginMethod))
+        if (allowedLoginMethods.HasFlag(usedLoginMethod))
             return true;
 
         // With no live session there is nothing to log out of, so only the stored user tokens are
@@ -282,7 +282,7 @@ internal sealed class PrivateClientModeStrategy : AuthenticationStrategy, IDispo
         _logger.LogWarning("Login methods have been updated. The method used by the current user is no " +
                            "longer permitted, user logged out. | UsedLoginMethod={UsedLoginMethod} | " +
                            "AllowedLoginMethods={AllowedUsedLoginMethods}",
-            usedLoginMethod, allowedUsedLoginMethods);
+            usedLoginMethod, allowedLoginMethods);
 
         return false;
     }

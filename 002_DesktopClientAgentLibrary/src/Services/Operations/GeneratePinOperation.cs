@@ -20,18 +20,18 @@ public class GeneratePinOperation : Operation
     private readonly RestClientApiV3PrintServer _restClientApiV3PrintServer;
     private readonly User _user;
     private readonly ITranslationProvider _translationProvider;
-    private readonly NotificationProvider _noitficationProvider;
+    private readonly NotificationProvider _notificationProvider;
 
     public override string Name => "GeneratePin";
     public override string TranslatedName => _translationProvider.GetTranslation("Operation.GeneratingPin");
 
-    public GeneratePinOperation(ILogger<GeneratePinOperation> logger, RestClientApiV3PrintServer restClientApiV3PrintServer, ITranslationProvider translationProvider, NotificationProvider noitficationProvider, User user)
+    public GeneratePinOperation(ILogger<GeneratePinOperation> logger, RestClientApiV3PrintServer restClientApiV3PrintServer, ITranslationProvider translationProvider, NotificationProvider notificationProvider, User user)
     {
         _logger = logger;
         _restClientApiV3PrintServer = restClientApiV3PrintServer;
         _user = user;
         _translationProvider = translationProvider;
-        _noitficationProvider = noitficationProvider;
+        _notificationProvider = notificationProvider;
     }
 
     public override async Task<bool> RunAsync(CancellationToken ct)
@@ -48,28 +48,27 @@ public class GeneratePinOperation : Operation
         }
         catch (HttpRequestExtendedException ex) when (ex.StatusCode == HttpStatusCode.Forbidden)
         {
-            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.RequestDenied")));
+            _notificationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.RequestDenied")));
             return false;
         }
         catch (HttpRequestExtendedException ex) when (ex.StatusCode == HttpStatusCode.Unauthorized)
         {
-            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.UserUnauthorized")));
+            _notificationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.UserUnauthorized")));
             return false;
         }
         catch (TooManyRequestsException)
         {
-            _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.RequestsBlockedDueToFailedAttempts")));
+            _notificationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.RequestsBlockedDueToFailedAttempts")));
             return false;
         }
         catch (Exception ex)
         {
-            var notification = new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.UnexpectedError"));
-            _noitficationProvider.ShowNonInteractiveNotification(notification);
+            _notificationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.GeneratingPinFailed.Title"), _translationProvider.GetTranslation("Errors.UnexpectedError")));
             return false;
         }
 
         // The translated detail text receives the PIN as its {0} argument.
-        _noitficationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.PinGenerated.Title"), string.Format(_translationProvider.GetTranslation("Notification.PinGenerated.Detail"), pin.Pin)));
+        _notificationProvider.ShowNonInteractiveNotification(new Notification(_translationProvider.GetTranslation("Notification.PinGenerated.Title"), string.Format(_translationProvider.GetTranslation("Notification.PinGenerated.Detail"), pin.Pin)));
 
         return true;
     }

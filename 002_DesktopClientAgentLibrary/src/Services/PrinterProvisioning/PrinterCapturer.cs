@@ -95,11 +95,11 @@ public sealed class PrinterCapturer : IPrinterCapturer
             return captureResult;
         }
 
-        var (driverMetadata, versionResult) = await TryUploadDriverAsync(captureProgress, printerCaptureRequest, exportedPrinter)
+        var (driverMetadata, driverUploadResult) = await TryUploadDriverAsync(captureProgress, printerCaptureRequest, exportedPrinter)
             .ConfigureAwait(false);
-        if (versionResult != null)
+        if (driverUploadResult != null)
         {
-            return versionResult;
+            return driverUploadResult;
         }
 
         // The configuration refers to the driver package, so it is uploaded after the driver.
@@ -110,10 +110,10 @@ public sealed class PrinterCapturer : IPrinterCapturer
     {
         // Keyed by driver hash: an identical driver from an earlier printer in this run reuses its
         // package and skips the upload.
-        if (_uploadedDrivers.TryGetValue(exportedPrinter.DriverHash.Hash, out var existingVersion))
+        if (_uploadedDrivers.TryGetValue(exportedPrinter.DriverHash.Hash, out var existingPackage))
         {
             _logger.LogDebug("Skipping uploading driver. The identical driver has been already uploaded.");
-            return (existingVersion, null);
+            return (existingPackage, null);
         }
 
         var driverMetadata = new Package(

@@ -67,7 +67,7 @@ public sealed class PrinterProvisioningService : IAsyncInitializable, IAsyncDisp
         OperationsFactory operationFactory,
         INotificationService notificationService,
         ITranslationProvider translationProvider,
-        ProvisioningPrintersProviderFactory provistioningPrintersProviderFactory,
+        ProvisioningPrintersProviderFactory provisioningPrintersProviderFactory,
         PrinterProvisioningEventsWatcher eventsWatcher)
     {
         _logger = logger;
@@ -77,7 +77,7 @@ public sealed class PrinterProvisioningService : IAsyncInitializable, IAsyncDisp
         _operationFactory = operationFactory;
         _notificationService = notificationService;
         _translationProvider = translationProvider;
-        _provisioningPrintersProviderFactory = provistioningPrintersProviderFactory;
+        _provisioningPrintersProviderFactory = provisioningPrintersProviderFactory;
         _eventsWatcher = eventsWatcher;
     }
 

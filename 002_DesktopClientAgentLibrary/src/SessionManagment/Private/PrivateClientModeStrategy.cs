@@ -226,10 +226,10 @@ namespace DesktopClient.Agent.Library.SessionManagment.Private
         /// Returns true when the used method is among the allowed flags. Otherwise it drops the
         /// user's tokens (or logs out the active session), clears the profile and returns false.
         /// </summary>
-        private async Task<bool> ValidateUserLoginMethodAsync(LoginMethods usedLoginMethod, LoginMethods allowedUsedLoginMethods)
+        private async Task<bool> ValidateUserLoginMethodAsync(LoginMethods usedLoginMethod, LoginMethods allowedLoginMethods)
         {
             // Check if allowed.
-            if (allowedUsedLoginMethods.HasFlag(usedLoginMethod))
+            if (allowedLoginMethods.HasFlag(usedLoginMethod))
             {
                 // OK.
                 return true;
@@ -248,7 +248,7 @@ namespace DesktopClient.Agent.Library.SessionManagment.Private
             }
 
             _privateProfileStorage.ClearProfile();
-            Logger.LogWarning("Login methods have been updated. The method used by the current user is no longer permitted, user logged out. | UsedLoginMethod={UsedLoginMethod} | AllowedLoginMethods={AllowedUsedLoginMethods}", usedLoginMethod, allowedUsedLoginMethods);
+            Logger.LogWarning("Login methods have been updated. The method used by the current user is no longer permitted, user logged out. | UsedLoginMethod={UsedLoginMethod} | AllowedLoginMethods={AllowedUsedLoginMethods}", usedLoginMethod, allowedLoginMethods);
 
             return false;
         }

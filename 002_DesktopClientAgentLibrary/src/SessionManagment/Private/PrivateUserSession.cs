@@ -35,7 +35,7 @@ namespace DesktopClient.Agent.Library.SessionManagment.Private
             ILogger<PrivateUserSession> logger,
             User user,
             RestClientApiV3PrintServer restClientApiV3PrintServer,
-            IUserJobsRepository jobService,
+            IUserJobsRepository jobsRepository,
             IUserQueuesRepository userQueueRepository,
             IUserAccountsRepository userAccountRepository,
             IUserProjectsRepository projectsRepository,
@@ -44,7 +44,7 @@ namespace DesktopClient.Agent.Library.SessionManagment.Private
             ITokenManager<RestClientApiV3PrintServer> tokenManager,
             UserProfileStorage profileStorage,
             LoginMethods loggedBy)
-            : base(logger, user, tokenManager, restClientApiV3PrintServer, jobService, userQueueRepository, userAccountRepository, projectsRepository, userPrintersRepository, profileStorage, options, loggedBy)
+            : base(logger, user, tokenManager, restClientApiV3PrintServer, jobsRepository, userQueueRepository, userAccountRepository, projectsRepository, userPrintersRepository, profileStorage, options, loggedBy)
         {
             // Every property change triggers a full save of the profile. The handler is never
             // detached, because the profile is cleared on dispose.

@@ -4,6 +4,7 @@ using DesktopClient.Shared.Extensions;
 using DesktopClient.Shared.Models.IpcEvents;
 using DesktopClient.Shared.Models.Jobs;
 using DesktopClient.Shared.Models.Messages.Topics.JobListChanged;
+using DesktopClient.Shared.RestApi;
 using DesktopClient.Shared.Services;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -144,8 +145,8 @@ namespace DesktopClient.Agent.Library.SessionManagment.Public
             var queues = await _userQueueRepository.GetQueuesAsync().ConfigureAwait(false);
 
             var jobsProcessed = 0;
-            // Jobs whose QueueId is 8 never count as processed.
-            var jobsStateChange = jobListChanged.JobsStateChange.Where(j => j.Job.QueueId != 8);
+            // Jobs on the local queue never count as processed.
+            var jobsStateChange = jobListChanged.JobsStateChange.Where(j => j.Job.QueueId != WellKnownBuiltInObjects.LocalQueue);
             foreach (var jobState in jobsStateChange)
             {
                 var jobCanceled = jobState.NewState.IsCanceled();
@@ -170,19 +171,18 @@ namespace DesktopClient.Agent.Library.SessionManagment.Public
                 }
             }
 
-            bool remainingJobs;
+            bool noJobsRemaining;
 
             lock (_pendingJobs)
             {
                 // Removal goes by count from the front, not by job identity: three processed
                 // events drop the first three pending jobs, whatever they are.
                 _pendingJobs.RemoveRange(0, Math.Min(jobsProcessed, _pendingJobs.Count));
-                // Despite its name, remainingJobs is true when nothing is left, and that is what
-                // triggers logout.
-                remainingJobs = _pendingJobs.Count == 0;
+                // noJobsRemaining is true when nothing is left, and that is what triggers logout.
+                noJobsRemaining = _pendingJobs.Count == 0;
             }
 
-            if (remainingJobs)
+            if (noJobsRemaining)
             {
                 LogLogoutInformation("All jobs processed.");
                 await PerformUserLogoutAsync().ConfigureAwait(false);

@@ -44,16 +44,16 @@ namespace DesktopClient.Agent.Library.SessionManagment.Repository
         {
             // A job entering HELD is new to this list, so a full refresh is needed; a job leaving
             // HELD only has to be dropped locally, with no server round trip.
-            var jobDone = message.JobsStateChange.Where(x => x.NewState == JobState.HELD);
-            var jobRelease = message.JobsStateChange.Where(x => x.OldState == JobState.HELD);
+            var jobsEnteringHeld = message.JobsStateChange.Where(x => x.NewState == JobState.HELD);
+            var jobsLeavingHeld = message.JobsStateChange.Where(x => x.OldState == JobState.HELD);
 
             // When a message holds both kinds of change, only the refresh runs, since a full
             // refresh also drops the jobs that left HELD.
-            if (jobDone.Any())
+            if (jobsEnteringHeld.Any())
                 _ = _refreshJobListTaskHandler.Execute();
-            else if (jobRelease.Any())
+            else if (jobsLeavingHeld.Any())
             {
-                var jobIds = jobRelease.Select(x => x.JobId).ToHashSet();
+                var jobIds = jobsLeavingHeld.Select(x => x.JobId).ToHashSet();
 
                 bool isUpdate = false;
 
@@ -163,13 +163,13 @@ namespace DesktopClient.Agent.Library.SessionManagment.Repository
                 // Ids go to the server in batches of at most 200. Each batch is dropped locally
                 // only after its request succeeds, so a failure partway through leaves the earlier
                 // batches removed.
-                foreach (var j in jobs.Chunk(200))
+                foreach (var batch in jobs.Chunk(200))
                 {
-                    var jobsIds = j.Select(x => x.Id).ToArray();
+                    var jobsIds = batch.Select(x => x.Id).ToArray();
                     if (jobsIds.Length == 0)
                         return 0;
 
-                    _logger.LogInformation("Deleting jobs... | JobsIds={JobsIds}", j.Select(job => job.Id));
+                    _logger.LogInformation("Deleting jobs... | JobsIds={JobsIds}", batch.Select(job => job.Id));
 
                     await _restApiClient.DeleteJobs(jobsIds);
                     removedJobs += jobsIds.Count();
@@ -223,11 +223,11 @@ namespace DesktopClient.Agent.Library.SessionManagment.Repository
 
                 var jobsScriptCollection = new JobScriptInteractionCollection() { Scripts = [] };
 
-                foreach (var j in jobs.Chunk(200))
+                foreach (var batch in jobs.Chunk(200))
                 {
-                    _logger.LogInformation("Printing jobs... | ProjectId={ProjectId} | AccountReference={AccountReference} | JobsIds={JobsIds}", projectId, accountReference, j.Select(job => job.Id));
+                    _logger.LogInformation("Printing jobs... | ProjectId={ProjectId} | AccountReference={AccountReference} | JobsIds={JobsIds}", projectId, accountReference, batch.Select(job => job.Id));
 
-                    var jobsIds = j.Select(j => j.Id).ToArray();
+                    var jobsIds = batch.Select(j => j.Id).ToArray();
                     var result = await _restApiClient.PrintJobs(jobsIds, projectId, accountReference, ct);
                     // A null result means the batch was released with nothing more to answer, so
                     // only that batch's ids are dropped locally.
@@ -312,12 +312,12 @@ namespace DesktopClient.Agent.Library.SessionManagment.Repository
             try
             {
                 _logger.LogInformation("Processing job script... | JobId={JobId}", job.Id);
-                var jobsCollection = await _restApiClient.AnswerQuestions(job.Id, answer);
+                var scriptCollection = await _restApiClient.AnswerQuestions(job.Id, answer);
 
                 // A non-null reply means more script questions are pending, so the job stays in
                 // the list.
-                if (jobsCollection != null)
-                    return jobsCollection;
+                if (scriptCollection != null)
+                    return scriptCollection;
 
                 lock (_lock)
                 {
@@ -325,12 +325,12 @@ namespace DesktopClient.Agent.Library.SessionManagment.Repository
                     // The job may already have been removed, for example by a notification, so no
                     // event is raised a second time.
                     if (removeJob == null)
-                        return jobsCollection;
+                        return scriptCollection;
                     _pendingJobs.Remove(removeJob);
                 }
                 RaiseJobsChanged();
 
-                return jobsCollection;
+                return scriptCollection;
             }
             catch (Exception ex)
             {

@@ -91,12 +91,12 @@ namespace DesktopClient.Agent.Library.SessionManagment.Repository
                 {
                     // Matching is on the exact configuration name, so a name that differs only in
                     // case does not match.
-                    var captures = driversCaptures.Where(captures => captures.Name == driver.Configuration);
-                    return captures.SelectMany(captures =>
+                    var matchingCollections = driversCaptures.Where(collection => collection.Name == driver.Configuration);
+                    return matchingCollections.SelectMany(collection =>
                     {
-                        return captures.Captures.Select(capture =>
+                        return collection.Captures.Select(capture =>
                         {
-                            return CreatePrinterInfo(queue.Key, driver.PrinterName, queue.Value.Name, capture, captures.Name);
+                            return CreatePrinterInfo(queue.Key, driver.PrinterName, queue.Value.Name, capture, collection.Name);
                         });
                     });
                 });

@@ -58,9 +58,8 @@ internal class ConnectionInfoHealthCheck : IHealthCheck
 
     public Task<HealthCheckInfo> Check()
     {
-        var state = _printServerConnectionInfoProvider.ConnectionInfo != null
+        return Task.FromResult(_printServerConnectionInfoProvider.ConnectionInfo != null
             ? _okState
-            : _errorState;
-        return Task.FromResult(state);
+            : _errorState);
     }
 }

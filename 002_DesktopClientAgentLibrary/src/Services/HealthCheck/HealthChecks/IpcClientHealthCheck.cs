@@ -15,7 +15,7 @@ internal class IpcClientHealthCheck : IHealthCheck
     public string Name => "DesktopClientService";
     public event EventHandler<HealthStateChangedEventArgs>? HealthCheckInfoChanged;
 
-    private HealthCheckInfo _healthCheckStateInfo
+    private HealthCheckInfo StateInfo
     {
         get
         {
@@ -53,7 +53,7 @@ internal class IpcClientHealthCheck : IHealthCheck
         _logger.LogWarning("Service disconnected");
         HealthCheckInfoChanged?.Invoke(this, new HealthStateChangedEventArgs
         {
-            State = _healthCheckStateInfo
+            State = StateInfo
         });
     }
 
@@ -62,7 +62,7 @@ internal class IpcClientHealthCheck : IHealthCheck
         _logger.LogWarning("Service connected");
         HealthCheckInfoChanged?.Invoke(this, new HealthStateChangedEventArgs
         {
-            State = _healthCheckStateInfo
+            State = StateInfo
         });
     }
 
@@ -73,6 +73,6 @@ internal class IpcClientHealthCheck : IHealthCheck
             _logger.LogError("Desktop client service is not running.");
         }
 
-        return Task.FromResult(_healthCheckStateInfo);
+        return Task.FromResult(StateInfo);
     }
 }

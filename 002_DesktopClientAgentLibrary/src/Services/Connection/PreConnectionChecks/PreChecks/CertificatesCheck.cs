@@ -88,14 +88,11 @@ internal class CertificatesCheck : IConnectionPreCheck
         statusInfo = await _messagingService.CallAsync(m => m.StatusInfo());
       }
 
-      var action = _checkAction;
-
       if (_securityOptions.CurrentValue.SecurityMode == SecurityMode.AllowUntrusted &&
           statusInfo.PrintServerInfo?.CertificateValidationFailedInfo != null)
       {
         await ProcessInvalidCertificate(WebSocketClientReference.PrintServer, statusInfo.PrintServerInfo.CertificateValidationFailedInfo);
         statusInfo = await _messagingService.CallAsync(m => m.StatusInfo());
-        action = _checkAction;
       }
 
       // The print server info is used without a null check here. A null throws and ends up in the
@@ -107,7 +104,7 @@ internal class CertificatesCheck : IConnectionPreCheck
           Error = "Print server certificate is invalid.",
           TranslatedError = _translationProvider.GetTranslation("HealthCheck.UntrustedCertificate"),
           State = ValidationState.Failed,
-          CheckAction = action
+          CheckAction = _checkAction
         };
       }
 
@@ -118,7 +115,7 @@ internal class CertificatesCheck : IConnectionPreCheck
           Error = "Central server certificate is invalid.",
           TranslatedError = _translationProvider.GetTranslation("HealthCheck.UntrustedCertificate"),
           State = ValidationState.Failed,
-          CheckAction = action
+          CheckAction = _checkAction
         };
       }
 
