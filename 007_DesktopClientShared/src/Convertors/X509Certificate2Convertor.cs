@@ -22,8 +22,8 @@ namespace DesktopClient.Shared.Convertors
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var base64 = serializer.Deserialize<byte[]>(reader);
-            return new X509Certificate2(base64);
+            var rawData = serializer.Deserialize<byte[]>(reader);
+            return new X509Certificate2(rawData);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

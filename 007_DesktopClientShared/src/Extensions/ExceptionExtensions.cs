@@ -5,11 +5,11 @@ namespace DesktopClient.Shared.Extensions;
 
 public static class ExceptionExtensions
 {
-    public static bool IsUnauthorizedAccessException(this AggregateException aeg, out UnauthorizedAccessException accessEx)
+    public static bool IsUnauthorizedAccessException(this AggregateException aggregateException, out UnauthorizedAccessException accessEx)
     {
         // Flatten searches nested aggregates. Only the first UnauthorizedAccessException is
         // returned, and it is null when there is none.
-        accessEx = aeg.Flatten().InnerExceptions.FirstOrDefault(x => x is UnauthorizedAccessException) as UnauthorizedAccessException;
+        accessEx = aggregateException.Flatten().InnerExceptions.FirstOrDefault(x => x is UnauthorizedAccessException) as UnauthorizedAccessException;
 
         return accessEx != null;
     }

@@ -21,13 +21,13 @@ namespace DesktopClient.Shared.Extensions
             // central server client
             services.AddHttpClient("clients-endpoint-central-server", ConfigureHttpClient)
                 .ConfigurePrimaryHttpMessageHandler(ConfigurePrimaryHttpMessageHandler)
-                .AddHttpMessageHandler(config => new BasicAuthHandler(config.GetRequiredService<IOptions<AppOptions>>()))
+                .AddHttpMessageHandler(serviceProvider => new BasicAuthHandler(serviceProvider.GetRequiredService<IOptions<AppOptions>>()))
                 .AddPolicyHandler((IServiceProvider serviceProvider, HttpRequestMessage request) => GetRetryPolicy(serviceProvider.GetService<ILogger<Polly.Policy>>()));
 
             // print server client
             services.AddHttpClient("clients-endpoint-print-server", ConfigureHttpClient)
                 .ConfigurePrimaryHttpMessageHandler(ConfigurePrimaryHttpMessageHandler)
-                .AddHttpMessageHandler(config => new BasicAuthHandler(config.GetRequiredService<IOptions<AppOptions>>()))
+                .AddHttpMessageHandler(serviceProvider => new BasicAuthHandler(serviceProvider.GetRequiredService<IOptions<AppOptions>>()))
                 .AddPolicyHandler((IServiceProvider serviceProvider, HttpRequestMessage request) => GetRetryPolicy(serviceProvider.GetService<ILogger<Polly.Policy>>()));
 
             // httpclient without basic auth for no need of authentication
@@ -60,7 +60,7 @@ namespace DesktopClient.Shared.Extensions
 
             // no cert validation
             services.AddHttpClient("no-cert-validation", ConfigureHttpClientNoCertValidation)
-                .ConfigurePrimaryHttpMessageHandler(sc => sc.GetRequiredService<HttpClientHandlerWithoutCertVadiation>());
+                .ConfigurePrimaryHttpMessageHandler(serviceProvider => serviceProvider.GetRequiredService<HttpClientHandlerWithoutCertVadiation>());
 
             // iwa
             services.AddHttpClient("iwa", ConfigureHttpClient)

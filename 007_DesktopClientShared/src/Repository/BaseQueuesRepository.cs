@@ -175,7 +175,7 @@ namespace DesktopClient.Shared.Repository
             {
                 int version;
 
-                using (IDisposable lc = await _lock.LockAsync())
+                using (await _lock.LockAsync())
                 {
                     if (queueChanged.Created())
                     {
@@ -205,7 +205,7 @@ namespace DesktopClient.Shared.Repository
                 if (!queues.TryGetValue(queueChanged.Id, out Queue? queue))
                 {
                     _logger.LogDebug("Changed print queue is not in the list. All the queues will be updated with a delay. | Id={QueueId}", queueChanged.Id);
-                    using (IDisposable lc = await _lock.LockAsync().ConfigureAwait(false))
+                    using (await _lock.LockAsync().ConfigureAwait(false))
                     {
                         // A reload since the capture may already include this queue, so no second
                         // refresh is requested.

@@ -36,19 +36,19 @@ namespace DesktopClient.Shared.RestApi
         {
             using (var response = await client.SendAsync(request, ct))
             {
-                var result1 = await response.Content.ReadAsStringAsync(ct).ConfigureAwait(continueOnCapturedContext: false);
+                var content = await response.Content.ReadAsStringAsync(ct).ConfigureAwait(continueOnCapturedContext: false);
                 // The body is read before the status check so the error can carry the response
                 // text.
-                response.EnsureSuccessStatusCodeExtended(result1);
+                response.EnsureSuccessStatusCodeExtended(content);
                 // A T that implements IEnumerable is parsed as a JSON array, anything else as an
                 // object, so a mismatched body throws during parsing. A string T counts as
                 // IEnumerable.
                 if (typeof(IEnumerable).IsAssignableFrom(typeof(T)))
                 {
-                    return JsonConvert.DeserializeObject<T>(JArray.Parse(result1).ToString(), _jsonSerializerSettings);
+                    return JsonConvert.DeserializeObject<T>(JArray.Parse(content).ToString(), _jsonSerializerSettings);
                 }
 
-                return JsonConvert.DeserializeObject<T>(JObject.Parse(result1).ToString(), _jsonSerializerSettings);
+                return JsonConvert.DeserializeObject<T>(JObject.Parse(content).ToString(), _jsonSerializerSettings);
             }
         }
         private static async Task<T> SendAsync<T>(this HttpClient client, HttpRequestMessage request, bool isReturnValueNullable, CancellationToken ct)

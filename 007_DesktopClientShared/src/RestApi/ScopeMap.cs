@@ -17,7 +17,7 @@ internal static class ScopeMap
     private const string PrintServicesScope = "print.services";
     private const string PrintersScope = "printers";
     private const string SettingsDriversManageScope = "settings.drivers.manage";
-    private const string PrintersProvisioiningReadScope = "printers.provisioning.read";
+    private const string PrintersProvisioningReadScope = "printers.provisioning.read";
 
     /// <summary>
     /// Must stay declared above PreprocessedPatterns, because static fields are initialized in
@@ -65,8 +65,8 @@ internal static class ScopeMap
         [(TokenType.Client, HttpMethod.Post, "/api/v3/mdc/driverStore/configurations")] = [SettingsDriversManageScope],
 
         // Printer Provisioning
-        [(TokenType.Client, HttpMethod.Get, "/api/v3/mdc/printer-provisioning")] = [PrintersProvisioiningReadScope],
-        [(TokenType.User, HttpMethod.Get, "/api/v3/mdc/printer-provisioning")] = [PrintersProvisioiningReadScope],
+        [(TokenType.Client, HttpMethod.Get, "/api/v3/mdc/printer-provisioning")] = [PrintersProvisioningReadScope],
+        [(TokenType.User, HttpMethod.Get, "/api/v3/mdc/printer-provisioning")] = [PrintersProvisioningReadScope],
     };
 
     /// <summary>

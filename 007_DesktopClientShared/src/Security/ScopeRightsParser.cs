@@ -13,7 +13,7 @@ public static class ScopeRightsParser
         {
             switch (scope.ToLower())
             {
-                case "settings.drivers.manage":
+                case WellKnownOAuthScope.SettingsManageScope:
                     rights |= Rights.ManageSettings;
                     break;
             }

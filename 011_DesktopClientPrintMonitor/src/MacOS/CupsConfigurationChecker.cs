@@ -59,19 +59,19 @@ internal class CupsConfigurationChecker
         await this.ExecuteCommandAsync("start").ConfigureAwait(false);
     }
 
-    private async Task<bool> ExecuteCommandAsync(string loadUnload)
+    private async Task<bool> ExecuteCommandAsync(string action)
     {
-        this._logger.LogDebug("Executing launchctl {LoadUnload} {CupsIdentifier}.", loadUnload, CupsIdentifier);
-        var restartResult = await Sellerex.Utils.CommandExecutor.ExecuteAsync(
+        this._logger.LogDebug("Executing launchctl {LoadUnload} {CupsIdentifier}.", action, CupsIdentifier);
+        var launchctlResult = await Sellerex.Utils.CommandExecutor.ExecuteAsync(
                 "launchctl",
                 TimeSpan.FromSeconds(5),
-                loadUnload, CupsIdentifier)
+                action, CupsIdentifier)
             .ConfigureAwait(false);
 
         // A launchctl failure is only logged, and the method returns true on every completed call.
         try
         {
-            restartResult.EnsureSuccessResult();
+            launchctlResult.EnsureSuccessResult();
         }
         catch (Exception exc)
         {

@@ -239,12 +239,12 @@ public class Spooler : IDisposable
             // ticks.
             var bestMatch = Directory.EnumerateFiles(SpoolPath, "FP*.SPL")
                 .Select(f => (
-                    f,
+                    Path: f,
                     Delta: Math.Abs(job.Created.Ticks - File.GetCreationTime(f).Ticks)))
                 .OrderBy(x => x.Delta).FirstOrDefault();
 
             // With no FP*.SPL files, FirstOrDefault yields the default tuple, whose path is null.
-            if (bestMatch.f is null)
+            if (bestMatch.Path is null)
             {
                 job.Log("- no FP*.SPL file found");
                 return false;
@@ -255,11 +255,11 @@ public class Spooler : IDisposable
             if (bestMatch.Delta > maxDelta)
             {
                 job.Log(
-                    $"creation time {job.Created} differs from job file '{Path.GetFileName(bestMatch.f)}' creation time by {TimeSpan.FromTicks(bestMatch.Delta)}");
+                    $"creation time {job.Created} differs from job file '{Path.GetFileName(bestMatch.Path)}' creation time by {TimeSpan.FromTicks(bestMatch.Delta)}");
                 return false;
             }
 
-            info = new FileInfo(bestMatch.f);
+            info = new FileInfo(bestMatch.Path);
         }
 
         return true;

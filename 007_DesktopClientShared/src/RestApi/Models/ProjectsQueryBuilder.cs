@@ -23,16 +23,14 @@ internal static class ProjectsQueryBuilder
 
         // Doubling single quotes keeps the value inside its quoted literal, so O'Neil becomes
         // 'O''Neil'.
-        var verifiedSearchString = searchString.Replace("'", "''");
+        var escapedSearchString = searchString.Replace("'", "''");
 
-        var query = searchProperty switch
+        return searchProperty switch
         {
-            SearchProperty.Code => $"code={searchModeStr}'{verifiedSearchString}'",
-            SearchProperty.Name => $"name={searchModeStr}'{verifiedSearchString}'",
-            SearchProperty.CodeOrName => $"code={searchModeStr}'{verifiedSearchString}' or name={searchModeStr}'{verifiedSearchString}'",
+            SearchProperty.Code => $"code={searchModeStr}'{escapedSearchString}'",
+            SearchProperty.Name => $"name={searchModeStr}'{escapedSearchString}'",
+            SearchProperty.CodeOrName => $"code={searchModeStr}'{escapedSearchString}' or name={searchModeStr}'{escapedSearchString}'",
             _ => throw new ArgumentException($"value {searchProperty} is not supported", nameof(searchProperty))
         };
-
-        return query;
     }
 }

@@ -42,12 +42,12 @@ namespace DesktopClient.Shared.Security.OAuth2
 
         public TokenManager(IClientInfoProvider<AuthApi> clientInfoProvider,
             OAuth2TokenClient<AuthApi> oauth2Client,
-            ITokenStorage scopedSecureStorage
+            ITokenStorage tokenStorage
         )
         {
             _clientInfoProvider = clientInfoProvider;
             _oauth2Client = oauth2Client;
-            _tokenStorage = scopedSecureStorage;
+            _tokenStorage = tokenStorage;
 
             // Every TokenType value gets its own lock, cache and persistence map up front, so
             // later indexing by any enum value never misses a key.

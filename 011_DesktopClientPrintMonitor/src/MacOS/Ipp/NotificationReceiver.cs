@@ -14,7 +14,7 @@ namespace DesktopClient.PrintMonitor.MacOS.Ipp;
 [SupportedOSPlatform("macos")]
 internal class NotificationReceiver<T>
 {
-    private readonly MethodInfo _objectMethodConstructor;
+    private readonly MethodInfo _parseMethod;
     private readonly ILogger _logger;
     private readonly HttpListener _server;
     private readonly int _port;
@@ -30,7 +30,7 @@ internal class NotificationReceiver<T>
         _port = port;
         // T must have a public static Parse method; otherwise this is null and every non-empty
         // feed fails in the loop.
-        _objectMethodConstructor = typeof(T).GetMethod("Parse");
+        _parseMethod = typeof(T).GetMethod("Parse");
     }
 
     public void Start()
@@ -64,7 +64,7 @@ internal class NotificationReceiver<T>
                 // integers make the whole feed fail.
                 List<T> notifications = feed.Items
                     .Where(x => int.Parse(x.Id) > _lastRssId)
-                    .Select(x => (T)_objectMethodConstructor.Invoke(null, [x]))
+                    .Select(x => (T)_parseMethod.Invoke(null, [x]))
                     .ToList();
 
                 if (feed.Items.Any())

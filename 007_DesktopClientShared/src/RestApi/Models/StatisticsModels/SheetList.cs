@@ -57,7 +57,7 @@ namespace DesktopClient.Shared.RestApi.Models.StatisticsModels
         {
             if (numberOfSheets > 0)
             {
-                var returnValue = new List<SheetList>()
+                return new List<SheetList>()
                 {
                     new SheetList()
                     {
@@ -65,8 +65,6 @@ namespace DesktopClient.Shared.RestApi.Models.StatisticsModels
                         Count = numberOfSheets
                     }
                 };
-
-                return returnValue;
             }
 
             return Enumerable.Empty<SheetList>();
