@@ -113,16 +113,16 @@ internal class PrinterDriverCore : IPrinterDriverCore, IStartableService, IPrint
             // Both sets are lazy LINQ queries, evaluated again for logging, counting and
             // iterating, and each time they enumerate the input and the installed list.
             var printersToRemove = installedDriverCorePrinters.Except(printersForCurrentPlatform, printerComparer);
-            var printersByAdded = printersForCurrentPlatform.Except(installedDriverCorePrinters, printerComparer);
+            var printersToAdd = printersForCurrentPlatform.Except(installedDriverCorePrinters, printerComparer);
             _logger.LogDebug(
                 "Configuring system printers... | Platform={Platform} | PrintersToBeAdded={PrintersToBeAdded} | PrintersToBeRemoved={PrintersToBeRemoved}",
                 WellKnownPlatforms.CurrentPlatform,
-                printersByAdded.Select(printer => printer.Name),
+                printersToAdd.Select(printer => printer.Name),
                 printersToRemove.Select(printer => printer.Name));
             // Removal goes first so that a printer being replaced by one with the same name does
             // not clash with the old queue when it is added.
             await RemovePrintersAsync(printersToRemove).ConfigureAwait(false);
-            await AddPrintersAsync(printersByAdded).ConfigureAwait(false);
+            await AddPrintersAsync(printersToAdd).ConfigureAwait(false);
             // Every compatible LPR printer gets its configuration reapplied on every run,
             // including ones added moments earlier.
             await UpdateConfigurationsAsync(printersForCurrentPlatform.Where(printer => printer.PortInfo.PortType == PortType.Lpr)).ConfigureAwait(false);
@@ -138,7 +138,6 @@ internal class PrinterDriverCore : IPrinterDriverCore, IStartableService, IPrint
     /// </summary>
     private async Task RemovePrintersAsync(IEnumerable<PrinterInfo> printers)
     {
-        var anyPrinterFailed = true;
         _configuringResult.State = ConfiguringState.RemovingPrinters;
         _configuringResult.CurrentPrinterIndex = 1;
         _configuringResult.TotalPrinters = printers.Count();
@@ -151,7 +150,7 @@ internal class PrinterDriverCore : IPrinterDriverCore, IStartableService, IPrint
             }
             catch (Exception exception)
             {
-                _configuringResult.AnyPrinterConfigurationFailed |= anyPrinterFailed;
+                _configuringResult.AnyPrinterConfigurationFailed = true;
                 _logger.LogError(exception, "Removing printer failed | Name={PrinterName} | Error={Message} | Payload={PrinterInfoPayload}", printer.Name, exception.Message, JsonConvert.SerializeObject(printer));
             }
             finally
@@ -163,7 +162,6 @@ internal class PrinterDriverCore : IPrinterDriverCore, IStartableService, IPrint
     
     private async Task AddPrintersAsync(IEnumerable<PrinterInfo> printers)
     {
-        var anyPrinterFailed = true;
         _configuringResult.State = ConfiguringState.AddingPrinters;
         _configuringResult.CurrentPrinterIndex = 1;
         _configuringResult.TotalPrinters = printers.Count();
@@ -179,7 +177,7 @@ internal class PrinterDriverCore : IPrinterDriverCore, IStartableService, IPrint
             }
             catch (Exception exception)
             {
-                _configuringResult.AnyPrinterConfigurationFailed |= anyPrinterFailed;
+                _configuringResult.AnyPrinterConfigurationFailed = true;
                 _logger.LogError(exception, "Creating printer failed | Name={PrinterName} | Error={Message} | Payload={PrinterInfoPayload}", printer.Name, exception.Message, JsonConvert.SerializeObject(printer));
             }
             finally
@@ -191,7 +189,6 @@ internal class PrinterDriverCore : IPrinterDriverCore, IStartableService, IPrint
     
     private async Task UpdateConfigurationsAsync(IEnumerable<PrinterInfo> printers)
     {
-        var anyPrinterFailed = true;
         _configuringResult.State = ConfiguringState.ConfiguringPrinters;
         _configuringResult.CurrentPrinterIndex = 1;
         _configuringResult.TotalPrinters = printers.Count();
@@ -206,7 +203,7 @@ internal class PrinterDriverCore : IPrinterDriverCore, IStartableService, IPrint
             }
             catch (Exception exception)
             {
-                _configuringResult.AnyPrinterConfigurationFailed |= anyPrinterFailed;
+                _configuringResult.AnyPrinterConfigurationFailed = true;
                 _logger.LogError(exception, "Updating printer configuration failed | Name={PrinterName} | Error={Message} | Payload={PrinterInfoPayload}", printer.Name, exception.Message, JsonConvert.SerializeObject(printer));
             }
             finally

@@ -49,8 +49,8 @@ internal class DriverManager : Drivers.IDriverManager
         {
             // Removing the store prefix turns e.g. "<store>/Driver/Library/Printers/Acme" into
             // "/Library/Printers/Acme", the absolute target on the system disk.
-            var relativePath = directory.Replace(baseDriverPath, "");
-            ReplaceDirectoryIfDiffers(baseDriverPath, directory, relativePath);
+            var targetPath = directory.Replace(baseDriverPath, "");
+            ReplaceDirectoryIfDiffers(baseDriverPath, directory, targetPath);
         }
     }
 
@@ -86,9 +86,9 @@ internal class DriverManager : Drivers.IDriverManager
 
         foreach (var file in files)
         {
-            var file1 = new FileInfo(destinationPathBuilderFunction.Invoke(file));
-            file1.Directory!.Create();
-            file.CopyTo(file1.FullName);
+            var destinationFile = new FileInfo(destinationPathBuilderFunction.Invoke(file));
+            destinationFile.Directory!.Create();
+            file.CopyTo(destinationFile.FullName);
         }
 
         foreach (var fileSystemInfo in symlinks)
@@ -169,15 +169,15 @@ internal class DriverManager : Drivers.IDriverManager
         // The cast result is used without a null check, so the info passed in is expected to be a
         // PrinterDriverInfoMac.
         var printerDriverInfoMac = printerDriverInfo as PrinterDriverInfoMac;
-        var ncEntries = printerDriverInfoMac.PpdModel.GetDependencyEntries();
+        var dependencyEntries = printerDriverInfoMac.PpdModel.GetDependencyEntries();
 
         // The leading '/' is trimmed because Path.Combine would otherwise discard driverFolder
         // when given a rooted second argument.
         var destinationPathBuilder = (FileSystemInfo entry) => Path.Combine(driverFolder, entry.FullName.TrimStart('/'));
-        foreach (var directory in ncEntries.OfType<DirectoryInfo>())
+        foreach (var directory in dependencyEntries.OfType<DirectoryInfo>())
             CopyDirectory(directory.FullName, destinationPathBuilder, true);
 
-        foreach (var file in ncEntries.OfType<FileInfo>())
+        foreach (var file in dependencyEntries.OfType<FileInfo>())
         {
             var destinationPath = destinationPathBuilder.Invoke(file);
             Directory.CreateDirectory(Path.GetDirectoryName(destinationPath)!);

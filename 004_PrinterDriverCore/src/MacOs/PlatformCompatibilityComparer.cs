@@ -12,6 +12,6 @@ internal class PlatformCompatibilityComparer : IPlatformCompatibilityComparer
     public bool IsCompatible(PrinterInfo printerInfo)
     {
         return printerInfo.PortInfo.PortType == PortType.Ipp ||
-               printerInfo.PrinterDriverInfo.Platform.StartsWith("macos", StringComparison.InvariantCultureIgnoreCase);
+               printerInfo.PrinterDriverInfo.Platform.StartsWith(WellKnownPlatforms.MacOs, StringComparison.InvariantCultureIgnoreCase);
     }
 }

@@ -35,7 +35,7 @@ internal static class DetailedPortInfoWExtensions
 			portUri = detailedPortInfo.PortDataWsd!.Value.DeviceOrServiceUrl;
 		}
 
-		var result = new PortInfo
+		return new PortInfo
 		{
 			Name = detailedPortInfo.PortInfo.pPortName,
 			Address = detailedPortInfo.PortDataTcp?.sztHostAddress.ToString() ?? detailedPortInfo.PortDataWsd?.DeviceOrServiceUrl,
@@ -44,7 +44,5 @@ internal static class DetailedPortInfoWExtensions
 			PortType = portType ?? PortType.Unknown,
 			Uri = portUri
 		};
-
-		return result;
 	}
 }

@@ -19,23 +19,23 @@ internal static class ULongExtensions
 	public static ulong ToUlong(this System.Version version)
 	{
 		// System.Version reports unset Build and Revision as -1, which is encoded as 0.
-		var result = new Func<int, ushort, ulong>((value, shift) => value == -1 ? 0 : (ulong)(value & 0xFFFF) << shift);
+		var encodePart = new Func<int, ushort, ulong>((value, shift) => value == -1 ? 0 : (ulong)(value & 0xFFFF) << shift);
 
 		return
-			result(version.Major, 3 * 16) |
-			result(version.Minor, 2 * 16) |
-			result(version.Build, 1 * 16) |
-			result(version.Revision, 0 * 16);
+			encodePart(version.Major, 3 * 16) |
+			encodePart(version.Minor, 2 * 16) |
+			encodePart(version.Build, 1 * 16) |
+			encodePart(version.Revision, 0 * 16);
 	}
 
 	public static uint ToUInt(this System.Version version)
 	{
-		var result = new Func<int, ushort, uint>((value, shift) => value == -1 ? 0 : (uint)((value & 0xFF) << shift));
+		var encodePart = new Func<int, ushort, uint>((value, shift) => value == -1 ? 0 : (uint)((value & 0xFF) << shift));
 
 		return
-			result(version.Major, 3 * 8) |
-			result(version.Minor, 2 * 8) |
-			result(version.Build, 1 * 8) |
-			result(version.Revision, 0 * 8);
+			encodePart(version.Major, 3 * 8) |
+			encodePart(version.Minor, 2 * 8) |
+			encodePart(version.Build, 1 * 8) |
+			encodePart(version.Revision, 0 * 8);
 	}
 }

@@ -40,9 +40,9 @@ internal class ConfigurationManager : IConfigurationManager
 		PrinterConfigurationMac configuration = printer.PrinterConfiguration as PrinterConfigurationMac;
 		string currentUser = Utils.GetCurrentUser();
 		TemporaryDirectory folder = new TemporaryDirectory();
-		string presetFile = Path.Combine(folder.FullName, "Preset.plist");
+		string presetFile = Path.Combine(folder.FullName, PresetFileName);
 
-		string ppdFile = Path.Combine(folder.FullName, "Ppd.ppd");
+		string ppdFile = Path.Combine(folder.FullName, PpdFileName);
 		try
         {
             PresetParser.SavePresetsForPrinter(currentUser, presetFile, printer.Name, configuration.Presets);
@@ -65,12 +65,12 @@ internal class ConfigurationManager : IConfigurationManager
 		// Files are read from the stored configuration folder using the same names that export
 		// wrote.
 		string folder = await _driverStoreRepository.GetConfigurationAsync(printer.PrinterConfiguration).ConfigureAwait(continueOnCapturedContext: false);
-		string presetFile = Path.Combine(folder, "Preset.plist");
-		string ppdFile = Path.Combine(folder, "Ppd.ppd");
+		string presetFile = Path.Combine(folder, PresetFileName);
+		string ppdFile = Path.Combine(folder, PpdFileName);
 		// Presets are imported as the logged-in user, so they land in that user's defaults rather
 		// than root's; the command must finish within ten seconds and succeed.
-		string disk = PresetParser.PrinterPresetsPath(currentUser, printer.Name);
-        (await CommandExecutor.ExecuteAsync("sudo", TimeSpan.FromSeconds(10.0), $"-u {EscapeQuotes(currentUser)} -- /bin/bash -c \"/usr/bin/defaults import '{EscapeQuotes(disk)}' '{EscapeQuotes(presetFile)}'\"").ConfigureAwait(continueOnCapturedContext: false)).EnsureSuccessResult();
+		string preferencesPath = PresetParser.PrinterPresetsPath(currentUser, printer.Name);
+        (await CommandExecutor.ExecuteAsync("sudo", TimeSpan.FromSeconds(10.0), $"-u {EscapeQuotes(currentUser)} -- /bin/bash -c \"/usr/bin/defaults import '{EscapeQuotes(preferencesPath)}' '{EscapeQuotes(presetFile)}'\"").ConfigureAwait(continueOnCapturedContext: false)).EnsureSuccessResult();
 		// Overwrites the installed PPD with the stored copy.
 		File.Copy(ppdFile, printer.PrinterDriverInfo.SetupFile, overwrite: true);
 	}

@@ -61,14 +61,14 @@ namespace PrinterDriverCore.MacOs
             if (!Directory.Exists(sourceDirectory))
                 return;
 
-            var applicationsFolder = Directory.EnumerateDirectories(sourceDirectory);
+            var subdirectories = Directory.EnumerateDirectories(sourceDirectory);
 
-            foreach (var from in applicationsFolder) {
+            foreach (var from in subdirectories) {
                 // Removing the base prefix turns a store path into the absolute system path, e.g.
                 // <store>/Driver/Applications/X.app becomes /Applications/X.app.
-                var toRelative = from.Replace(baseDriverPath, "");
+                var targetPath = from.Replace(baseDriverPath, "");
 
-                ReplaceDirectoryIfDiffers(baseDriverPath, from, toRelative);
+                ReplaceDirectoryIfDiffers(baseDriverPath, from, targetPath);
             }
         }
 
@@ -146,13 +146,12 @@ namespace PrinterDriverCore.MacOs
                 Path.Combine(driverFolderPath, "Library", "Printers")
             };
 
-            var relativeFilesToCopy = Directory.EnumerateDirectories(driverFolderPath, "*", SearchOption.TopDirectoryOnly)
+            var filesToCopy = Directory.EnumerateDirectories(driverFolderPath, "*", SearchOption.TopDirectoryOnly)
                                                .SelectMany(dir => Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories))
                                                .Where(file => !excludedPaths.Exists(excluded => file.StartsWith(excluded + Path.DirectorySeparatorChar)));
 
-            foreach (var driverFile in relativeFilesToCopy) {
-                // Despite the name this is the absolute destination, formed by dropping the store
-                // prefix.
+            foreach (var driverFile in filesToCopy) {
+                // The absolute destination, formed by dropping the store prefix.
                 var absoluteFilePath = driverFile.Replace(driverFolderPath, "");
                 Directory.CreateDirectory(Path.GetDirectoryName(absoluteFilePath));
                 // Files here are overwritten one by one; files already at the destination but
@@ -178,8 +177,8 @@ namespace PrinterDriverCore.MacOs
                 return Path.Combine(driverFolder, entry.FullName.TrimStart('/'));
             };
 
-            foreach (var destination in entries.OfType<DirectoryInfo>()) {
-                CopyDirectory(destination.FullName, destinationPathBuilderFunction, true);
+            foreach (var directory in entries.OfType<DirectoryInfo>()) {
+                CopyDirectory(directory.FullName, destinationPathBuilderFunction, true);
             }
 
             foreach (var fileEntry in entries.OfType<FileInfo>()) {

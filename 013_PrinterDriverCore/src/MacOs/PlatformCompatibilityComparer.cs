@@ -10,7 +10,7 @@ namespace PrinterDriverCore.MacOs
             // IPP printers work on any platform; otherwise the driver's platform must start with
             // "macos", ignoring case.
             return printerInfo.PortInfo.PortType == PortType.Ipp ||
-                   printerInfo.PrinterDriverInfo.Platform.StartsWith("macos", StringComparison.InvariantCultureIgnoreCase);
+                   printerInfo.PrinterDriverInfo.Platform.StartsWith(WellKnownPlatforms.MacOs, StringComparison.InvariantCultureIgnoreCase);
         }
     }
 }

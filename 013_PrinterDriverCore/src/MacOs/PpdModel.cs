@@ -117,21 +117,21 @@ internal sealed class PpdModel : IEquatable<PpdModel>
         // optional; a missing or non-boolean APAirPrint counts as false.
         if (TryGetParameter("FileVersion", out var fileVersion) && System.Version.TryParse(fileVersion, out var version)
             && TryGetParameter("Manufacturer", out var manufacturer)
-            && TryGetParameter("ModelName", out var model2)
+            && TryGetParameter("ModelName", out var modelName)
             && TryGetParameter("Product", out var product)
             && TryGetParameter("NickName", out var nickName)
             )
         {
             TryGetParameter("PCFileName", out var pcFileName);
 
-            TryGetParameter("APAirPrint", out var isAirPrint);
-            bool.TryParse(isAirPrint, out var airPrint);
+            TryGetParameter("APAirPrint", out var airPrintValue);
+            bool.TryParse(airPrintValue, out var airPrint);
 
             model = new PpdModel
             {
                 Version = NormalizeVersion(version),
                 Manufacturer = manufacturer,
-                Model = model2,
+                Model = modelName,
                 Product = product,
                 NickName = nickName,
                 DriverFolder = driverFolderMatch.Success ? driverFolderMatch.Groups["DriverFolder"].Value : null,

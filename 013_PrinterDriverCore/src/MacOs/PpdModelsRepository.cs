@@ -145,7 +145,7 @@ internal sealed class PpdModelsRepository : IPrinterDriversModelRepository, IDis
     /// </summary>
     private void AddModelToPpdRepository(PpdModel ppdModel)
     {
-        if (_ppdRepository.TryAdd(ppdModel.Manufacturer, PpdManufaturerRepository(ppdModel)))
+        if (_ppdRepository.TryAdd(ppdModel.Manufacturer, CreateManufacturerRepository(ppdModel)))
         {
             return;
         }
@@ -165,7 +165,7 @@ internal sealed class PpdModelsRepository : IPrinterDriversModelRepository, IDis
     /// <summary>
     /// Builds a maker entry already seeded with this model under its version.
     /// </summary>
-    private static PpdManufaturerRepository PpdManufaturerRepository(PpdModel model)
+    private static PpdManufaturerRepository CreateManufacturerRepository(PpdModel model)
         => new(new()
         {
             {

@@ -129,12 +129,12 @@ internal partial class PrinterManager : BasePrinterManager, IPrinterManager
 
 	public override IEnumerable<PrinterInfo> GetPrinters()
 	{
-		var lpstatOption = ExecuteBashWithEnLocale("lpstat -l -p -v");
+		var lpstatResult = ExecuteBashWithEnLocale("lpstat -l -p -v");
 
 		// Maps queue name to its Description line. A name appearing twice makes ToDictionary throw
 		// before any printer is read.
 		var friendlyNames = PrinterNameFriendlyNameRegex()
-			.Matches(lpstatOption.StandardOutput)
+			.Matches(lpstatResult.StandardOutput)
 			.ToDictionary(
 				key => key.Groups[PrinterNameGroup].Value,
 				value => value.Groups[nameof(PrinterInfo.FriendlyName)].Value
@@ -147,7 +147,7 @@ internal partial class PrinterManager : BasePrinterManager, IPrinterManager
 
 		// A printer with no "device for" line, or whose name has a character the name group
 		// excludes, yields no match and is left out.
-		foreach (Match printerDetails in PrinterDetailsRegex().Matches(lpstatOption.StandardOutput))
+		foreach (Match printerDetails in PrinterDetailsRegex().Matches(lpstatResult.StandardOutput))
 		{
 			try
 			{

@@ -44,7 +44,7 @@ public sealed class PortInfo : IEquatable<PortInfo>
 	{
 		// Ports are equal when their URIs are equal, and Name plays no part. Two differently named
 		// ports to one endpoint compare equal.
-		return obj is PortInfo port1 && port1.ToUri().Equals(ToUri());
+		return obj is PortInfo other && other.ToUri().Equals(ToUri());
 	}
 
 	public bool Equals(PortInfo? other)

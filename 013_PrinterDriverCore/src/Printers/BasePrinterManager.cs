@@ -57,22 +57,22 @@ internal abstract class BasePrinterManager
 					// from the archives returned next.
 					HashValue configurationHash = configuration.CalculateHash(hashAlgorithm);
 					HashValue driverFolderHash = driverFolder.CalculateHash(hashAlgorithm);
-					(string, string) valueTuple = await CompressDriverAndConfigurationAsync(printerInfo, driverFolder, configuration);
-					return new ExportedPrinter(valueTuple.Item1, driverFolderHash, valueTuple.Item2, configurationHash);
+					var (driverArchive, configurationArchive) = await CompressDriverAndConfigurationAsync(printerInfo, driverFolder, configuration);
+					return new ExportedPrinter(driverArchive, driverFolderHash, configurationArchive, configurationHash);
 				}
 				finally
 				{
-					((IDisposable)hashAlgorithm)?.Dispose();
+					hashAlgorithm?.Dispose();
 				}
 			}
 			finally
 			{
-				((IDisposable)configuration)?.Dispose();
+				configuration?.Dispose();
 			}
 		}
 		finally
 		{
-			((IDisposable)driverFolder)?.Dispose();
+			driverFolder?.Dispose();
 		}
 	}
 
@@ -125,12 +125,12 @@ internal abstract class BasePrinterManager
 			}
 			finally
 			{
-				((IDisposable)configurationArchiveFile)?.Dispose();
+				configurationArchiveFile?.Dispose();
 			}
 		}
 		finally
 		{
-			((IDisposable)driverArchiveFile)?.Dispose();
+			driverArchiveFile?.Dispose();
 		}
 	}
 

@@ -40,9 +40,9 @@ internal class DriverManager : IDriverManager
     {
         _logger.LogDebug("Ensuring the printer driver is installed for the printer. | DriverName={DriverName} | Version={Version}", printerDriverInfo.Model, printerDriverInfo.Version);
         var installedDrivers = GetInstalledPrinterDrivers();
-        var installedPrinterDriver = installedDrivers.Any(x => x.Model == printerDriverInfo.Model
+        var isDriverInstalled = installedDrivers.Any(x => x.Model == printerDriverInfo.Model
                                                                && x.Version == printerDriverInfo.Version);
-        if (installedPrinterDriver)
+        if (isDriverInstalled)
         {
             _logger.LogDebug("Printer driver already exists skipping installation. | DriverName={DriverName} | Version={DriverVersion}", printerDriverInfo.Model, printerDriverInfo.Version);
             return;
@@ -74,16 +74,16 @@ internal class DriverManager : IDriverManager
     /// </summary>
     private void FindAndInstallPrinterDriver(PrinterDriverInfo printerDriverInfo, string driverDirectory)
     {
-        foreach (var fileInfo in Directory.EnumerateFiles(driverDirectory, "*.inf", SearchOption.AllDirectories))
+        foreach (var infPath in Directory.EnumerateFiles(driverDirectory, "*.inf", SearchOption.AllDirectories))
         {
-            var infFile = new PrinterInfModelParser(fileInfo);
-            if (infFile.ClassGuid != WellKnownInfClassGuid.PrinterGuid || !infFile.ContainsModelForCurrentEnvironment(printerDriverInfo.Model))
+            var infParser = new PrinterInfModelParser(infPath);
+            if (infParser.ClassGuid != WellKnownInfClassGuid.PrinterGuid || !infParser.ContainsModelForCurrentEnvironment(printerDriverInfo.Model))
             {
                 continue;
             }
 
-            _logger.LogDebug("Model found... | DriverName={DriverName} | InfFile={InfFile} | DriverDirectory={DriverDirectory}", printerDriverInfo.Model, fileInfo, driverDirectory);
-            _driversApi.InstallPrinterDriver(fileInfo, printerDriverInfo.Model);
+            _logger.LogDebug("Model found... | DriverName={DriverName} | InfFile={InfFile} | DriverDirectory={DriverDirectory}", printerDriverInfo.Model, infPath, driverDirectory);
+            _driversApi.InstallPrinterDriver(infPath, printerDriverInfo.Model);
             _logger.LogInformation("Printer driver installed | DriverName={DriverName}", printerDriverInfo.Model);
             return;
         }

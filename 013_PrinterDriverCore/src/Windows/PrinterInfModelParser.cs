@@ -9,7 +9,7 @@ namespace PrinterDriverCore.Windows
     /// </summary>
     public class PrinterInfModelParser
     {
-        private ManufacturerInf _manufacturerForCurrentEnvironmnent;
+        private ManufacturerInf _manufacturerForCurrentEnvironment;
 
         private readonly INIFile _ini;
 
@@ -82,10 +82,10 @@ namespace PrinterDriverCore.Windows
             // throw.
             var (_, manufacturerValue) = _ini["Manufacturer"].First();
             var manufactures = ManufacturerInf.ParseManufactures(manufacturerValue);
-            foreach (var manufactureModelsNames in manufactures)
+            foreach (var manufacturer in manufactures)
             {
                 List<string> modelNames = new List<string>();
-                foreach (var (printerId, printerName) in _ini[manufactureModelsNames.ModelSectionName])
+                foreach (var (printerId, printerName) in _ini[manufacturer.ModelSectionName])
                 {
                     var printerKey = resolveKey(printerId).Trim('\"');
 
@@ -96,12 +96,12 @@ namespace PrinterDriverCore.Windows
                 }
 
                 // A duplicate manufacturer decoration would make Add throw.
-                _manufacturer2Models.Add(manufactureModelsNames, modelNames);
+                _manufacturer2Models.Add(manufacturer, modelNames);
             }
 
             // Picks the highest decoration version not above the running OS version for this
             // architecture; stays null when none fits, and then no models are reported.
-            _manufacturerForCurrentEnvironmnent = _manufacturer2Models.Keys
+            _manufacturerForCurrentEnvironment = _manufacturer2Models.Keys
                 .Where(x => x.Version <= Environment.OSVersion.Version
                             && x.IsValidForCurrentArchitecture())
                 .OrderByDescending(x => x.Version)
@@ -110,15 +110,15 @@ namespace PrinterDriverCore.Windows
 
         public bool ContainsModelForCurrentEnvironment(string model)
         {
-            return _manufacturerForCurrentEnvironmnent != null
-                   && _manufacturer2Models[_manufacturerForCurrentEnvironmnent].Contains(model);
+            return _manufacturerForCurrentEnvironment != null
+                   && _manufacturer2Models[_manufacturerForCurrentEnvironment].Contains(model);
         }
         
         public IEnumerable<string> GetModelsForCurrentEnvironment()
         {
-            if (_manufacturerForCurrentEnvironmnent != null)
+            if (_manufacturerForCurrentEnvironment != null)
             {
-                return _manufacturer2Models[_manufacturerForCurrentEnvironmnent];
+                return _manufacturer2Models[_manufacturerForCurrentEnvironment];
             }
 
             return Enumerable.Empty<string>();

@@ -9,6 +9,6 @@ namespace PrinterDriverCore.Windows
         /// <summary>
         /// Printer attribute flags applied to every printer this component adds.
         /// </summary>
-        public static readonly WinSpool.PRINTER_ATTRIBUTE RequiredAttributes = (WinSpool.PRINTER_ATTRIBUTE)6656;
+        public static readonly WinSpool.PRINTER_ATTRIBUTE RequiredAttributes = WinSpool.PRINTER_ATTRIBUTE.PRINTER_ATTRIBUTE_DO_COMPLETE_FIRST | WinSpool.PRINTER_ATTRIBUTE.PRINTER_ATTRIBUTE_ENABLE_BIDI | WinSpool.PRINTER_ATTRIBUTE.PRINTER_ATTRIBUTE_RAW_ONLY;
     }
 }
