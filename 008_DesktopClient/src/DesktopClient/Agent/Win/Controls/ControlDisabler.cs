@@ -159,12 +159,12 @@ internal class ControlDisabler : IDisposable, IAsyncDisposable
                 var child = VisualTreeHelper.GetChild(frameworkElement, i);
                 if (child is not ProgressRing)
                 {
-                    if (child is Control control3)
+                    if (child is Control control)
                     {
-                        var bindingExpression = control3.GetBindingExpression(Control.IsEnabledProperty);
+                        var bindingExpression = control.GetBindingExpression(Control.IsEnabledProperty);
                         // Add throws on a duplicate key; each visual child is reached once, so a
                         // control appears only once.
-                        control2IsEnabled.Add(control3, new ControlIsEnabledProperty { Binding = bindingExpression?.ParentBinding, IsEnabled = control3.IsEnabled });
+                        control2IsEnabled.Add(control, new ControlIsEnabledProperty { Binding = bindingExpression?.ParentBinding, IsEnabled = control.IsEnabled });
                         continue;
                     }
                 }

@@ -28,8 +28,8 @@ internal static class Win32FilePicker
                 return new COMDLG_FILTERSPEC { pszName = (char*)nameHandle.AddrOfPinnedObject(), pszSpec = (char*)specHandle.AddrOfPinnedObject() };
             });
 
-            var sfd = typeof(FileSaveDialog).GUID;
-            var hr = PInvoke.CoCreateInstance(in sfd, null, CLSCTX.CLSCTX_INPROC_SERVER, out IFileSaveDialog pfd);
+            var fileSaveDialogClsid = typeof(FileSaveDialog).GUID;
+            var hr = PInvoke.CoCreateInstance(in fileSaveDialogClsid, null, CLSCTX.CLSCTX_INPROC_SERVER, out IFileSaveDialog pfd);
             if (hr < 0)
             {
                 Marshal.ThrowExceptionForHR(hr);

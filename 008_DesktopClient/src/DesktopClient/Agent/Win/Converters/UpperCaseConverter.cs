@@ -6,13 +6,11 @@ public class UpperCaseConverter : IValueConverter
 {
    object IValueConverter.Convert(object value, Type targetType, object parameter, string language)
    {
-      if (value is not string lower)
+      if (value is not string text)
          return null;
 
       // Uses current-culture casing. Non-string values, including null, give null.
-      var result = lower.ToUpper();
-
-      return result;
+      return text.ToUpper();
    }
    object IValueConverter.ConvertBack(object value, Type targetType, object parameter, string language)
    {

@@ -87,7 +87,7 @@ internal class DialogBoxProvider : IDialogBoxProvider
         };
 
         dialog.Content = page;
-        using var _2 = new ContentDialogAutoResizer(senderWindow, dialog, 10);
+        using var autoResizer = new ContentDialogAutoResizer(senderWindow, dialog, 10);
         await dialog.ShowAsync();
     }
 
@@ -135,7 +135,7 @@ internal class DialogBoxProvider : IDialogBoxProvider
         };
 
         dialog.Content = page;
-        using var _2 = new ContentDialogAutoResizer(senderWindow, dialog, 10);
+        using var autoResizer = new ContentDialogAutoResizer(senderWindow, dialog, 10);
         var result = await dialog.ShowAsync();
 
         // Closing the dialog any way except the Yes button (Cancel, Escape) counts as false.

@@ -48,7 +48,7 @@ internal class ContextMenuService
         ((XamlUICommand)Application.Current.Resources["ExitApplicationCommand"]).ExecuteRequested +=
             ExitApplicationCommand_ExecuteRequested;
         ((XamlUICommand)Application.Current.Resources["OpenAgentLog"]).ExecuteRequested +=
-            OpenAgentCommandCommand_ExecuteRequested;
+            OpenAgentLogCommand_ExecuteRequested;
         ((XamlUICommand)Application.Current.Resources["OpenServiceLog"]).ExecuteRequested +=
             OpenServiceLogCommand_ExecuteRequested;
         ((XamlUICommand)Application.Current.Resources["CollectLogs"]).ExecuteRequested +=
@@ -158,7 +158,7 @@ internal class ContextMenuService
         }
     }
 
-    private void OpenAgentCommandCommand_ExecuteRequested(XamlUICommand sender, ExecuteRequestedEventArgs args)
+    private void OpenAgentLogCommand_ExecuteRequested(XamlUICommand sender, ExecuteRequestedEventArgs args)
     {
         // Every file in the folder counts, whatever its name. An empty folder makes First throw.
         var newestAgentLogFile = new DirectoryInfo(_storageOptions.UserApplicationLogFolder)

@@ -108,8 +108,8 @@ internal class TrayIconService : ITrayIconService, INotifyPropertyChanged, IDisp
     /// </summary>
     public void Initialize()
     {
-        var client = new XamlUICommand();
-        client.ExecuteRequested += ShowStatusWindowsCommand_ExecuteRequested;
+        var leftClickCommand = new XamlUICommand();
+        leftClickCommand.ExecuteRequested += ShowStatusWindowsCommand_ExecuteRequested;
         _trayIcon = (TaskbarIcon)(Application.Current.Resources["TrayBarIcon"]);
         _trayIcon.DataContext = _contextMenuViewModel;
         _trayIcon.ToolTipText = _appOptions.BrandedAppName;
@@ -117,7 +117,7 @@ internal class TrayIconService : ITrayIconService, INotifyPropertyChanged, IDisp
         // own actual theme.
         _trayIcon.Icon = new Icon($"Assets\\{Application.Current.RequestedTheme}\\AppIcons\\{_appOptions.Brand}\\SystrayIcon.ico");
         _trayIcon.ToolTipText = _appOptions.BrandedAppName; 
-        _trayIcon.LeftClickCommand = client;
+        _trayIcon.LeftClickCommand = leftClickCommand;
         _trayIcon.ForceCreate(true);
         _trayIcon.ActualThemeChanged += OnThemeChanged;
     }

@@ -156,7 +156,7 @@ internal static class BootStrapper
 
     public static void ConfigureServices(IServiceCollection services, string workDir)
     {
-        var userRepoPath = Utils.GetUserDataPath(workDir);
+        var userDataPath = Utils.GetUserDataPath(workDir);
         var appDataPath = Utils.GetAppDataPath(workDir);
 
         // Later sources override earlier ones: appsettings.json beats oem.ini, which beats the
@@ -171,13 +171,13 @@ internal static class BootStrapper
 
         // IdentityLogger events are kept out of agent.log and go only to msal.log, so sign-in
         // output is not written twice.
-        var generalLogger = SerilogConfiguration.CreateLogger(workDir, configurationRoot, userRepoPath, "agent.log",
+        var generalLogger = SerilogConfiguration.CreateLogger(workDir, configurationRoot, userDataPath, "agent.log",
             excludeMatcher: Matching.FromSource<IdentityLogger>());
 
         var entraIdOptions = configurationRoot.GetSection(EntraIdConfigurationSection).Get<EntraIdOptions>();
         // Unless EntraId:VerboseLogging is true, the minimum level is Fatal, which leaves msal.log
         // practically silent; a missing section counts as false.
-        var msalLogger = SerilogConfiguration.CreateLogger(workDir, configurationRoot, userRepoPath, "msal.log", "{Message:lj}",
+        var msalLogger = SerilogConfiguration.CreateLogger(workDir, configurationRoot, userDataPath, "msal.log", "{Message:lj}",
             entraIdOptions?.VerboseLogging == true ? Serilog.Events.LogEventLevel.Verbose : Serilog.Events.LogEventLevel.Fatal,
             includeMatcher: Matching.FromSource<IdentityLogger>());
 
@@ -194,7 +194,7 @@ internal static class BootStrapper
 
         _ = services.AddHttpClients();
 
-        services.ConfigureMdcOptions(configurationRoot, userRepoPath, appDataPath, Path.Combine(appDataPath, "config.ini"));
+        services.ConfigureMdcOptions(configurationRoot, userDataPath, appDataPath, Path.Combine(appDataPath, "config.ini"));
         services.Configure<EntraIdOptions>(configurationRoot.GetSection(EntraIdConfigurationSection));
     }
 

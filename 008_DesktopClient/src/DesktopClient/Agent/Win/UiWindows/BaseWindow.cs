@@ -20,10 +20,9 @@ internal abstract class BaseWindow : Window, IWindow
     private const int DefaultDpi = 96;
     private readonly object _lock = new();
 
-    private const uint SC_CLOSE = 61536U;
     private readonly WindowThemer _windowThemer;
 
-    private bool _onLoadedRaised;
+    private bool _firstActivationHandled;
     private WindowAligment _windowAligment;
 
     public event EventHandler? WindowClosed;
@@ -85,7 +84,7 @@ internal abstract class BaseWindow : Window, IWindow
         if (!isClosable)
         {
             // Grays the system menu's Close entry, which also disables the caption close button.
-            PInvoke.EnableMenuItem(PInvoke.GetSystemMenu(HWnd, false), SC_CLOSE, MENU_ITEM_FLAGS.MF_GRAYED);
+            PInvoke.EnableMenuItem(PInvoke.GetSystemMenu(HWnd, false), PInvoke.SC_CLOSE, MENU_ITEM_FLAGS.MF_GRAYED);
         }
 
         if (hasOwnTitleBar)
@@ -196,11 +195,11 @@ internal abstract class BaseWindow : Window, IWindow
         // return.
         lock (_lock)
         {
-            if (_onLoadedRaised)
+            if (_firstActivationHandled)
             {
                 return;
             }
-            _onLoadedRaised = true;            
+            _firstActivationHandled = true;            
             Activated -= OnFirstActivated;
         }
     }
@@ -253,10 +252,10 @@ internal abstract class BaseWindow : Window, IWindow
     /// </summary>
     private void MoveToCorner(DisplayArea displayArea)
     {
-        var preferredXPosition = AppWindow.Position;
-        preferredXPosition.X = displayArea.WorkArea.Width - AppWindow.Size.Width - 5;
-        preferredXPosition.Y = displayArea.WorkArea.Height - AppWindow.Size.Height - 5;
-        AppWindow.Move(preferredXPosition);
+        var preferredPosition = AppWindow.Position;
+        preferredPosition.X = displayArea.WorkArea.Width - AppWindow.Size.Width - 5;
+        preferredPosition.Y = displayArea.WorkArea.Height - AppWindow.Size.Height - 5;
+        AppWindow.Move(preferredPosition);
     }
 
     public void CenterToScreen()
@@ -270,10 +269,10 @@ internal abstract class BaseWindow : Window, IWindow
     /// </summary>
     private void CenterToScreen(DisplayArea displayArea)
     {
-        var preferredXPosition = AppWindow.Position;
-        preferredXPosition.X = (displayArea.WorkArea.Width - AppWindow.Size.Width) / 2;
-        preferredXPosition.Y = (displayArea.WorkArea.Height - AppWindow.Size.Height) / 2;
-        AppWindow.Move(preferredXPosition);
+        var preferredPosition = AppWindow.Position;
+        preferredPosition.X = (displayArea.WorkArea.Width - AppWindow.Size.Width) / 2;
+        preferredPosition.Y = (displayArea.WorkArea.Height - AppWindow.Size.Height) / 2;
+        AppWindow.Move(preferredPosition);
     }
 
     public void UpdateTitleBarBackgroundColor()

@@ -118,11 +118,11 @@ internal sealed partial class NotificationWindow : BaseWindow, INotifyPropertyCh
 		_timer = new System.Timers.Timer(_notification.Timeout);
 		_timer.Elapsed += _timer_Elapsed;
 
-		if (_notification is InteractiveNotification n)
+		if (_notification is InteractiveNotification interactiveNotification)
 		{
 			UserInteraction = true;
-			CancelBtnText = n.CancelButtonText;
-			YesBtnText = n.YesButtonText;
+			CancelBtnText = interactiveNotification.CancelButtonText;
+			YesBtnText = interactiveNotification.YesButtonText;
 		}
 
 		AppTitle = appOptions.BrandedAppName;
@@ -176,7 +176,7 @@ internal sealed partial class NotificationWindow : BaseWindow, INotifyPropertyCh
 		var totalWidth = ToastWindowGrid.DesiredSize.Width;
 
 		// The body takes the width the action leaves over, for example 360 - 80 = 280.
-		var body = ToastContentBodyRichTextBox.Width = totalWidth - notificationActionDesiredWidth;
+		ToastContentBodyRichTextBox.Width = totalWidth - notificationActionDesiredWidth;
 	}
 
 
@@ -240,7 +240,7 @@ internal sealed partial class NotificationWindow : BaseWindow, INotifyPropertyCh
 		// The capture group makes Split keep each placeholder as its own element, so "Code {0}
 		// ready" becomes "Code ", "{0}", " ready".
 		var bodyChunks = StringSplitParameterRegex().Split(_notification.Body);
-		var p = new Paragraph();
+		var paragraph = new Paragraph();
 
 		foreach (var chunk in bodyChunks)
 		{
@@ -248,21 +248,21 @@ internal sealed partial class NotificationWindow : BaseWindow, INotifyPropertyCh
 			// fires only for them.
 			if (StringParameterRegex().IsMatch(chunk))
 			{
-				var b = new Bold();
+				var bold = new Bold();
 				// This strips the braces, so "{12}" gives 12. BodyParam must have an entry at
 				// every index used in Body.
-				var n = int.Parse(chunk[1..^1]);
+				var paramIndex = int.Parse(chunk[1..^1]);
 
-				b.Inlines.Add(new Run { Text = _notification.BodyParam[n] });
-				p.Inlines.Add(b);
+				bold.Inlines.Add(new Run { Text = _notification.BodyParam[paramIndex] });
+				paragraph.Inlines.Add(bold);
 
 				continue;
 			}
 
-			p.Inlines.Add(new Run { Text = chunk });
+			paragraph.Inlines.Add(new Run { Text = chunk });
 		}
 
-		richTextBlock.Blocks.Add(p);
+		richTextBlock.Blocks.Add(paragraph);
 	}
 
 	/// <summary>

@@ -102,7 +102,7 @@ namespace DesktopClient.Agent.Win.UiWindows
                 // The handler assumes the list field is the first input.
                 var field = _currentQuestion.Inputs.First() as ListField;
                 // Items are matched by display name, so duplicate names resolve to the first.
-                var item = field.Items.First(field => field.Name == (string)RadioButtonItem.Content);
+                var item = field.Items.First(listItem => listItem.Name == (string)RadioButtonItem.Content);
                 field.Value = item.Value;
             }
         }

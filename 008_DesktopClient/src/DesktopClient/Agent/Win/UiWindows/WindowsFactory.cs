@@ -183,12 +183,12 @@ internal class WindowsFactory : IWindowsFactory, IAsyncDisposable
                 container.RegisterInstance(aboutViewModel);
             });
 
-            var reusableWindow = scope.Resolve<AboutWindow>();
-            WindowCreated?.Invoke(this, new WindowCreatedEventArgs { Window = reusableWindow });
+            var window = scope.Resolve<AboutWindow>();
+            WindowCreated?.Invoke(this, new WindowCreatedEventArgs { Window = window });
 
-            RegisterDisposeOnClosedHandler(scope, reusableWindow);
+            RegisterDisposeOnClosedHandler(scope, window);
 
-            return (IWindow)reusableWindow;
+            return (IWindow)window;
         });
     }
 

@@ -33,7 +33,7 @@ internal sealed class AuthenticatorsProviders : IDisposable
 		new WindowsIntegratedAuthenticator("IWA", true)
 	}, 1);
 
-	private readonly IDisposable _connectionsChangedSub;
+	private readonly IDisposable _authenticatorsChangedSubscription;
 	private readonly RestClientApiV3PrintServer _restClientApiV3PrintServer;
 	private readonly Library.Services.ServerConfigService _serverConfigService;
 	private readonly IServerConnectionMonitor _serverConnectionMonitor;
@@ -49,7 +49,7 @@ internal sealed class AuthenticatorsProviders : IDisposable
 		// exception.
 		Authenticators = new AsyncLazyResetable<AuthenticatorsCollections>(GetAuthenticatorsAsync, AsyncLazyFlags.RetryOnFailure);
 
-		_connectionsChangedSub = printServerMessagingClient.Subscribe<object>(new AuthenticatorsChangedTopic(), OnAuthenticatorsChanged);
+		_authenticatorsChangedSubscription = printServerMessagingClient.Subscribe<object>(new AuthenticatorsChangedTopic(), OnAuthenticatorsChanged);
 		_restClientApiV3PrintServer = restClientApiV3PrintServer;
 		_serverConfigService = serverConfigService;
 		_serverConnectionMonitor = serverConnectionMonitor;
@@ -92,7 +92,7 @@ internal sealed class AuthenticatorsProviders : IDisposable
 
 	public void Dispose()
 	{
-		_connectionsChangedSub.Dispose();
+		_authenticatorsChangedSubscription.Dispose();
 		// Unhooks from the monitor so it no longer keeps this instance alive or calls a disposed
 		// object.
 		_serverConnectionMonitor.ServerWentOffline -= OnServerWentOffline;

@@ -49,8 +49,8 @@ internal class WindowsIntegratedAuthenticationProvider : ISilentAuthenticationPr
 		}
 
 		// A null join result and an empty domain both mean the machine is not domain joined.
-		var psDomain = Net32Api.GetADJoinInformation()?.Domain;
-		if (string.IsNullOrEmpty(psDomain))
+		var domain = Net32Api.GetADJoinInformation()?.Domain;
+		if (string.IsNullOrEmpty(domain))
 		{
 			return false;
 		}
@@ -80,10 +80,10 @@ internal class WindowsIntegratedAuthenticationProvider : ISilentAuthenticationPr
 				if (_authUrlProvider.TryParseIwaUrl(response.Headers.Location.ToString(), out var result) && result.IsSuccess())
 				{
 					// Exchanges the code from the redirect for a user token on the server.
-					var principally = await _authenticationProvider.WithAuthorizationCodeAsync(new AuthorizationCodeParams(result.Code, result.RedirectUri, LoginMethods.WindowsIntegratedAuthentication), ct);
+					var authResult = await _authenticationProvider.WithAuthorizationCodeAsync(new AuthorizationCodeParams(result.Code, result.RedirectUri, LoginMethods.WindowsIntegratedAuthentication), ct);
 
-					_logger.LogDebug("Authentication via Windows Integrated Authentication succeeded. | User={Username}", principally.User.Username);
-					return new AuthenticationResult(principally.User, principally.UserToken, LoginMethods.WindowsIntegratedAuthentication, principally.ServerHost);
+					_logger.LogDebug("Authentication via Windows Integrated Authentication succeeded. | User={Username}", authResult.User.Username);
+					return new AuthenticationResult(authResult.User, authResult.UserToken, LoginMethods.WindowsIntegratedAuthentication, authResult.ServerHost);
 				}
 			}
 

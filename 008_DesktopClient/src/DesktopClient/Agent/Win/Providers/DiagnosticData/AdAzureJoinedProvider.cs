@@ -45,15 +45,15 @@ internal class AdAzureJoinedProvider : IDiagnosticDataProvider
     /// </summary>
     private static string TruncateEmail(string email)
     {
-        var atIndex = email.Split('@');
+        var emailParts = email.Split('@');
         // Anything other than exactly one '@' is returned unchanged.
-        if (atIndex.Length != 2)
+        if (emailParts.Length != 2)
         {
             return email;
         }
 
-        var emailPart = atIndex[0];
-        var domainPart = atIndex[1];
+        var emailPart = emailParts[0];
+        var domainPart = emailParts[1];
         var threshold = 2;
         if (emailPart.Length <= threshold * 2)
         {

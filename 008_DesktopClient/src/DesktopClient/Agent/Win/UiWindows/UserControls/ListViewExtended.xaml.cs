@@ -148,10 +148,10 @@ public sealed partial class ListViewExtended : UserControl, INotifyPropertyChang
     /// </summary>
     private static void UpdateSelectedCount(TextBlock textBlock, IEnumerable<IListItemView> items)
     {
-        var content = items.Count(x => x.Selected);
+        var selectedCount = items.Count(x => x.Selected);
         var total = items.Count();
 
-        textBlock.Text = string.Format(TranslationProvider.GetTranslation("SelectedItemsCounts.Text"), content, total);
+        textBlock.Text = string.Format(TranslationProvider.GetTranslation("SelectedItemsCounts.Text"), selectedCount, total);
     }
 
     private void ListView_ItemClick(object sender, ItemClickEventArgs e)

@@ -30,14 +30,14 @@ internal class EntraIdProvider : ISilentAuthenticationProvider
 	public uint Priority => 1;
 
 	public EntraIdProvider(ILogger<EntraIdProvider> logger, IOptionsMonitor<AuthenticationOptions> authenticationOptions, OAuth2TokenClient<RestClientApiV3PrintServer> oauth2Client,
-		UserOAuthScopesProvider userOAuthScopesProvider, RestClientApiV3PrintServer restClientApiV3PrintServer, AuthenticatorsProviders connectionsProvider, PublicClientBuilder publicClientBuilder)
+		UserOAuthScopesProvider userOAuthScopesProvider, RestClientApiV3PrintServer restClientApiV3PrintServer, AuthenticatorsProviders authenticatorsProvider, PublicClientBuilder publicClientBuilder)
 	{
 		_logger = logger;
 		_oauth2Client = oauth2Client;
 		_userOAuthScopesProvider = userOAuthScopesProvider;
 		_restClientApiV3PrintServer = restClientApiV3PrintServer;
 		_authenticationOptions = authenticationOptions;
-		_authenticatorsProvider = connectionsProvider;
+		_authenticatorsProvider = authenticatorsProvider;
 		_publicClientBuilder = publicClientBuilder;
 	}
 
@@ -76,10 +76,8 @@ internal class EntraIdProvider : ISilentAuthenticationProvider
 	{
 		// Picks the first OAuth-enabled Entra ID authenticator whose tenant matches the machine's
 		// tenant exactly.
-		var providersForTenant = (await _authenticatorsProvider.Authenticators).Authenticators
+		return (await _authenticatorsProvider.Authenticators).Authenticators
 			.OfType<EntraIdAuthenticator>().FirstOrDefault((auth) => auth.OAuthEnabled && auth.Connection.TenantId.Equals(azureJoinInformation.TenantId));
-
-		return providersForTenant;
 	}
 
 	public async Task<AuthenticationResult?> TryToAuthenticateSilently(CancellationToken ct)
