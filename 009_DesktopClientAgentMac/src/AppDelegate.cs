@@ -134,9 +134,9 @@ namespace DesktopClient.Agent.Mac
                 // Reached only after InitializeServices has succeeded, so ServiceProvider is set
                 // at this point.
                 IDialogBoxProvider dialogBoxProvider = ServiceProvider.GetService<IDialogBoxProvider>();
-                ITranslationProvider executingApplicationTranslation = ServiceProvider.GetService<ITranslationProvider>()!;
+                ITranslationProvider translationProvider = ServiceProvider.GetService<ITranslationProvider>()!;
 
-                string content = executingApplicationTranslation.GetTranslation("Errors.AppIsAlreadyRunning");
+                string content = translationProvider.GetTranslation("Errors.AppIsAlreadyRunning");
                 await dialogBoxProvider.ShowMessageDialogAsync(content, "", DialogBoxType.Info);
 
                 // Exits with -1 once the user has dismissed the dialog, so the core service is

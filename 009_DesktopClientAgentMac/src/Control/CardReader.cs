@@ -24,8 +24,7 @@ internal class CardReader
             case (char)0x0003:
                 // Terminators count only when they arrive fast after a collected character, so a
                 // typed Enter or Ctrl+C after a pause is ignored; Value is kept, not cleared.
-                var result = (this.Value.Length > 0 && isFastWrite) ? KeyUpResult.Finished : KeyUpResult.Ignored;
-                return result;
+                return (this.Value.Length > 0 && isFastWrite) ? KeyUpResult.Finished : KeyUpResult.Ignored;
             default:
                 if (keyCode < 0x20)
                     return KeyUpResult.Ignored;

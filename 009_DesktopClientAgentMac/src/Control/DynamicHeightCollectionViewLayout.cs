@@ -77,11 +77,11 @@ internal class DynamicHeightCollectionViewLayout<ItemController, ItemDataType>: 
         var numberOfItems = collection.GetNumberOfItems(section);
         for (int index = 0; index < numberOfItems; index++)
         {
-            var dynamicHeightItem = NSIndexPath.FromItemSection(index, section);
+            var indexPath = NSIndexPath.FromItemSection(index, section);
             NSCollectionViewLayoutAttributes layoutAttributes = 
-                NSCollectionViewLayoutAttributes.CreateForItem(dynamicHeightItem);
+                NSCollectionViewLayoutAttributes.CreateForItem(indexPath);
 
-            nfloat currentItemHeight = CalculateDynamicHeight(dynamicHeightItem).Height;
+            nfloat currentItemHeight = CalculateDynamicHeight(indexPath).Height;
 
             layoutAttributes.Frame = new CGRect(ItemLeftPadding, currentOrigin, itemWidth, currentItemHeight);
             _cache.Add(layoutAttributes);

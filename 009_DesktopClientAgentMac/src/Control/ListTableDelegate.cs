@@ -50,10 +50,10 @@ public abstract class ListTableDelegate<ItemType, SearchArguments> : NSTableView
         {
             TableView.AllowsEmptySelection = false;
         }
-        var p = (int)TableView.SelectedRow;
+        var selectedRow = (int)TableView.SelectedRow;
         // SelectedRow is -1 with no selection; ElementAtOrDefault then yields default instead of
         // throwing.
-        _onItemSelected?.Invoke(DataSource.Data.ElementAtOrDefault(p));
+        _onItemSelected?.Invoke(DataSource.Data.ElementAtOrDefault(selectedRow));
     }
 
     public override NSTableRowView CoreGetRowView(NSTableView tableView, nint row)

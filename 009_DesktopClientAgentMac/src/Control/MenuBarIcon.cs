@@ -157,7 +157,7 @@ internal class MenuBarIcon : ITrayIconService
         // in full screen; a notification is shown instead of a popover.
         if (statusBarIcon.Button.Window.Frame.Y.AlmostEqualTo(NSScreen.MainScreen.Frame.Height) && oldView == null)
         {
-            UserFullScreen();
+            ShowFullScreenNotification();
         }
         else
         {
@@ -165,10 +165,10 @@ internal class MenuBarIcon : ITrayIconService
         }
     }
 
-    public void DisplayPopover(NSViewController view)
+    public void DisplayPopover(NSViewController controller)
     {
-        statusBarPopover.ContentViewController = view;
-        statusBarPopover.ContentSize = view.View.Frame.Size;
+        statusBarPopover.ContentViewController = controller;
+        statusBarPopover.ContentSize = controller.View.Frame.Size;
         statusBarPopover.Show(statusBarIcon.Button.Bounds, statusBarIcon.Button, NSRectEdge.MinYEdge);
         statusBarPopover.AccessibilityFrontmost = true;
     }
@@ -213,7 +213,7 @@ internal class MenuBarIcon : ITrayIconService
         }
     }
 
-    private static void UserFullScreen()
+    private static void ShowFullScreenNotification()
     {
         var jobNotification = new NSUserNotification();
 

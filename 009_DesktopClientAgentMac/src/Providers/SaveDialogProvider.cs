@@ -31,10 +31,10 @@ public class SaveDialogProvider : ISaveDialogProvider
 
             // The sheet-less Begin is asynchronous, and every path through this handler must Set
             // the event, or the awaiting caller hangs.
-            nsSavePanel.Begin(onCompleted =>
+            nsSavePanel.Begin(result =>
             {
                 // Cancel or any non-OK result leaves file null.
-                if (onCompleted != (nint)(int)NSPanelButtonType.Ok)
+                if (result != (nint)(int)NSPanelButtonType.Ok)
                 {
                     manualResetEvent.Set();
                     return;

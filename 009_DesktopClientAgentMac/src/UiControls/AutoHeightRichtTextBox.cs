@@ -82,8 +82,6 @@ public class AutoHeightRichtTextBox : NSTextView
 
         // Forces layout first, otherwise the used rect can reflect stale or partial layout.
         layoutManager.EnsureLayoutForTextContainer(textContainer);
-        var size = layoutManager.GetUsedRect(textContainer).Size;
-
-        return size;
+        return layoutManager.GetUsedRect(textContainer).Size;
     }
 }

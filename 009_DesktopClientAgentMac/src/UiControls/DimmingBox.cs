@@ -130,9 +130,9 @@ public class DimmingBox : NSBox {
         if (string.Equals(forKey, nameof(Hidden), StringComparison.InvariantCultureIgnoreCase) && !Hidden) {
             if (_stopWatch.IsRunning) {
                 _stopWatch.Stop();
-                TimeSpan elapsedTime = s_minimumDimmingTime - _stopWatch.Elapsed;
-                if (elapsedTime.TotalMilliseconds > 0) {
-                    Thread.Sleep(elapsedTime);
+                TimeSpan remainingTime = s_minimumDimmingTime - _stopWatch.Elapsed;
+                if (remainingTime.TotalMilliseconds > 0) {
+                    Thread.Sleep(remainingTime);
                 }
             }
         }

@@ -69,8 +69,8 @@ public class GrayRowView : NSTableRowView {
         path.Fill();
     }
     private void UpdateTextColor(NSView view) {
-        string colors = Utils.IsDarkAppearance() ? "Dark" : "Light";
-        if (!Colors.TryGetValue(colors, out var selectedColors)) {
+        string appearanceName = Utils.IsDarkAppearance() ? "Dark" : "Light";
+        if (!Colors.TryGetValue(appearanceName, out var selectedColors)) {
             // Default to the first item
             selectedColors = Colors.First().Value;
         }

@@ -29,7 +29,7 @@ internal class SignInWithButton : NSButton
     private NSColor _defaultColor;
     private NSImageView _logoView;
 
-    public SignInWithButton(NativeHandle objCRuntime) : base(objCRuntime)
+    public SignInWithButton(NativeHandle handle) : base(handle)
     {
         WantsLayer = true;
         Layer.CornerRadius = 7;

@@ -14,13 +14,13 @@ namespace DesktopClient.Agent.Mac.UiControls;
 [Register(nameof(WrappingStackView))]
 public class WrappingStackView : NSStackView
 {
-    private readonly NSLayoutConstraint _heightAnchor;
-    private readonly NSLayoutConstraint _widthAnchor;
+    private readonly NSLayoutConstraint _heightConstraint;
+    private readonly NSLayoutConstraint _widthConstraint;
 
     public WrappingStackView()
     {
-        _heightAnchor = HeightAnchor.ConstraintEqualTo(0);
-        _widthAnchor = WidthAnchor.ConstraintEqualTo(0);
+        _heightConstraint = HeightAnchor.ConstraintEqualTo(0);
+        _widthConstraint = WidthAnchor.ConstraintEqualTo(0);
     }
 
     public WrappingStackView(NSCoder coder) : base(coder)
@@ -29,8 +29,8 @@ public class WrappingStackView : NSStackView
 
     public WrappingStackView(CGRect frameRect) : base(frameRect)
     {
-        _heightAnchor = HeightAnchor.ConstraintEqualTo(0);
-        _widthAnchor = WidthAnchor.ConstraintEqualTo(0);
+        _heightConstraint = HeightAnchor.ConstraintEqualTo(0);
+        _widthConstraint = WidthAnchor.ConstraintEqualTo(0);
     }
 
     protected WrappingStackView(NSObjectFlag t) : base(t)
@@ -43,8 +43,8 @@ public class WrappingStackView : NSStackView
     /// </summary>
     protected internal WrappingStackView(NativeHandle handle) : base(handle)
     {
-        _heightAnchor = HeightAnchor.ConstraintEqualTo(0);
-        _widthAnchor = WidthAnchor.ConstraintEqualTo(0);
+        _heightConstraint = HeightAnchor.ConstraintEqualTo(0);
+        _widthConstraint = WidthAnchor.ConstraintEqualTo(0);
     }
 
     public override bool IsFlipped => true;
@@ -62,7 +62,7 @@ public class WrappingStackView : NSStackView
     {
         nfloat cursorX = 0f;
         nfloat cursorY = 0;
-        nfloat nextY = 0;
+        nfloat rowHeight = 0;
 
         var viewWidth = Frame.Width;
 
@@ -85,22 +85,22 @@ public class WrappingStackView : NSStackView
             if (cursorX + view.Frame.Width > viewWidth)
             {
                 cursorX = 0;
-                cursorY += nextY + Spacing;
-                nextY = 0;
+                cursorY += rowHeight + Spacing;
+                rowHeight = 0;
             }
 
             view.SetFrameOrigin(new CGPoint(cursorX, cursorY));
-            nextY = (nfloat)Math.Max(view.Frame.Height, nextY);
+            rowHeight = (nfloat)Math.Max(view.Frame.Height, rowHeight);
             cursorX += finalWidth + Spacing;
         }
 
         // Total height is the last row's y plus its tallest view; it is applied through the height
         // constraint.
-        var frame = new CGSize(Frame.Width, cursorY + nextY);
-        if (!frame.Equals(Frame))
+        var contentSize = new CGSize(Frame.Width, cursorY + rowHeight);
+        if (!contentSize.Equals(Frame))
         {
-            _heightAnchor.Constant = frame.Height;
-            _heightAnchor.Active = true;
+            _heightConstraint.Constant = contentSize.Height;
+            _heightConstraint.Active = true;
         }
     }
 
@@ -111,7 +111,7 @@ public class WrappingStackView : NSStackView
     {
         nfloat cursorX = 0f;
         nfloat cursorY = 0;
-        nfloat nextX = 0;
+        nfloat columnWidth = 0;
 
         var viewHeight = Frame.Height;
 
@@ -125,20 +125,20 @@ public class WrappingStackView : NSStackView
             if (cursorY + view.Frame.Height > viewHeight)
             {
                 cursorY = 0;
-                cursorX += nextX + Spacing;
-                nextX = 0;
+                cursorX += columnWidth + Spacing;
+                columnWidth = 0;
             }
 
             view.SetFrameOrigin(new CGPoint(cursorX, cursorY));
-            nextX = (nfloat)Math.Max(view.Frame.Width, nextX);
+            columnWidth = (nfloat)Math.Max(view.Frame.Width, columnWidth);
             cursorY += view.Frame.Height + Spacing;
         }
 
-        var frame = new CGSize(cursorX + nextX, Frame.Height);
-        if (!frame.Equals(Frame))
+        var contentSize = new CGSize(cursorX + columnWidth, Frame.Height);
+        if (!contentSize.Equals(Frame))
         {
-            _widthAnchor.Constant = frame.Width;
-            _widthAnchor.Active = true;
+            _widthConstraint.Constant = contentSize.Width;
+            _widthConstraint.Active = true;
         }
     }
 

@@ -34,12 +34,12 @@ public sealed class JobInteractionViewModel : ViewModel<Library.ViewModels.JobIn
     public AccountListDataSource AccountListDataSource => new (BaseModel.AccountListDataSource);
 
     public JobInteractionViewModel(
-        Func<JobInteractionViewModel, LocalizationsJobInteractionModel> localizationsJobInteractionModel, 
+        Func<JobInteractionViewModel, LocalizationsJobInteractionModel> createLocalizations, 
         LocalizationsJobDetailsModel localizationsJobDetailsModel,
         Library.ViewModels.JobInteractionViewModel baseViewModel
     ) : base(baseViewModel)
     {
-        Localizations = localizationsJobInteractionModel(this);
+        Localizations = createLocalizations(this);
         _localizationsJobDetailsModel = localizationsJobDetailsModel;
         
         // The localized texts depend on the job list, so they are refreshed after each processing

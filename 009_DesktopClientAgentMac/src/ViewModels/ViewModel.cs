@@ -134,11 +134,11 @@ public class ViewModel<T> : NSObject, INotifyPropertyChanged, INotifyPropertyCha
     /// <summary>
     /// Will-change must come before the assignment so observers can read the old value.
     /// </summary>
-    protected void SetValue<PropertyType>(ref PropertyType propertyType, PropertyType value, [CallerMemberName] string? propertyName = null)
+    protected void SetValue<PropertyType>(ref PropertyType field, PropertyType value, [CallerMemberName] string? propertyName = null)
     {
         WillChangeValue(propertyName!);
 
-        propertyType = value;
+        field = value;
 
         DidChangeValue(propertyName!);
     }
@@ -147,11 +147,11 @@ public class ViewModel<T> : NSObject, INotifyPropertyChanged, INotifyPropertyCha
     /// Announces only the listed keys; the property being assigned is not added unless it is
     /// listed.
     /// </summary>
-    protected void SetValue<PropertyType>(ref PropertyType propertyType, PropertyType value, params string[] affectedProperties)
+    protected void SetValue<PropertyType>(ref PropertyType field, PropertyType value, params string[] affectedProperties)
     {
         WillChangeValue(affectedProperties);
 
-        propertyType = value;
+        field = value;
 
         DidChangeValue(affectedProperties);
     }

@@ -186,12 +186,12 @@ class WindowFactory : IWindowsFactory
     /// </summary>
     private void RegisterDisposeOnClosedHandler(ILifetimeScope scope, IWindow window)
     {
-        void DisposeSelf(object? sender, EventArgs e)
+        void DisposeScopeOnClosed(object? sender, EventArgs e)
         {
-            window.WindowClosed -= DisposeSelf;
+            window.WindowClosed -= DisposeScopeOnClosed;
             scope.Dispose();
         }
 
-        window.WindowClosed += DisposeSelf;
+        window.WindowClosed += DisposeScopeOnClosed;
     }
 }

@@ -45,23 +45,21 @@ public class Model : NSObject
             return;
         }
 
-        var parts = notification.Body;
-
         // The capture group keeps the {n} tokens in the split result. "Job {0} on {1}" splits into
         // "Job ", "{0}", " on ", "{1}", "".
-        var replacements = System.Text.RegularExpressions.Regex.Split(
-            parts, BODY_PARAM_PATTERN, System.Text.RegularExpressions.RegexOptions.None, TimeSpan.FromMilliseconds(500));
+        var parts = System.Text.RegularExpressions.Regex.Split(
+            notification.Body, BODY_PARAM_PATTERN, System.Text.RegularExpressions.RegexOptions.None, TimeSpan.FromMilliseconds(500));
 
-        var pPatch = new List<NSRange>();
+        var paramRanges = new List<NSRange>();
 
         var body = new System.Text.StringBuilder();
-        foreach (var it in replacements)
+        foreach (var part in parts)
         {
-            if (System.Text.RegularExpressions.Regex.IsMatch(it, BODY_PARAM_PATTERN))
+            if (System.Text.RegularExpressions.Regex.IsMatch(part, BODY_PARAM_PATTERN))
             {
                 // The braces are stripped: "{12}" gives 12. The number indexes BodyParam, so it
                 // must be in range.
-                var paramPosition = int.Parse(it.Substring(1, it.Length - 2));
+                var paramPosition = int.Parse(part.Substring(1, part.Length - 2));
 
                 // The range starts at the current built length, so it points at the substituted
                 // text, not at the {n} token.
@@ -70,12 +68,12 @@ public class Model : NSObject
                 // Add the parameter
                 var param = notification.BodyParam[paramPosition];
                 body.Append(param);
-                pPatch.Add(new NSRange(paraRangeOffset, param.Length));
+                paramRanges.Add(new NSRange(paraRangeOffset, param.Length));
             }
             else
             {
                 // Add the rest of the body
-                body.Append(it);
+                body.Append(part);
             }
         }
 
@@ -86,16 +84,16 @@ public class Model : NSObject
         };
 
         // The body uses the label color, so it adapts to light and dark mode.
-        var mString = new NSMutableAttributedString(new NSAttributedString(body.ToString(), foregroundColor:NSColor.Label, paragraphStyle:paragraphStyle));
-        var boldStyle = NSFont.BoldSystemFontOfSize(12);
-        var attrs = new NSDictionary<NSString, NSObject>(NSStringAttributeKey.Font, boldStyle);
+        var attributedBody = new NSMutableAttributedString(new NSAttributedString(body.ToString(), foregroundColor:NSColor.Label, paragraphStyle:paragraphStyle));
+        var boldFont = NSFont.BoldSystemFontOfSize(12);
+        var attrs = new NSDictionary<NSString, NSObject>(NSStringAttributeKey.Font, boldFont);
         // Only the substituted parameters are set in bold 12pt.
-        foreach (NSRange range in pPatch)
+        foreach (NSRange range in paramRanges)
         {
-            mString.AddAttributes(attrs, range);
+            attributedBody.AddAttributes(attrs, range);
         }
 
-        Body = mString;
+        Body = attributedBody;
     }
 
     [Export("Title")]

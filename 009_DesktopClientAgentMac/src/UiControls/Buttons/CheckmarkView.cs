@@ -137,8 +137,7 @@ public class CheckmarkView : NSView
 		CABasicAnimation animation = CABasicAnimation.FromKeyPath("strokeEnd");
 		animation.From = NSNumber.FromNFloat(fromValue);
 		animation.Duration = AnimationDuration;
-		CAMediaTimingFunction timingFunction = ((this.AnimationCurve != 0) ? CAMediaTimingFunction.FromName(CAMediaTimingFunction.EaseInEaseOut) : CAMediaTimingFunction.FromName(CAMediaTimingFunction.Linear));
-		animation.TimingFunction = timingFunction;
+		animation.TimingFunction = ((this.AnimationCurve != AnimationCurve.Linear) ? CAMediaTimingFunction.FromName(CAMediaTimingFunction.EaseInEaseOut) : CAMediaTimingFunction.FromName(CAMediaTimingFunction.Linear));
 		// The model value is set to the final value so the layer stays there once the animation is
 		// removed.
 		_checkmarkLayer.StrokeEnd = toValue;
@@ -157,8 +156,7 @@ public class CheckmarkView : NSView
 		animation.RemovedOnCompletion = false;
 		animation.From = NSNumber.FromNFloat(fromValue);
 		animation.Duration = AnimationDuration;
-		CAMediaTimingFunction timingFunction = ((this.AnimationCurve != 0) ? CAMediaTimingFunction.FromName(CAMediaTimingFunction.EaseInEaseOut) : CAMediaTimingFunction.FromName(CAMediaTimingFunction.Linear));
-		animation.TimingFunction = timingFunction;
+		animation.TimingFunction = ((this.AnimationCurve != AnimationCurve.Linear) ? CAMediaTimingFunction.FromName(CAMediaTimingFunction.EaseInEaseOut) : CAMediaTimingFunction.FromName(CAMediaTimingFunction.Linear));
 		_circleLayer.StrokeEnd = toValue;
 		_circleLayer.AddAnimation(animation, null);
 		CATransaction.Commit();

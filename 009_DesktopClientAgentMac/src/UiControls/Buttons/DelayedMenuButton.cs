@@ -34,8 +34,8 @@ internal class DelayedMenuButton : NSButton
 
         // The action is saved and restored around base.MouseDown, so any change made during
         // tracking is undone.
-        var nextAction = Action;
+        var savedAction = Action;
         base.MouseDown(theEvent);
-        Action = nextAction;
+        Action = savedAction;
     }
 }

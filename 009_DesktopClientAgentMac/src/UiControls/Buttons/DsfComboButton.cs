@@ -132,8 +132,8 @@ namespace DesktopClient.Agent.Mac.UiControls.Buttons
         {
             get
             {
-                // Stored as an int so Rebuild can branch on 0 for Split and anything else for
-                // Unified.
+                // Stored as an int; Rebuild builds the split control for Split and the unified
+                // button for any other value.
                 return (ComboButtonStyle)this.style;
             }
 
@@ -229,7 +229,7 @@ namespace DesktopClient.Agent.Mac.UiControls.Buttons
                 v.RemoveFromSuperview();
             });
 
-            if (this.style == 0)
+            if (this.Style == ComboButtonStyle.Split)
             {
                 this.ConfigureSplit();
             }
@@ -246,7 +246,7 @@ namespace DesktopClient.Agent.Mac.UiControls.Buttons
 
         private void ConfigureSplit()
         {
-            NSSegmentedControl sc = new NSSegmentedControl()
+            NSSegmentedControl segmentedControl = new NSSegmentedControl()
             {
                 WantsLayer = true,
                 TrackingMode = NSSegmentSwitchTracking.SelectAny,
@@ -257,81 +257,81 @@ namespace DesktopClient.Agent.Mac.UiControls.Buttons
                 Font = NSFont.SystemFontOfSize(NSFont.SystemFontSizeForControlSize(this.ControlSize)),
             };
 
-            sc.SetImage(this.Image, 0);
-            sc.SetImageScaling(NSImageScaling.ProportionallyDown, 0);
-            sc.SetLabel(this.Title, 0);
-            sc.SetImage(this.GetArrowImage(), 1);
-            sc.SetAlignment(NSTextAlignment.Justified, 0);
+            segmentedControl.SetImage(this.Image, 0);
+            segmentedControl.SetImageScaling(NSImageScaling.ProportionallyDown, 0);
+            segmentedControl.SetLabel(this.Title, 0);
+            segmentedControl.SetImage(this.GetArrowImage(), 1);
+            segmentedControl.SetAlignment(NSTextAlignment.Justified, 0);
             // The tag marks segment 1 as the menu segment.
-            sc.SetTag(1, 1);
-            sc.SetMenu(this.Menu, 1);
+            segmentedControl.SetTag(1, 1);
+            segmentedControl.SetMenu(this.Menu, 1);
 
             // Selecting both segments makes the pair draw with the accent bezel; SelectedSegment
             // is then set to 0 so a later click reports the segment actually pressed.
-            sc.SelectSegment(0);
-            sc.SelectSegment(1);
-            sc.SelectedSegment = 0;
-            sc.SelectedSegmentBezelColor = NSColor.ControlAccent;
+            segmentedControl.SelectSegment(0);
+            segmentedControl.SelectSegment(1);
+            segmentedControl.SelectedSegment = 0;
+            segmentedControl.SelectedSegmentBezelColor = NSColor.ControlAccent;
             // The arrow segment is 1.3 times the system font size, capped at 16 points; for a 13
             // point regular font that is 16.9, so it becomes 16.
-            sc.SetWidth(Math.Min(16, NSFont.SystemFontSizeForControlSize(this.ControlSize) * 1.3f), 1);
+            segmentedControl.SetWidth(Math.Min(16, NSFont.SystemFontSizeForControlSize(this.ControlSize) * 1.3f), 1);
 
-            sc.Activated += (sender, e) =>
+            segmentedControl.Activated += (sender, e) =>
             {
-                this.OnSegmentedSelect(sc);
+                this.OnSegmentedSelect(segmentedControl);
             };
 
-            this.AddSubview(sc);
+            this.AddSubview(segmentedControl);
             // Pins the child to all four edges so the combo button takes the child's size.
-            this.AddConstraints(NSLayoutConstraint.FromVisualFormat("H:|[sc]|", 0, null, NSDictionary.FromObjectsAndKeys(new[] { sc }, new[] { "sc" })));
-            this.AddConstraints(NSLayoutConstraint.FromVisualFormat("V:|[sc]|", 0, null, NSDictionary.FromObjectsAndKeys(new[] { sc }, new[] { "sc" })));
+            this.AddConstraints(NSLayoutConstraint.FromVisualFormat("H:|[sc]|", 0, null, NSDictionary.FromObjectsAndKeys(new[] { segmentedControl }, new[] { "sc" })));
+            this.AddConstraints(NSLayoutConstraint.FromVisualFormat("V:|[sc]|", 0, null, NSDictionary.FromObjectsAndKeys(new[] { segmentedControl }, new[] { "sc" })));
 
-            this.segmented = sc;
+            this.segmented = segmentedControl;
         }
 
         private void ConfigureUnified()
         {
-            NSCellImagePosition pos;
+            NSCellImagePosition imagePosition;
             if (string.IsNullOrEmpty(this.Title))
             {
-                pos = NSCellImagePosition.ImageOnly;
+                imagePosition = NSCellImagePosition.ImageOnly;
             }
             else if (this.Image != null)
             {
-                pos = NSCellImagePosition.ImageLeading;
+                imagePosition = NSCellImagePosition.ImageLeading;
             }
             else
             {
-                pos = NSCellImagePosition.NoImage;
+                imagePosition = NSCellImagePosition.NoImage;
             }
-            DelayedMenuButton db = new DelayedMenuButton()
+            DelayedMenuButton button = new DelayedMenuButton()
             {
                 WantsLayer = true,
                 TranslatesAutoresizingMaskIntoConstraints = false,
                 Bordered = true,
                 Title = this.Title,
                 Image = this.Image,
-                ImagePosition = pos,
+                ImagePosition = imagePosition,
                 ImageScaling = this.ImageScaling,
                 ControlSize = this.ControlSize,
                 Enabled = this.Enabled
             };
 
-            db.SetButtonType(NSButtonType.MomentaryPushIn);
-            db.DelayedMenu = this.Menu;
-            db.Font = NSFont.SystemFontOfSize(NSFont.SystemFontSizeForControlSize(this.ControlSize));
+            button.SetButtonType(NSButtonType.MomentaryPushIn);
+            button.DelayedMenu = this.Menu;
+            button.Font = NSFont.SystemFontOfSize(NSFont.SystemFontSizeForControlSize(this.ControlSize));
 
 
-            db.Activated += (sender, e) =>
+            button.Activated += (sender, e) =>
             {
                 this.OnUnifiedSelect();
             };
 
-            this.AddSubview(db);
-            this.AddConstraints(NSLayoutConstraint.FromVisualFormat("H:|[dropdown]|", 0, null, NSDictionary.FromObjectsAndKeys(new[] { db }, new[] { "dropdown" })));
-            this.AddConstraints(NSLayoutConstraint.FromVisualFormat("V:|[dropdown]|", 0, null, NSDictionary.FromObjectsAndKeys(new[] { db }, new[] { "dropdown" })));
+            this.AddSubview(button);
+            this.AddConstraints(NSLayoutConstraint.FromVisualFormat("H:|[dropdown]|", 0, null, NSDictionary.FromObjectsAndKeys(new[] { button }, new[] { "dropdown" })));
+            this.AddConstraints(NSLayoutConstraint.FromVisualFormat("V:|[dropdown]|", 0, null, NSDictionary.FromObjectsAndKeys(new[] { button }, new[] { "dropdown" })));
 
-            this.unified = db;
+            this.unified = button;
         }
 
         private void OnSegmentedSelect(NSSegmentedControl sender)
@@ -529,7 +529,7 @@ namespace DesktopClient.Agent.Mac.UiControls.Buttons
             base.Dispose(disposing);
         }
 
-        private void db(object sender, EventArgs e)
+        private void OnUnifiedButtonActivated(object sender, EventArgs e)
         {
             OnUnifiedSelect();
         }

@@ -25,7 +25,7 @@ namespace DesktopClient.Agent.Mac.Windows.Login
         private readonly ILogger _logger;
         private readonly ITranslationProvider _translationProvider;
         private readonly NavigationDelegate _webViewNavigationDeleagate;
-        private IDisposable _urlChangedEvent;
+        private IDisposable _urlObservation;
         private readonly IDialogBoxProvider _dialogBoxProvider;
 
         public override string WindowTitle => _translationProvider.GetTranslation("Login.WindowTitle");
@@ -94,7 +94,7 @@ namespace DesktopClient.Agent.Mac.Windows.Login
             // Watches the URL for every change, redirects included, so the model can see each
             // address before the page finishes loading. Keep the returned token: disposing it ends
             // the observation.
-            _urlChangedEvent = WebView.AddObserver("URL", NSKeyValueObservingOptions.New | NSKeyValueObservingOptions.Old, OnUrlChanged);
+            _urlObservation = WebView.AddObserver("URL", NSKeyValueObservingOptions.New | NSKeyValueObservingOptions.Old, OnUrlChanged);
 
             ReloadWebView();
         }
@@ -187,7 +187,7 @@ namespace DesktopClient.Agent.Mac.Windows.Login
         protected override void Dispose(bool disposing)
         {
             // Ends the URL observation before the outlets are released.
-            _urlChangedEvent?.Dispose();
+            _urlObservation?.Dispose();
 
             _webViewNavigationDeleagate.NavigationFinished -= OnWebViewNavigationFinished;
             _webViewNavigationDeleagate.ErrorOccured -= OnWebViewUrlLoadingError;

@@ -92,27 +92,27 @@ class UserInteractionWindowController : WindowController<UserInteractionModel>, 
     /// </summary>
     private void PopulateWithData()
     {
-        foreach (var field in _currentQuestion.Inputs.Select((value, i) => (value, i)))
+        foreach (var entry in _currentQuestion.Inputs.Select((value, i) => (value, i)))
         {
-            var row = field.value;
+            var field = entry.value;
             // An empty row between fields separates groups; the first field gets none.
-            if (field.i > 0)
+            if (entry.i > 0)
             {
                 // Not the first row - we need to add a spacer after the last row
                 GridView.AddRow(Array.Empty<NSView>());
             }
 
-            if (row is ListField listField)
+            if (field is ListField listField)
             {
                 CreateRadioBoxes(listField);
             }
-            else if (row is MultiSelectField multiSelectField)
+            else if (field is MultiSelectField multiSelectField)
             {
                 CreateCheckBoxes(multiSelectField);
             }
             else
             {
-                throw new InvalidOperationException($"Unsupported field type. | type={row.Type}");
+                throw new InvalidOperationException($"Unsupported field type. | type={field.Type}");
             }
         }
 
@@ -122,7 +122,7 @@ class UserInteractionWindowController : WindowController<UserInteractionModel>, 
         // original initial first responder.
         if (_controlls.Count > 0)
         {
-            var previousReferece = Window.InitialFirstResponder;
+            var initialFirstResponder = Window.InitialFirstResponder;
             NSControl? lastResponder = null;
 
             // Sorting puts primary buttons first, so the confirming button takes focus;
@@ -143,7 +143,7 @@ class UserInteractionWindowController : WindowController<UserInteractionModel>, 
 
             if (lastResponder is not null)
             {
-                lastResponder.NextResponder = previousReferece;
+                lastResponder.NextResponder = initialFirstResponder;
             }
         }
 

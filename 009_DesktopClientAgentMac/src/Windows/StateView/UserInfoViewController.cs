@@ -235,9 +235,9 @@ internal class UserInfoViewController : NSPopoverViewController<StateViewModel>
         RunningOperationsCollectionView.DataSource = runningOperationsDataSource;
         // 290 matches the item width used by OperationItemController; 16 is the estimated starting
         // row height.
-        var flowLayout = new DynamicHeightCollectionViewLayout<OperationItemController, OperationViewModel>(runningOperationsDataSource,new CGSize(290,16));
-        RunningOperationsCollectionView.CollectionViewLayout = flowLayout;
-        flowLayout.DynamicHeightChanged += OnDynamicHeightCollectionViewLayoutChanged;
+        var layout = new DynamicHeightCollectionViewLayout<OperationItemController, OperationViewModel>(runningOperationsDataSource,new CGSize(290,16));
+        RunningOperationsCollectionView.CollectionViewLayout = layout;
+        layout.DynamicHeightChanged += OnDynamicHeightCollectionViewLayoutChanged;
     }
 
     private void OnDynamicHeightCollectionViewLayoutChanged(object? sender, nfloat e)

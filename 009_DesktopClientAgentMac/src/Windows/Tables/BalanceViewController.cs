@@ -41,19 +41,19 @@ namespace DesktopClient.Agent.Mac.Windows.Tables
             AdjustWindowSize(datasource.Data.Count);
         }
 
-        private void AdjustWindowSize(int rowCounts)
+        private void AdjustWindowSize(int rowCount)
         {
             // First throws if the box has no constraint with the identifier "AccountsBoxHeight".
-            var boxHeight = _accountsDetailsBox.Constraints.First(x => x.Identifier == "AccountsBoxHeight");
+            var boxHeightConstraint = _accountsDetailsBox.Constraints.First(x => x.Identifier == "AccountsBoxHeight");
 
             // 28 points per row, capped at 4 rows for each half of the list
-            var halfBalance = Math.Min(rowCounts / 2, 4);
+            var firstHalfRows = Math.Min(rowCount / 2, 4);
             // Examples: 5 rows gives 2 + 3, which is 140 points. 1 row gives 0 + 1 + 2, which is
             // 30 points. 20 rows is capped at 4 + 4, which is 224 points.
-            var singleBalanceSpace = Math.Min(rowCounts - halfBalance, 4);
+            var secondHalfRows = Math.Min(rowCount - firstHalfRows, 4);
 
             // The ".. + 2" adds a small gap when there is only a single row
-            boxHeight.Constant = (halfBalance * 28) + (singleBalanceSpace * 28) + (rowCounts == 1 ? 2 : 0);
+            boxHeightConstraint.Constant = (firstHalfRows * 28) + (secondHalfRows * 28) + (rowCount == 1 ? 2 : 0);
         }
 
         public void Dispose() 

@@ -30,7 +30,7 @@ internal class OperationItemController : DynamicSizeItemController<OperationView
     /// 290 is the fixed item width, matching the collection layout; height 0 leaves height free
     /// during measuring.
     /// </summary>
-    private CGSize _defaultFrame = new CGSize(290, 0);
+    private CGSize _defaultSize = new CGSize(290, 0);
     private nfloat _borderMargin = 0;
     public OperationItemController() : base("OperationItemController", null)
     {
@@ -58,30 +58,30 @@ internal class OperationItemController : DynamicSizeItemController<OperationView
     /// </summary>
     public override CGSize DesiredSize()
     {
-        var visibleButFirstRowSubviews = TextStackView.Subviews.Where(view => !view.Hidden);
+        var visibleRows = TextStackView.Subviews.Where(view => !view.Hidden);
 
         // Spacing falls only between rows: three visible rows give 2 gaps.
-        nfloat totalHeight = TextStackView.Spacing * (visibleButFirstRowSubviews.Count() - 1);
+        nfloat totalHeight = TextStackView.Spacing * (visibleRows.Count() - 1);
 
-        var enumerable = MainStackView.Subviews
+        var fixedWidthViews = MainStackView.Subviews
             .Where(subview => !subview.Hidden && subview != TextStackView);
         // Measures the fixed-width items beside the text column, such as icons or buttons.
-        double widthOfContent = enumerable
+        double widthOfContent = fixedWidthViews
             .Sum(view => view.Frame.Width);
 
         // One gap per fixed view, since the text column is in the stack too: e.g. widths 20 and 30
         // with spacing 8 give 50 + 2 * 8 = 66.
         widthOfContent = widthOfContent +
-                         (MainStackView.Spacing * enumerable.Count());
+                         (MainStackView.Spacing * fixedWidthViews.Count());
 
         // The text column gets what remains of 290, e.g. 290 - 66 = 224.
-        var maxWidth = _defaultFrame.Width - widthOfContent;
-        var sizeToFitWidth = new CGSize(maxWidth, _defaultFrame.Height);
-        totalHeight += visibleButFirstRowSubviews
+        var maxWidth = _defaultSize.Width - widthOfContent;
+        var sizeToFitWidth = new CGSize(maxWidth, _defaultSize.Height);
+        totalHeight += visibleRows
             .OfType<NSTextField>()
             .Sum(label => label.SizeThatFits(sizeToFitWidth).Height);
 
-        var secondRowSubviews = visibleButFirstRowSubviews
+        var secondRowSubviews = visibleRows
             .OfType<NSStackView>()
             .SelectMany(stackView => stackView.Subviews)
             .OfType<NSTextField>();
