@@ -99,14 +99,9 @@ internal class ReleaseClientSpoolingJobCommand : ICommand
             if (deleteJobData)
             {
                 _logger.LogInformation("Keep for reprint false, deleting local data. | Uuid={Uuid} | ServerId={JobId}", jobData.Job.Uuid, jobData.Job.Id);
-                clientSpoolManager.FinishReleasing(job, deleteJobData);
             }
-            else
-            {
-                // Here the job is kept for reprint, so false is passed on as the second argument
-                // and the local data stays.
-                clientSpoolManager.FinishReleasing(job, deleteJobData);
-            }
+
+            clientSpoolManager.FinishReleasing(job, deleteJobData);
 
             var response = new CommandResponse(CommandResult.Ok);
 
