@@ -61,9 +61,10 @@ public class SignInTests(PrintServerFixture f)
             Assert.Equal("access_denied", parsed.Error);
             return;
         }
-        var code = new AuthorizationCodeParams(parsed.Code!, parsed.RedirectUri, LoginMethods.AuthCode);
+        // The sign-in window's code, as OAuth2ViewModel hands it on.
+        var code = new AuthorizationCodeParams(parsed.Code!, parsed.RedirectUri, LoginMethods.OAuth2);
         var result = await f.Authentication.WithAuthorizationCodeAsync(code, default);
-        Assert.Equal((expectedUser, LoginMethods.AuthCode), (result.User.Username, result.AuthenticationMethod));
+        Assert.Equal((expectedUser, LoginMethods.OAuth2), (result.User.Username, result.AuthenticationMethod));
 
         var reused = await Assert.ThrowsAsync<InvalidRefreshTokenException>(() => f.Authentication.WithAuthorizationCodeAsync(code, default));
         Assert.IsType<InvalidGrantException>(reused.InnerException);

@@ -57,7 +57,7 @@ namespace DesktopClient.Agent.Library.Providers.Authentication
 
             return new AuthenticationResult(user,
                 token,
-                LoginMethods.AuthCode,
+                authorizationCodeParams.LoginMethod,
                 serverHost);
         }
 
