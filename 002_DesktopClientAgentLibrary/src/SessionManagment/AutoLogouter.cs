@@ -76,6 +76,11 @@ namespace DesktopClient.Agent.Library.SessionManagment
         private readonly List<SpoolJob> _pendingJobs = [];
 
         /// <summary>
+        /// Server ids of the jobs already counted as processed, so that each job counts once.
+        /// </summary>
+        private readonly HashSet<int> _processedJobIds = [];
+
+        /// <summary>
         /// Flag indicating whether the session timeout timer should restart on first new job arrival.
         /// It is cleared when there are pending jobs at initialization.
         /// </summary>
@@ -194,7 +199,7 @@ namespace DesktopClient.Agent.Library.SessionManagment
         {
             var userQueues = await _userQueueRepository.GetQueuesAsync().ConfigureAwait(false);
 
-            int removableJobCount = 0;
+            var removableJobIds = new List<int>();
             foreach (var jobStateChanged in jobListChanged.JobsStateChange)
             {
 	            if (!userQueues.ContainsKey(jobStateChanged.Job.QueueId))
@@ -214,16 +219,17 @@ namespace DesktopClient.Agent.Library.SessionManagment
 
                 if (jobStoppedBecauseAutoFinished || jobStoppedBecausePrinted || jobStoppedBecauseCanceled)
                 {
-                    removableJobCount++;
+                    removableJobIds.Add(jobStateChanged.JobId);
                 }
             }
 
             bool noActiveJobs;
             lock (_pendingJobs)
             {
-                // Removal is by count from the front of the list, not by job identity. The
-                // Math.Min keeps it within range; for example, 3 finished changes against 2
-                // pending jobs removes 2.
+                // Removal is by count from the front of the list, not by job identity; a job
+                // counts once, however many changes report it finished. The Math.Min keeps it
+                // within range; for example, 3 finished jobs against 2 pending jobs removes 2.
+                var removableJobCount = removableJobIds.Count(_processedJobIds.Add);
                 _pendingJobs.RemoveRange(0, Math.Min(removableJobCount, _pendingJobs.Count));
                 // An empty list after removal ends the session, even if the change notice held no
                 // relevant jobs and the list was already empty.

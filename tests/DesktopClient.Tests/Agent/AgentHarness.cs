@@ -60,6 +60,7 @@ public sealed class AgentHarness : IAsyncDisposable
     public List<string> Log { get; } = [];
     public ConcurrentDictionary<string, int> Uploads { get; } = new();
     public PrinterDriverCoreDouble DriverCore { get; } = new();
+    public JobServiceDouble JobService { get; } = new();
 
     public static async Task<AgentHarness> StartAsync(Action<JObject>? editSeed = null)
     {
@@ -107,7 +108,7 @@ public sealed class AgentHarness : IAsyncDisposable
         builder.Register(c => new ConfigurationServiceDouble(c.Resolve<Func<RestClientApiV3PrintServer>>(), connectionInfo)).As<IConfigurationService>().SingleInstance();
         builder.RegisterInstance(new MessagingServiceDouble()).As<IMessagingService>();
         builder.RegisterInstance(new PlatformServiceDouble()).As<IPlatformService>();
-        builder.RegisterInstance(new JobServiceDouble()).As<IJobService>();
+        builder.RegisterInstance(JobService).As<IJobService>();
         builder.RegisterType<CertStoreProvider>().As<ICertStoreService>().SingleInstance();
         builder.RegisterInstance(DriverCore).As<IPrinterDriverCoreService>();
 
@@ -212,7 +213,8 @@ public sealed class AgentHarness : IAsyncDisposable
 }
 
 /// <summary>
-/// The named-pipe client, connected to a service that is always there.
+/// The named-pipe client, connected to a service that is always there; the test publishes what the
+/// service would relay to a subscription.
 /// </summary>
 public sealed class IpcClientDouble : IClient
 {
@@ -234,7 +236,31 @@ public sealed class IpcClientDouble : IClient
         Disconnected?.Invoke(this, EventArgs.Empty);
     }
 
-    public Task SendAsync(string message, Dictionary<string, object> metadata, CancellationToken cancellationToken = default) => Task.CompletedTask;
+    private readonly ConcurrentDictionary<string, string> _subscriptionTypes = new();
+
+    public bool IsSubscribed<T>() => _subscriptionTypes.Values.Contains(typeof(T).FullName);
+
+    public void Publish<T>(T payload)
+    {
+        foreach (var (id, _) in _subscriptionTypes.Where(subscription => subscription.Value == typeof(T).FullName))
+        {
+            MessageReceived?.Invoke(this, new DesktopClient.Ipc.Common.Streams.StringMessage
+            {
+                Message = Newtonsoft.Json.JsonConvert.SerializeObject(new DesktopClient.Ipc.Common.Messaging.Publish { SubscriptionId = id, Payload = Newtonsoft.Json.JsonConvert.SerializeObject(payload) }),
+                Metadata = new DesktopClient.Ipc.Common.Messaging.PublishMetadata(),
+            });
+        }
+    }
+
+    public Task SendAsync(string message, Dictionary<string, object> metadata, CancellationToken cancellationToken = default)
+    {
+        if (DesktopClient.Ipc.Common.Helpers.MetadataHelper.ExtractMessageType(metadata) == MessageType.Subscribe)
+        {
+            var subscribe = JObject.Parse(message);
+            _subscriptionTypes[(string)subscribe["Uuid"]!] = ((string)subscribe["EventType"]!).Split(',')[0];
+        }
+        return Task.CompletedTask;
+    }
 }
 
 /// <summary>
@@ -273,7 +299,9 @@ public sealed class MessagingServiceDouble : IMessagingService
 
 public sealed class JobServiceDouble : IJobService
 {
-    public IEnumerable<DesktopClient.Shared.Models.Jobs.SpoolJob> GetMyJobs() => [];
+    public List<DesktopClient.Shared.Models.Jobs.SpoolJob> MyJobs { get; } = [];
+
+    public IEnumerable<DesktopClient.Shared.Models.Jobs.SpoolJob> GetMyJobs() => MyJobs;
 }
 
 public sealed class PlatformServiceDouble : IPlatformService

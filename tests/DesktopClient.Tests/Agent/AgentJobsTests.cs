@@ -6,7 +6,10 @@ using DesktopClient.Agent.Library.SessionManagment;
 using DesktopClient.Agent.Library.ViewModels;
 using DesktopClient.Service.JobProcessor.Models;
 using DesktopClient.Shared.Models;
+using DesktopClient.Ipc.Client;
 using DesktopClient.Shared.Models.Jobs;
+using DesktopClient.Shared.Models.Messages.Topics.JobListChanged;
+using DesktopClient.Shared.Models.Messages.Topics.JobStateChanged;
 using DesktopClient.Shared.RestApi.Models;
 using DesktopClient.Shared.Services;
 using DesktopClient.Shared.Services.JobAuthenticationService;
@@ -14,6 +17,7 @@ using Newtonsoft.Json.Linq;
 using PrinterDriverCore.Models;
 using Sellerex.Algorithm;
 using RestJob = DesktopClient.Shared.RestApi.Models.Jobs.Job;
+using ServerJobState = DesktopClient.Shared.RestApi.Models.Jobs.JobState;
 using Queue = DesktopClient.Shared.Models.Jobs.Queue;
 
 namespace DesktopClient.Tests.Agent;
@@ -119,6 +123,31 @@ public class AgentJobsTests
         Assert.Equal("ipps://127.0.0.1:8443/queues/SecurePrint", result.Queue.IppServerUrl.ToString());
         Assert.Equal(required, result.UserAccessToken != null);
         Assert.Equal(Result.AccessDenied, (await agent.Resolve<IJobAuthenticateService>().AuthorizeJob(new SpoolJob { Uuid = "u2", Queue = new Queue { Name = "Unknown" } })).Result);
+    }
+
+    [Fact]
+    public async Task PublicSession_EndsOnceItsPendingJobsAreProcessed_EachJobCountedOnce()
+    {
+        // No held job opens a window, so no interaction stops the job tracking.
+        await using var agent = await AgentHarness.StartAsync(seed => seed["jobs"] = new JArray());
+        agent.JobService.MyJobs.AddRange([new SpoolJob { Uuid = "u1", Queue = new Queue { Name = "SecurePrint" } }, new SpoolJob { Uuid = "u2", Queue = new Queue { Name = "SecurePrint" } }]);
+        await agent.SwipeCardAsync("0123456789");
+        var ipc = (IpcClientDouble)agent.Resolve<IClient>();
+        await AgentHarness.WaitUntilAsync(ipc.IsSubscribed<JobListChanged>);
+        void Publish(int jobId, ServerJobState state) => ipc.Publish(new JobListChanged
+        {
+            UserId = 1,
+            JobsStateChange = [new JobStateChanged { JobId = jobId, OwnerId = 1, NewState = state, Job = new() { QueueId = 1 } }],
+        });
+
+        // Job 201 is printed and then deleted; job 202 is still pending.
+        Publish(201, ServerJobState.Ready);
+        Publish(201, ServerJobState.Canceled);
+        await Task.Delay(1000);
+        Assert.NotNull(agent.Resolve<UserSessionManager>().UserSession);
+
+        Publish(202, ServerJobState.Ready);
+        await AgentHarness.WaitUntilAsync(() => agent.Resolve<UserSessionManager>().UserSession == null);
     }
 
     [Fact]

@@ -46,6 +46,7 @@ namespace DesktopClient.Agent.Library.SessionManagment.Public
         private readonly IUserQueuesRepository _userQueueRepository;
 
         private readonly List<SpoolJob> _pendingJobs = new List<SpoolJob>();
+        private readonly HashSet<int> _processedJobIds = new HashSet<int>();
         /// <summary>
         /// At session start the first spool job restarts the timeout, giving the user a full
         /// InteractionTimeout from that job rather than from login.
@@ -144,7 +145,7 @@ namespace DesktopClient.Agent.Library.SessionManagment.Public
         {
             var queues = await _userQueueRepository.GetQueuesAsync().ConfigureAwait(false);
 
-            var jobsProcessed = 0;
+            var processedJobIds = new List<int>();
             // Jobs on the local queue never count as processed.
             var jobsStateChange = jobListChanged.JobsStateChange.Where(j => j.Job.QueueId != WellKnownBuiltInObjects.LocalQueue);
             foreach (var jobState in jobsStateChange)
@@ -167,7 +168,7 @@ namespace DesktopClient.Agent.Library.SessionManagment.Public
 
                 if (jobCompletedNoInteraction || jobCompletedInteraction || jobCanceled)
                 {
-                    jobsProcessed++;
+                    processedJobIds.Add(jobState.JobId);
                 }
             }
 
@@ -176,7 +177,9 @@ namespace DesktopClient.Agent.Library.SessionManagment.Public
             lock (_pendingJobs)
             {
                 // Removal goes by count from the front, not by job identity: three processed
-                // events drop the first three pending jobs, whatever they are.
+                // jobs drop the first three pending jobs, whatever they are. A job counts once,
+                // however many of its changes report it processed.
+                var jobsProcessed = processedJobIds.Count(_processedJobIds.Add);
                 _pendingJobs.RemoveRange(0, Math.Min(jobsProcessed, _pendingJobs.Count));
                 // noJobsRemaining is true when nothing is left, and that is what triggers logout.
                 noJobsRemaining = _pendingJobs.Count == 0;
