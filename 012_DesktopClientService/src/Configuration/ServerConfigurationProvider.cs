@@ -217,6 +217,10 @@ namespace DesktopClient.Service.Configuration
                         changedValues[nameof(config.Locale.CurrencyPrecision)] = new KeyValuePair<object, object>(config.Locale.CurrencyPrecision, Convert.ToInt16(stringValue));
                         config.Locale.CurrencyPrecision = Convert.ToInt16(stringValue);
                         break;
+                    case ServerConfigKeys.SetupReceiveViaLPRPort:
+                        changedValues[nameof(config.Network.LprPort)] = new KeyValuePair<object, object>(config.Network.LprPort, Convert.ToInt32(stringValue));
+                        config.Network.LprPort = Convert.ToInt32(stringValue);
+                        break;
                     case ServerConfigKeys.SetupCurrency:
                         changedValues[nameof(config.Locale.Currency)] = new KeyValuePair<object, object>(config.Locale.Currency, stringValue);
                         config.Locale.Currency = stringValue;

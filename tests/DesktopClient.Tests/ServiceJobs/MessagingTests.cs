@@ -1,5 +1,6 @@
 using Autofac;
 using Microsoft.Extensions.DependencyInjection;
+using DesktopClient.Service.Configuration;
 using DesktopClient.Service.Messaging.Client;
 using DesktopClient.Shared.Models.Messages.Topics;
 using DesktopClient.Shared.Providers;
@@ -20,6 +21,7 @@ public class MessagingTests
     {
         await using var service = await ServiceFixture.StartAsync(services => services.AddClientConfiguration());
         await service.StartServicesAsync([.. StandInControl.Connecting, typeof(WebSocketClientsManager), typeof(CommandClient)]);
+        var serverConfig = service.Container.Resolve<ServerConfigurationProvider>().ServerConfig;
         var received = new TaskCompletionSource<SettingsChanged>(TaskCreationOptions.RunContinuationsAsynchronously);
         using var subscription = service.Container.Resolve<IPrintServerMessagingClient>().Subscribe<SettingsChanged>(new SettingsChangedTopic(), received.SetResult);
 
@@ -28,10 +30,13 @@ public class MessagingTests
         var client = clients.Single();
         Assert.Equal(service.Container.Resolve<IHostnameProvider>().Hostname(), (string?)client["hello"]?["clientId"]);
         Assert.Contains("settings.change", client["subscriptions"]!.Select(s => (string?)s["topic"]));
+        await serverConfig;
 
-        var delivered = await service.Server.ControlAsync("publish", new JObject { ["topic"] = "settings.change", ["params"] = new JObject { ["properties"] = new JObject { ["setup.currency"] = "CZK" } } });
+        var delivered = await service.Server.ControlAsync("publish", new JObject { ["topic"] = "settings.change", ["params"] = new JObject { ["properties"] = new JObject { ["setup.currency"] = "CZK", ["setup.receiveViaLPR.port"] = "1515" } } });
         Assert.Equal(1, (int)delivered["delivered"]!);
         Assert.Equal("CZK", (await received.Task.WaitAsync(TimeSpan.FromSeconds(10))).Properties["setup.currency"]);
+        // The cached server configuration takes the change.
+        await ServiceFixture.WaitUntilAsync(() => serverConfig.Task.Result is { Locale.Currency: "CZK", Network.LprPort: 1515 });
     }
 
     [Fact]

@@ -10,6 +10,7 @@ using Autofac.Extensions.DependencyInjection;
 using DesktopClient.Ipc.Server;
 using DesktopClient.Ipc.Server.Services;
 using DesktopClient.Service;
+using DesktopClient.Service.Configuration;
 using DesktopClient.Service.JobProcessor;
 using DesktopClient.Service.Jobs.SpoolingJobs;
 using DesktopClient.Service.Notifications;
@@ -73,6 +74,7 @@ public sealed class ServiceFixture : IAsyncDisposable
         }
         builder.RegisterType<SecureStorageFileProvider>().As<ISecuredStorageFileProvider>().SingleInstance();
         builder.RegisterType<Filestorage>().As<IStorageFileProvider>().SingleInstance();
+        builder.RegisterType<ServerConfigurationProvider>().SingleInstance();
         builder.RegisterType<CacheManager>().SingleInstance();
         builder.RegisterType<NotificationProxy>();
         // The service registers the Windows or the macOS provider; this one runs anywhere.
