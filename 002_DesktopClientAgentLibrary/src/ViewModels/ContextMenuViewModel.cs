@@ -146,11 +146,12 @@ public sealed class ContextMenuViewModel : NotifyPropertyModel, IDisposable
 			// The flag is set before notifying so that the update item shows as disabled while the
 			// operation runs.
 			_configuringPrinters = true;
-			await _uiThreadProvider.InvokeAsync(UpdatePropertiesAsync).ConfigureAwait(false);
 
 			// The handler removes itself when the operation finishes, so each operation is
-			// subscribed only once.
+			// subscribed only once. It is subscribed before the UI update is awaited, so an
+			// operation that finishes meanwhile is not missed.
 			e.OperationFinished += OnOperationFinished;
+			await _uiThreadProvider.InvokeAsync(UpdatePropertiesAsync).ConfigureAwait(false);
 		}
 	}
 
