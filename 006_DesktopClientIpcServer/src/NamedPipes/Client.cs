@@ -22,7 +22,10 @@ internal class Client : IClient
 
         server.ClientDisconnected += (sender, e) =>
         {
-            Disconnected?.Invoke(this, EventArgs.Empty);
+            if (e == Guid)
+            {
+                Disconnected?.Invoke(this, EventArgs.Empty);
+            }
         };
     }
 
