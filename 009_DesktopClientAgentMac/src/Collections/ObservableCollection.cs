@@ -71,8 +71,8 @@ public class ObservableCollection<BaseType, Type> : ObservableCollection<Type>
                         // Assigning by index raises a single Replace to observers instead of a
                         // Remove and an Add.
                         this[index] = newReplacement;
-                        _original2NewDictionary[newItem] = newReplacement;
                         _original2NewDictionary.Remove(oldItem);
+                        _original2NewDictionary[newItem] = newReplacement;
                     }
                 }
                 break;
