@@ -41,17 +41,17 @@ namespace DesktopClient.Agent.Mac.Providers
 
         public Task ShowMessageDialogAsync(string title, string body, DialogBoxType type)
         {
-            NSAlert dialogAlert = new()
-            {
-                MessageText = title,
-                InformativeText = body,
-                AlertStyle = GetAlertStyle(type)
-            };
-
-            // RunModal blocks until dismissed and must run on the UI thread; the alert itself is
-            // created on the calling thread.
+            // The alert is created and run on the UI thread, as AppKit requires; RunModal blocks
+            // until it is dismissed.
             return _uiThreadProvider.InvokeAsync(() =>
             {
+                NSAlert dialogAlert = new()
+                {
+                    MessageText = title,
+                    InformativeText = body,
+                    AlertStyle = GetAlertStyle(type)
+                };
+
                 dialogAlert.RunModal();
             });
         }
