@@ -196,13 +196,13 @@ public sealed partial class ListViewExtended : UserControl, INotifyPropertyChang
         var listView = sender as ListView;
 
         // Keeps rows the model still marks Selected: the ListView's deselection is undone and the
-        // row is dropped from RemovedItems. This is skipped during deselect-all so that rows
-        // really clear.
+        // row is dropped from RemovedItems, unless the row has left the list. This is skipped
+        // during deselect-all so that rows really clear.
         if (ExpandableListItem && !_processingDeselectAll)
         {
             var removedSelectedItem = e.RemovedItems.FirstOrDefault(x => (x as IListItemView).Selected);
 
-            if (removedSelectedItem is not null)
+            if (removedSelectedItem is not null && listView.Items.Contains(removedSelectedItem))
             {
                 var removedSelectedItemIndex = listView.Items.IndexOf(removedSelectedItem);
                 listView.SelectRange(new ItemIndexRange(removedSelectedItemIndex, 1));
