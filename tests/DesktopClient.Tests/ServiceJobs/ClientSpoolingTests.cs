@@ -54,6 +54,11 @@ public class ClientSpoolingTests
         });
 
         Assert.Equal(expected, Enum.Parse<CommandResult>((string)command["response"]!["data"]!["commandResult"]!));
+        // The printer keeps what it read once the sender has closed the connection.
+        if (printerOnline)
+        {
+            await ServiceFixture.WaitUntilAsync(() => !printer.Received.IsEmpty);
+        }
         var kept = Directory.EnumerateFiles(service.JobsFolder, received.Uuid + ".prn").Any();
         Assert.Equal((printerOnline, !printerOnline || keepOnPrivateQueue), (printer.Received.TryPeek(out var printed) && printed.Body.SequenceEqual(data), kept));
     }
